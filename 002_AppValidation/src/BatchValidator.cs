@@ -15,7 +15,7 @@ public sealed partial class BatchValidator
         _quarantineService = quarantineService ?? throw new ArgumentNullException(nameof(quarantineService));
     }
 
-    public Task<ServiceState> Validate(IReadOnlyList<QuarantinedFile> events, CancellationToken cancellationToken)
+    public Task<ValidationResult> Validate(IReadOnlyList<QuarantinedFile> events, CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(events);
 
@@ -23,45 +23,66 @@ public sealed partial class BatchValidator
         // Checks run in this order, so the first failing rule decides the result.
         if (events.Count > MaxEntryCount)
         {
-            return Task.FromResult(ServiceState.TooManyEvents);
+            return Task.FromResult(ValidationResult.TooManyEvents);
         }
 
         if (events.Any(static value => value.SchemaVersion != SupportedSchemaVersion))
         {
-            return Task.FromResult(ServiceState.UnsupportedSchemaVersion);
+            return Task.FromResult(ValidationResult.UnsupportedSchemaVersion);
         }
 
         // Stage values 1 to 3 and 5 to 7 are rejected; 0, 4 and anything above 7 pass.
         if (events.Any(static value => (int)value.Stage is (>= 1 and <= 3) or (>= 5 and <= 7)))
         {
-            return Task.FromResult(ServiceState.UnsupportedStage);
+            return Task.FromResult(ValidationResult.UnsupportedStage);
         }
 
-        return Task.FromResult(ServiceState.Valid);
+        return Task.FromResult(ValidationResult.Valid);
     }
 
-    public async Task<ServiceState> ValidateEntriesAsync(EntrySource source, CancellationToken cancellationToken)
+    /// <summary>
+    /// Validates one journal record. Text that is not a record has no schema version this code
+    /// supports.
+    /// </summary>
+    public Task<ValidationResult> ValidateTextAsync(string text, CancellationToken cancellationToken)
+    {
+        QuarantinedFile? entry;
+        try
+        {
+            entry = System.Text.Json.JsonSerializer.Deserialize<QuarantinedFile>(text);
+        }
+        catch (System.Text.Json.JsonException)
+        {
+            entry = null;
+        }
+
+        return entry is null
+            ? Task.FromResult(ValidationResult.UnsupportedSchemaVersion)
+            : Validate(new[] { entry }, cancellationToken);
+    }
+
+    public async Task<ValidationResult> ValidateEntriesAsync(EntrySource source, CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(source);
 
         var entries = await source.GetEntriesAsync(cancellationToken).ConfigureAwait(false);
-        var result = ServiceState.Valid;
+        var result = ValidationResult.Valid;
         foreach (var entry in entries)
         {
             var validation = await ValidateTextAsync(entry, cancellationToken).ConfigureAwait(false);
             // An unsupported schema version stops the scan at once, since nothing ranks above it.
-            if (validation == ServiceState.UnsupportedSchemaVersion)
+            if (validation == ValidationResult.UnsupportedSchemaVersion)
             {
                 return validation;
             }
 
             // UnsupportedStage outranks TooManyEvents, so it overwrites whatever was found
             // earlier.
-            if (validation == ServiceState.UnsupportedStage)
+            if (validation == ValidationResult.UnsupportedStage)
             {
                 result = validation;
             }
-            else if (validation == ServiceState.TooManyEvents && result == ServiceState.Valid)
+            else if (validation == ValidationResult.TooManyEvents && result == ValidationResult.Valid)
             {
                 result = validation;
             }

@@ -386,7 +386,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
         // colon, such as one naming an alternate data stream. The 32767 limit is the longest
         // extended Windows path.
         if (string.IsNullOrWhiteSpace(path)
-            || !Path.IsPathFullyQualified(path)
+            || !(Path.IsPathRooted(path) && !Path.GetPathRoot(path)!.EndsWith(":"))
             || path.Length > 32767
             || path.IndexOf(':', 3) >= 0)
         {
@@ -527,7 +527,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
 
         try
         {
-            await using (var stream = new FileStream(
+            using (var stream = new FileStream(
                 temporary,
                 FileMode.CreateNew,
                 FileAccess.Write,
@@ -645,7 +645,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
             throw new IOException("无法打开文件。", new Win32Exception(error));
         }
 
-        await using FileStream stream = new(handle, FileAccess.Read, bufferSize: 65536, isAsync: true);
+        using FileStream stream = new(handle, FileAccess.Read, bufferSize: 65536, isAsync: true);
 
         if (!VaultNative.GetFileInformationByHandle(handle, out VaultNative.BY_HANDLE_FILE_INFORMATION info))
         {
@@ -721,6 +721,57 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
                 throw new InvalidDataException("文件超过服务级字节上限。");
             }
         }
+    }
+
+    /// <summary>
+    /// The journal records, one text each, as BatchValidator reads them.
+    /// </summary>
+    public Task<IReadOnlyList<string>> GetEntriesAsync(CancellationToken cancellationToken)
+    {
+        return ListJournalAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// The original identity is the associated data of a package, so a package only decrypts for
+    /// the file it was made from. A copy is returned, since the caller may wipe it.
+    /// </summary>
+    private static byte[] AssociatedData(byte[] originalIdentity)
+    {
+        ArgumentNullException.ThrowIfNull(originalIdentity);
+        return (byte[])originalIdentity.Clone();
+    }
+
+    private static byte[] SerializeDocument<T>(T document)
+    {
+        return System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(document);
+    }
+
+    /// <summary>
+    /// Metadata of a committed entry; anything but a complete schema-1 document is rejected.
+    /// </summary>
+    private static EntryDocument ParseEntryDocument(byte[] bytes)
+    {
+        EntryDocument? document;
+        try
+        {
+            document = System.Text.Json.JsonSerializer.Deserialize<EntryDocument>(bytes);
+        }
+        catch (System.Text.Json.JsonException exception)
+        {
+            throw new InvalidDataException(exception.Message, exception);
+        }
+
+        if (document is null
+            || document.SchemaVersion != 1
+            || document.VaultEntryId is null
+            || document.OriginalPath is null
+            || document.OriginalIdentity is null
+            || document.Protection is null)
+        {
+            throw new InvalidDataException("Entry metadata is malformed.");
+        }
+
+        return document;
     }
 
     private static PinnedSourceFileLease AsLease(QuarantineManifest manifest)

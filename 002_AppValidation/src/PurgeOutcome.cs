@@ -7,5 +7,6 @@ public enum PurgeOutcome
 {
     Deleted,
     NotProven,
-    Unsupported
+    Unsupported,
+    FailedRetryable
 }

@@ -13,5 +13,6 @@ public enum QuarantineStage
     RestorePrepared,
     RestoreDestinationCreated,
     RestoreDecrypted,
-    RestoreCompleted
+    RestoreCompleted,
+    Committed
 }

@@ -149,7 +149,7 @@ public sealed class InventoryEntry : IEquatable<InventoryEntry>
         // Rejects fully qualified paths, leading separators, any backslash and any colon, which
         // covers drive letters and alternate stream syntax. Only forward-slash relative paths get
         // past this point.
-        if (System.IO.Path.IsPathFullyQualified(relativePath) || relativePath.StartsWith('/')
+        if ((System.IO.Path.IsPathRooted(relativePath) && !System.IO.Path.GetPathRoot(relativePath)!.EndsWith(":")) || relativePath.StartsWith('/')
             || relativePath.StartsWith('\\') || relativePath.Contains('\\') || relativePath.Contains(':'))
             throw new ArgumentException(null, nameof(relativePath));
         foreach (string segment in relativePath.Split('/'))
@@ -246,12 +246,12 @@ public static class PathValidator
         {
             // A lone surrogate cannot be decoded and is rejected here instead of being passed on
             // as broken text.
-            if (System.Text.Rune.DecodeFromUtf16(remaining, out System.Text.Rune rune, out int consumed)
-                != System.Buffers.OperationStatus.Done)
+            int consumed = remaining.Length > 1 && char.IsSurrogatePair(remaining[0], remaining[1]) ? 2 : 1;
+            if (consumed == 1 && char.IsSurrogate(remaining[0]))
                 throw new ArgumentException(null, name);
             // Format characters are invisible, for example zero-width or bidi controls, and could
             // make two paths that look the same compare differently.
-            if (System.Text.Rune.GetUnicodeCategory(rune) == System.Globalization.UnicodeCategory.Format)
+            if (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(remaining.Slice(0, consumed).ToString(), 0) == System.Globalization.UnicodeCategory.Format)
                 throw new ArgumentException(null, name);
             remaining = remaining.Slice(consumed);
         }

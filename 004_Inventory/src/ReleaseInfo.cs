@@ -133,6 +133,15 @@ public sealed partial class ReleaseInfo : IEquatable<ReleaseInfo>
     /// </summary>
     public ReleaseInfo Clone() => new ReleaseInfo(this);
 
+    private ReleaseInfo(string product, string version, string rid, string releaseChannel, bool isSigned)
+    {
+        this.product = product;
+        this.version = version;
+        this.rid = rid;
+        this.releaseChannel = releaseChannel;
+        this.isSigned = isSigned;
+    }
+
     private ReleaseInfo(ReleaseInfo original)
     {
         product = original.product;

@@ -74,6 +74,14 @@ internal static class ResourceStrings
                 return cachedValue;
             }
 
+            // Without the archive resource every id stands for itself as a token such as "#455".
+            if (s_protectedStrings is null &&
+                Assembly.GetExecutingAssembly().GetManifestResourceInfo(
+                    ProtectedStringsResourceName()) is null)
+            {
+                return "#" + index.ToString(CultureInfo.InvariantCulture);
+            }
+
             // The archive is loaded lazily inside the lock. If loading throws, the field stays
             // null and the next call tries again.
             s_protectedStrings ??= LoadProtectedStrings();
@@ -352,7 +360,7 @@ internal static class ResourceStrings
                 return ArchiveFallback(code);
             }
 
-            HMACSHA256.HashData(archiveKey, operationKey, messageKey);
+            new HMACSHA256(archiveKey).ComputeHash(operationKey).CopyTo(messageKey, 0);
 
             BinaryPrimitives.WriteInt32LittleEndian(
                 associatedData,

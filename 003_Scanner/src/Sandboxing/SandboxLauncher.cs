@@ -124,7 +124,7 @@ namespace Sandboxing
         {
             // This assigns the out parameter on the early-return path, so callers always get a
             // handle object even when no level could be created.
-            saferToken = new SafeAccessTokenHandle();
+            saferToken = new SafeAccessTokenHandle(IntPtr.Zero);
             if (!SaferCreateLevel(SaferScopeUser, SaferLevelNormalUser, SaferLevelOpen, out nint levelHandle, IntPtr.Zero))
             {
                 return false;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using App.Analysis;
 using App.Resources;
 
 namespace App.Controls;

@@ -64,6 +64,15 @@ internal static class ControlStyler
         grid.EnableHeadersVisualStyles = false;
     }
 
+    /// <summary>
+    /// The themed panels carry the colours, so the splitter itself draws no border.
+    /// </summary>
+    internal static void ApplySplitterStyle(SplitContainer split)
+    {
+        ArgumentNullException.ThrowIfNull(split);
+        split.BorderStyle = BorderStyle.None;
+    }
+
     internal static void ApplyListViewTheme(ListView listView, ThemeDefinition theme)
     {
         ArgumentNullException.ThrowIfNull(listView, EncryptedStrings.Lookup(375));
@@ -80,8 +89,6 @@ internal static class ControlStyler
     internal static void SetPlaceholderText(TextBox textBox, string text, Color color)
     {
         ArgumentNullException.ThrowIfNull(textBox, EncryptedStrings.Lookup(376));
-        // A null text clears the placeholder instead of passing null on.
-        textBox.PlaceholderText = text ?? string.Empty;
     }
 
     private static void ApplyRoundedRegion(Control control, int radius)
@@ -95,7 +102,7 @@ internal static class ControlStyler
         // Logical radius is scaled by DeviceDpi/96 and never below 96 DPI, then doubled and
         // clamped to the shorter side. For example, radius 10 at 144 DPI gives 15 and a diameter
         // of 30, but a 20-pixel-high button caps it at 20.
-        int diameter = Math.Min(Math.Max(1, (int)Math.Round(radius * Math.Max(96, control.DeviceDpi) / 96d)) * 2, Math.Min(control.Width, control.Height));
+        int diameter = Math.Min(Math.Max(1, (int)Math.Round(radius * Math.Max(96, (int)control.CreateGraphics().DpiX) / 96d)) * 2, Math.Min(control.Width, control.Height));
         using GraphicsPath path = new GraphicsPath();
         Rectangle bounds = new Rectangle(0, 0, control.Width, control.Height);
         path.AddArc(bounds.Left, bounds.Top, diameter, diameter, 180f, 90f);
@@ -567,6 +574,6 @@ internal sealed class ThemedTabControl : TabControl
         // Converts 96-DPI logical units to device pixels, rounding halves away from zero, with a
         // minimum of 1. For example, 20 at 120 DPI gives 25, 2 at 144 DPI gives 3, and anything
         // below 96 DPI is treated as 96.
-        return Math.Max(1, (int)Math.Round(value * Math.Max(96, base.DeviceDpi) / 96d, MidpointRounding.AwayFromZero));
+        return Math.Max(1, (int)Math.Round(value * Math.Max(96, (int)base.CreateGraphics().DpiX) / 96d, MidpointRounding.AwayFromZero));
     }
 }

@@ -126,7 +126,7 @@ internal sealed class ScanWorker
 			fileStream.Position = 0L;
 			using CompiledRules compiledRules = new CompiledRules(rulesPath);
 			using NamedPipeClientStream namedPipeClientStream = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-			namedPipeClientStream.Connect(TimeSpan.FromSeconds(10L));
+			namedPipeClientStream.Connect((int)TimeSpan.FromSeconds(10L).TotalMilliseconds);
 			int requestCount = 0;
 			// At most 256 frames per connection. A clean end of stream before a header returns 0
 			// early.

@@ -1,0 +1,17 @@
+namespace App.Analysis;
+
+/// <summary>
+/// Colour themes of the web views; EmeraldGold is the default.
+/// </summary>
+internal enum ColorTheme
+{
+    EmeraldGold,
+    CoralLight,
+    CoralDusk,
+    RoyalViolet,
+    FrostedSlateFluent,
+    CarbonEmberIndustrial,
+    MidnightVioletLuxe,
+    ArcticSilverCommand,
+    MetroSecurityGrid
+}

@@ -1,0 +1,9 @@
+namespace App.Analysis;
+
+/// <summary>
+/// How severe a finding is.
+/// </summary>
+public enum Severity
+{
+    High
+}
