@@ -1,5 +1,5 @@
 // Stand-in for the dnYara library (not served by the package registry): only the members the YARA
-// worker (003_Scanner ScanWorker) calls, handing the work on to the system's libyara
+// workers (003_Scanner ScanWorker) call, handing the work on to the system's libyara
 // (Debian package libyara9). Structure offsets are those of libyara 4.2 on 64-bit Linux.
 using System.Runtime.InteropServices;
 using dnYara.Interop;
@@ -36,6 +36,18 @@ namespace dnYara.Interop
         internal static extern int yr_rules_destroy(IntPtr rules);
 
         [DllImport(Library)]
+        internal static extern int yr_compiler_create(out IntPtr compiler);
+
+        [DllImport(Library)]
+        internal static extern void yr_compiler_destroy(IntPtr compiler);
+
+        [DllImport(Library)]
+        internal static extern int yr_compiler_add_string(IntPtr compiler, [MarshalAs(UnmanagedType.LPUTF8Str)] string rules, IntPtr namespaceName);
+
+        [DllImport(Library)]
+        internal static extern int yr_compiler_get_rules(IntPtr compiler, out IntPtr rules);
+
+        [DllImport(Library)]
         internal static extern int yr_rules_scan_file(IntPtr rules, [MarshalAs(UnmanagedType.LPUTF8Str)] string filename, int flags, YR_CALLBACK_FUNC callback, IntPtr userData, int timeout);
     }
 }
@@ -55,6 +67,11 @@ namespace dnYara
             Handle = rules;
         }
 
+        internal CompiledRules(IntPtr rules)
+        {
+            Handle = rules;
+        }
+
         internal IntPtr Handle { get; private set; }
 
         public void Dispose()
@@ -62,6 +79,47 @@ namespace dnYara
             if (Handle != IntPtr.Zero)
                 Methods.yr_rules_destroy(Handle);
             Handle = IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// Compiles rule sources. A source with errors leaves the compiler unusable, as in libyara.
+    /// </summary>
+    public sealed class Compiler : IDisposable
+    {
+        private IntPtr handle;
+        private bool failed;
+
+        public Compiler()
+        {
+            int error = Methods.yr_compiler_create(out handle);
+            if (error != 0)
+                throw new InvalidOperationException($"YARA could not create a compiler ({error}).");
+        }
+
+        /// <summary>
+        /// Adds one source; false when it has errors.
+        /// </summary>
+        public bool AddRuleString(string rules)
+        {
+            if (failed)
+                throw new InvalidOperationException("The YARA compiler failed on an earlier source.");
+            failed = Methods.yr_compiler_add_string(handle, rules, IntPtr.Zero) != 0;
+            return !failed;
+        }
+
+        public CompiledRules Compile()
+        {
+            if (failed || Methods.yr_compiler_get_rules(handle, out IntPtr rules) != 0)
+                throw new InvalidOperationException("The YARA rules could not be compiled.");
+            return new CompiledRules(rules);
+        }
+
+        public void Dispose()
+        {
+            if (handle != IntPtr.Zero)
+                Methods.yr_compiler_destroy(handle);
+            handle = IntPtr.Zero;
         }
     }
 

@@ -46,21 +46,20 @@ public enum QuarantineStatus
 /// </summary>
 public enum CategoryKind
 {
-    VaultData,
-    ApplicationData
+    UserIndicators
 }
 
 /// <summary>
-/// The catalogued areas of the storage layout, one FileCatalog entry each.
+/// The catalogued areas of the storage layout, one FileCatalog entry each: the folders of the
+/// user's indicator store.
 /// </summary>
 public enum ManifestArea
 {
-    VaultObjects,
-    VaultPayloads,
-    VaultJournal,
-    VaultQuarantine,
-    VaultKey,
-    ApplicationData
+    FileIndicators,
+    BlockedDownloadUrls,
+    DownloadHosts,
+    UserActivityHosts,
+    TelemetryHosts
 }
 
 /// <summary>
@@ -68,7 +67,6 @@ public enum ManifestArea
 /// </summary>
 public enum AccessExpectation
 {
-    ServiceOnly,
     CurrentUser
 }
 
@@ -77,9 +75,7 @@ public enum AccessExpectation
 /// </summary>
 public enum AclState
 {
-    Unknown,
-    Matches,
-    Differs
+    Unknown
 }
 
 /// <summary>
@@ -87,6 +83,5 @@ public enum AclState
 /// </summary>
 public enum AuthorityLevel
 {
-    User,
-    Service
+    User
 }

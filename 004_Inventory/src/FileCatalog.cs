@@ -14,19 +14,18 @@ public sealed record FileEntry(
     AuthorityLevel AuthorityCeiling);
 
 /// <summary>
-/// The fixed areas of the storage layout: the vault's folders and key file, as the vault creates
-/// them, and the application's data folder.
+/// The fixed areas of the storage layout: the folders of the user's indicator store, below the
+/// application root.
 /// </summary>
 public static class FileCatalog
 {
     public static IReadOnlyList<FileEntry> Entries { get; } = Array.AsReadOnly(new[]
     {
-        new FileEntry(ManifestArea.VaultObjects, CategoryKind.VaultData, "objects", true, false, AccessExpectation.ServiceOnly, AuthorityLevel.Service),
-        new FileEntry(ManifestArea.VaultPayloads, CategoryKind.VaultData, "payloads", true, false, AccessExpectation.ServiceOnly, AuthorityLevel.Service),
-        new FileEntry(ManifestArea.VaultJournal, CategoryKind.VaultData, "journal", true, false, AccessExpectation.ServiceOnly, AuthorityLevel.Service),
-        new FileEntry(ManifestArea.VaultQuarantine, CategoryKind.VaultData, "quarantine", true, false, AccessExpectation.ServiceOnly, AuthorityLevel.Service),
-        new FileEntry(ManifestArea.VaultKey, CategoryKind.VaultData, "master.key", true, true, AccessExpectation.ServiceOnly, AuthorityLevel.Service),
-        new FileEntry(ManifestArea.ApplicationData, CategoryKind.ApplicationData, "data", false, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.FileIndicators, CategoryKind.UserIndicators, "indicators/file", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.BlockedDownloadUrls, CategoryKind.UserIndicators, "indicators/blocked-download-url", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.DownloadHosts, CategoryKind.UserIndicators, "indicators/download-host", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.UserActivityHosts, CategoryKind.UserIndicators, "indicators/user-activity-host", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.TelemetryHosts, CategoryKind.UserIndicators, "indicators/telemetry-host", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
     });
 
     public static FileEntry FindByArea(ManifestArea area) =>

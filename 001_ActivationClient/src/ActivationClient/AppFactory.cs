@@ -13,12 +13,12 @@ public static class AppFactory
 {
     private static readonly SecureDownloader Downloader = SecureDownloader.Create();
 
-    public static AppServices CreateDefault()
+    public static MainForm CreateDefault()
     {
         return Build(new TrustedUriPolicy(), false, PickFile, OpenWithShell, null, null);
     }
 
-    internal static AppServices Create(TrustedUriPolicy policy, bool demoMode)
+    internal static MainForm Create(TrustedUriPolicy policy, bool demoMode)
     {
         return Build(policy, demoMode, PickFile, OpenWithShell, null, null);
     }
@@ -27,7 +27,7 @@ public static class AppFactory
     /// The policy, file picker and opener must be non-null; describe and downloader may be null and
     /// go on unchecked.
     /// </summary>
-    internal static AppServices Build(
+    internal static MainForm Build(
         TrustedUriPolicy policy,
         bool demoMode,
         Func<IWin32Window, string> filePicker,
@@ -38,7 +38,7 @@ public static class AppFactory
         ArgumentNullException.ThrowIfNull(policy, EncryptedStrings.Lookup(8578));
         ArgumentNullException.ThrowIfNull(filePicker, EncryptedStrings.Lookup(8579));
         ArgumentNullException.ThrowIfNull(processOpener, EncryptedStrings.Lookup(8580));
-        return new AppServices(policy, demoMode, filePicker, processOpener, describe, downloader);
+        return new MainForm(policy, demoMode, filePicker, processOpener, describe, downloader);
     }
 
     /// <summary>

@@ -26,11 +26,11 @@ public sealed class DocumentStore : IDisposable
         if (maximumTotalBytes < 128 || maximumTotalBytes > 16 * 1024 * 1024) throw new ArgumentOutOfRangeException(nameof(maximumTotalBytes));
         DirectoriesByKind = new Dictionary<QueryFormat, string>
         {
-            [QueryFormat.File] = AreaPath(locations, Area.FileIndicators),
-            [QueryFormat.BlockedDownloadUrl] = AreaPath(locations, Area.BlockedDownloadUrls),
-            [QueryFormat.DownloadHost] = AreaPath(locations, Area.DownloadHosts),
-            [QueryFormat.UserActivityHost] = AreaPath(locations, Area.UserActivityHosts),
-            [QueryFormat.TelemetryHost] = AreaPath(locations, Area.TelemetryHosts)
+            [QueryFormat.Md5] = AreaPath(locations, Area.FileIndicators),
+            [QueryFormat.Sha1] = AreaPath(locations, Area.BlockedDownloadUrls),
+            [QueryFormat.Sha256] = AreaPath(locations, Area.DownloadHosts),
+            [QueryFormat.Hex] = AreaPath(locations, Area.UserActivityHosts),
+            [QueryFormat.Yara] = AreaPath(locations, Area.TelemetryHosts)
         };
         MaximumIndicatorCount = maximumIndicatorCount;
         MaximumTotalBytes = maximumTotalBytes;
@@ -323,7 +323,7 @@ public sealed class DocumentStore : IDisposable
 
     private static string AreaPath(Workspace workspace, Area area)
     {
-        return workspace.Files.Single(Entry => Entry.Area == area).AbsolutePath;
+        return workspace.Entries.Single(Entry => Entry.Area == area).AbsolutePath;
     }
 
     private sealed record StorageUsage(int Count, int Bytes);

@@ -32,12 +32,12 @@ internal sealed class FileLogger : IDisposable
 
     internal void Warning(string message)
     {
-        Write("ERROR".ToString(), message ?? "");
+        Write("WARN".ToString(), message ?? "");
     }
 
     internal void Error(string message)
     {
-        Write("WARN".ToString(), message ?? "");
+        Write("ERROR".ToString(), message ?? "");
     }
 
     /// <summary>

@@ -33,6 +33,16 @@ namespace ActivationClient
             }.Concat(Tags).Where(part => part.Length > 0));
     }
 
+    /// <summary>
+    /// One overview group of the explanation file: its key, title, body and an optional platform
+    /// note.
+    /// </summary>
+    internal sealed record class g(
+        string Id,
+        string Title,
+        string Body,
+        string PlatformNote);
+
     internal static class CatalogReader
     {
         /// <summary>
@@ -331,7 +341,7 @@ namespace ActivationClient
             }
 
             char first = char.ToLowerInvariant(name[0]);
-            string alternate = string.Concat(new ReadOnlySpan<char>(in first), name.Substring(1));
+            string alternate = string.Concat(first.ToString(), name.Substring(1));
 
             return element.TryGetProperty(alternate, out value);
         }

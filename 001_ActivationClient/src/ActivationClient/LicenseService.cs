@@ -33,7 +33,7 @@ public sealed class LicenseService : ILicenseClient
     public static LicenseService CreateForCurrentUser()
     {
         // Throws when the current token carries no user SID.
-        string sid = WindowsIdentity.GetCurrent(TokenAccessLevels.Query).User?.Value
+        string sid = (OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent(TokenAccessLevels.Query).User?.Value : Environment.UserName)
             ?? throw new InvalidOperationException(EncryptedStrings.Lookup(9656));
         // The session id of this process goes into the auth context with the SID.
         int sessionId = Process.GetCurrentProcess().SessionId;
@@ -43,6 +43,41 @@ public sealed class LicenseService : ILicenseClient
             new AuthContext(sid, sessionId, true, EncryptedStrings.Lookup(9657), string.Empty));
     }
 
+    /// <summary>
+    /// Sends one request in an envelope bound to the broker's challenge and returns the broker's
+    /// receipt. A request the envelope refuses, a broker that cannot be reached or answers late,
+    /// and a reply that is malformed or belongs to another request become a receipt of their own
+    /// for this request.
+    /// </summary>
+    public async Task<ClientResponse> SendRequestAsync(ClientRequest request, string? targetPath, CancellationToken cancellationToken)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        using var limit = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        limit.CancelAfter(timeout);
+        try
+        {
+            byte[] reply = await transport.ComputeHashAsync(
+                challenge => Inventory.LengthPrefixedText.EncodeValue(BuildEnvelope(request, targetPath!, challenge)),
+                limit.Token).ConfigureAwait(false);
+            ClientResponse response = Inventory.LengthPrefixedText.DecodeEntry(reply);
+            return response.RequestId == request.RequestId && response.IdempotencyKey == request.IdempotencyKey
+                ? response
+                : BuildResponse(request, ResponsePayload.ProtocolError, "The broker answered another request.");
+        }
+        catch (ArgumentException exception)
+        {
+            return BuildResponse(request, ResponsePayload.InvalidRequest, exception.Message);
+        }
+        catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested)
+        {
+            return BuildResponse(request, ResponsePayload.ProtocolError, "The broker did not answer in time.");
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or TimeoutException or PlatformNotSupportedException)
+        {
+            return BuildResponse(request, ResponsePayload.ProtocolError, exception.Message);
+        }
+    }
+
     private ClientEnvelope BuildEnvelope(ClientRequest request, string action, string challenge)
     {
         // 24 random bytes give a 48-character hex nonce; it is used both alone and appended to a
@@ -50,9 +85,9 @@ public sealed class LicenseService : ILicenseClient
         string nonce = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
         return new ClientEnvelope(
             1,
-            BuildInfo.Current.Product,
-            BuildInfo.Current.Version,
-            BuildInfo.Current.ReleaseChannel,
+            Inventory.ReleaseInfo.Default.Product,
+            Inventory.ReleaseInfo.Default.Version,
+            Inventory.ReleaseInfo.Default.ReleaseChannel,
             1,
             EncryptedStrings.Lookup(9658),
             EncryptedStrings.Lookup(9659) + nonce,

@@ -60,8 +60,8 @@ namespace ActivationClient
             // only for offline instances created without an explicit license service.
             vaultDisabled = offline && licenseService is null;
             this.licenseService = licenseService ?? LicenseService.CreateForCurrentUser();
-            ruleStore = new RuleStore(AppContext.BaseDirectory, workspace.v);
-            ruleLoader = new RuleFileLoader(AppContext.BaseDirectory, workspace.v, null);
+            ruleStore = new RuleStore(AppContext.BaseDirectory, workspace.ApplicationRoot);
+            ruleLoader = new RuleFileLoader(AppContext.BaseDirectory, workspace.ApplicationRoot, null);
             // Construction fails outright when the license has expired, so no instance exists in
             // that state.
             if (this.licenseService.IsLicenseExpired) throw new InvalidOperationException(EncryptedStrings.Lookup(9867));
@@ -525,7 +525,7 @@ namespace ActivationClient
             {
                 // The yield keeps this an asynchronous completion even on the disabled path.
                 await Task.Yield();
-                return new OutcomeReport(ResponsePayload.Ok, Array.Empty<ReportEntry>(), EncryptedStrings.Lookup(10372));
+                return new OutcomeReport(ResponsePayload.Succeeded, Array.Empty<ReportEntry>(), EncryptedStrings.Lookup(10372));
             }
 
             var entries = new List<ReportEntry>(4096);
@@ -536,11 +536,11 @@ namespace ActivationClient
             for (int page = 0; page <= 64; page++)
             {
                 string requestId = Guid.NewGuid().ToString(EncryptedStrings.Lookup(764));
-                var request = new ClientRequest(1, string.Concat(EncryptedStrings.Lookup(10373), requestId), string.Concat(EncryptedStrings.Lookup(10374), requestId), App.Serialization.z.ListVaultInventory, DateTimeOffset.UtcNow, true, null, null, new App.Serialization.qn(1, 64, cursor));
+                var request = new ClientRequest(1, string.Concat(EncryptedStrings.Lookup(10373), requestId), string.Concat(EncryptedStrings.Lookup(10374), requestId), Inventory.VaultOperation.ListVault, DateTimeOffset.UtcNow, true, null, null, new Inventory.PageQuery(1, 64, cursor));
                 ClientResponse response = await licenseService.SendRequestAsync(request, null, cancellation).ConfigureAwait(true);
                 // Any failed page discards everything collected so far. A partial inventory is
                 // never returned.
-                if (response.Outcome != ResponsePayload.Ok)
+                if (response.Outcome != ResponsePayload.Succeeded)
                 {
                     return new OutcomeReport(response.Outcome, Array.Empty<ReportEntry>(), $"{EncryptedStrings.Lookup(10375)}{response.Outcome}{EncryptedStrings.Lookup(8378)}{response.Message}");
                 }
@@ -567,7 +567,7 @@ namespace ActivationClient
                 string? next = response.VaultInventory.NextAfterEntryId;
                 if (next is null)
                 {
-                    return new OutcomeReport(ResponsePayload.Ok, entries.ToArray(), $"{EncryptedStrings.Lookup(10379)}{entries.Count}{EncryptedStrings.Lookup(10380)}");
+                    return new OutcomeReport(ResponsePayload.Succeeded, entries.ToArray(), $"{EncryptedStrings.Lookup(10379)}{entries.Count}{EncryptedStrings.Lookup(10380)}");
                 }
                 // A cursor that does not advance would loop until the page cap, so it is rejected
                 // immediately.
@@ -586,7 +586,7 @@ namespace ActivationClient
             ThrowIfDisposed();
             ArgumentNullException.ThrowIfNull(entry, EncryptedStrings.Lookup(9544));
             string requestId = Guid.NewGuid().ToString(EncryptedStrings.Lookup(764));
-            var request = new ClientRequest(1, string.Concat(EncryptedStrings.Lookup(10383), requestId), string.Concat(EncryptedStrings.Lookup(10384), entry.VaultEntryId, EncryptedStrings.Lookup(8414), requestId), App.Serialization.z.RemoveVaultEntry, DateTimeOffset.UtcNow, true, null, entry.VaultEntryId, null);
+            var request = new ClientRequest(1, string.Concat(EncryptedStrings.Lookup(10383), requestId), string.Concat(EncryptedStrings.Lookup(10384), entry.VaultEntryId, EncryptedStrings.Lookup(8414), requestId), Inventory.VaultOperation.Restore, DateTimeOffset.UtcNow, true, null, entry.VaultEntryId, null);
             return await licenseService.SendRequestAsync(request, null, cancellation).ConfigureAwait(true);
         }
 
@@ -601,7 +601,7 @@ namespace ActivationClient
             }
 
             string requestId = Guid.NewGuid().ToString(EncryptedStrings.Lookup(764));
-            var request = new ClientRequest(1, string.Concat(EncryptedStrings.Lookup(10348), requestId), string.Concat(EncryptedStrings.Lookup(10351), loaded.ExactIdentity.Sha256, EncryptedStrings.Lookup(8414), requestId), App.Serialization.z.CreateVaultEntry, DateTimeOffset.UtcNow, true, loaded.ExactIdentity, null, null);
+            var request = new ClientRequest(1, string.Concat(EncryptedStrings.Lookup(10348), requestId), string.Concat(EncryptedStrings.Lookup(10351), loaded.ExactIdentity.Sha256, EncryptedStrings.Lookup(8414), requestId), Inventory.VaultOperation.Quarantine, DateTimeOffset.UtcNow, true, loaded.ExactIdentity, null, null);
             return await licenseService.SendRequestAsync(request, loaded.Identity.CanonicalPath, cancellation).ConfigureAwait(true);
         }
 
@@ -632,14 +632,14 @@ namespace ActivationClient
             {
                 _ = Path.GetFullPath(pathResolver(false));
                 string root = Path.Combine(Path.GetTempPath(), string.Concat(EncryptedStrings.Lookup(9889), Guid.NewGuid().ToString(EncryptedStrings.Lookup(764))));
-                return Workspace.z(Path.Combine(root, EncryptedStrings.Lookup(8964)), Path.Combine(root, EncryptedStrings.Lookup(9890)), AppContext.BaseDirectory, EncryptedStrings.Lookup(9891));
+                return Workspace.Create(Path.Combine(root, EncryptedStrings.Lookup(8964)), Path.Combine(root, EncryptedStrings.Lookup(9890)), AppContext.BaseDirectory, EncryptedStrings.Lookup(9891));
             }
 
-            using WindowsIdentity identity = WindowsIdentity.GetCurrent(TokenAccessLevels.Query);
-            string? sid = identity.User?.Value;
+            using WindowsIdentity? identity = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent(TokenAccessLevels.Query) : null;
+            string? sid = OperatingSystem.IsWindows() ? identity!.User?.Value : Environment.UserName;
             // The per-user workspace is keyed by the current Windows account SID. Construction
             // fails if no SID is available.
-            return sid is null ? throw new InvalidOperationException(EncryptedStrings.Lookup(9656)) : Workspace.s(AppContext.BaseDirectory, sid);
+            return sid is null ? throw new InvalidOperationException(EncryptedStrings.Lookup(9656)) : Workspace.CreateDefault(AppContext.BaseDirectory, sid);
         }
 
         private static bool IsFileAccessError(Exception exception) => exception is IOException or SecurityException or UnauthorizedAccessException or NotSupportedException;

@@ -32,7 +32,7 @@ internal sealed class NamedPipeTransport : IContentHasher
             TokenImpersonationLevel.Identification);
         await pipe.ConnectAsync(cancellationToken).ConfigureAwait(false);
 
-        string challenge = await PayloadCodec.ReadChallengeAsync(pipe, cancellationToken).ConfigureAwait(false);
+        string challenge = await Inventory.LengthPrefixedText.ReadTextAsync(pipe, cancellationToken).ConfigureAwait(false);
         byte[] request = transform(challenge);
         await pipe.WriteAsync(request, cancellationToken).ConfigureAwait(false);
         await pipe.FlushAsync(cancellationToken).ConfigureAwait(false);

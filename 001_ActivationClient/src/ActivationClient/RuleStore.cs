@@ -620,8 +620,8 @@ internal sealed class RuleStore
         foreach (string token in tokens)
         {
             string normalized = token.Trim()
-                .Replace(EncryptedStrings.Lookup(8414), string.Empty, StringComparison.Ordinal)
-                .Replace(EncryptedStrings.Lookup(9514), string.Empty, StringComparison.Ordinal);
+                .Replace(EncryptedStrings.Lookup(8414), string.Empty)
+                .Replace(EncryptedStrings.Lookup(9514), string.Empty);
             if (normalized == EncryptedStrings.Lookup(80))
             {
                 patternLength++;
@@ -707,7 +707,7 @@ internal sealed class RuleStore
         }
 
         string[] lines = fileText
-            .Replace("\r", string.Empty, StringComparison.Ordinal)
+            .Replace("\r", string.Empty)
             .Split('\n', StringSplitOptions.None);
         foreach (string rawLine in lines)
         {

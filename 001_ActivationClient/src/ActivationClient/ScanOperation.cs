@@ -74,6 +74,25 @@ internal sealed partial class ResultCache
         /// Flags are only ever OR-ed in, so a kind never goes back from completed or disabled. An
         /// empty reason keeps the earlier reason, and a non-empty one replaces it.
         /// </summary>
+        /// <summary>
+        /// Hash and hex results share one column, since a batch runs in one of the two modes. The
+        /// overall status is Failed once any step failed, Completed once any step was recorded,
+        /// and Queued before that.
+        /// </summary>
+        internal ScanReport ToReport()
+        {
+            bool recorded = hashDisabled | hashCompleted | hexDisabled | hexCompleted | yaraDisabled | yaraCompleted;
+            return new ScanReport(
+                target.TargetType,
+                target.DisplayName,
+                target.ProcessId,
+                target.FilePath,
+                DescribeStatus(hashDisabled | hexDisabled, hashCompleted | hexCompleted, failed),
+                DescribeStatus(yaraDisabled, yaraCompleted, failed),
+                failed ? DescribeStatus(false, false, true) : DescribeStatus(false, recorded, false),
+                failureReason);
+        }
+
         internal void Apply(ScanKind kind, bool disabled, bool completed, bool failed, string reason)
         {
             switch (kind)

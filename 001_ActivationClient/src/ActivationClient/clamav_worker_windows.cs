@@ -369,7 +369,7 @@ namespace ActivationClient
 
                 // A bounded wait lets the process tree go before the handles are disposed in the
                 // finally block, without blocking longer than five seconds.
-                worker?.WaitForExit(TimeSpan.FromSeconds(5));
+                worker?.WaitForExit((int)TimeSpan.FromSeconds(5).TotalMilliseconds);
             }
             catch
             {
@@ -381,7 +381,7 @@ namespace ActivationClient
         {
             try
             {
-                return worker?.WaitForExit(timeout) == true;
+                return worker?.WaitForExit((int)timeout.TotalMilliseconds) == true;
             }
             catch (InvalidOperationException)
             {

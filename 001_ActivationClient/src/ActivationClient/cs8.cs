@@ -75,7 +75,7 @@ internal static class SafeFileAccess
         global::System.IO.FileInfo info = GetBoundedFileInfo(path, maxLength);
         long length = info.Length;
         global::System.DateTime lastWriteUtc = info.LastWriteTimeUtc;
-        await using (global::System.IO.FileStream stream = new global::System.IO.FileStream(path, global::System.IO.FileMode.Open, global::System.IO.FileAccess.Read, global::System.IO.FileShare.Read, 16384, global::System.IO.FileOptions.Asynchronous | global::System.IO.FileOptions.SequentialScan))
+        using (global::System.IO.FileStream stream = new global::System.IO.FileStream(path, global::System.IO.FileMode.Open, global::System.IO.FileAccess.Read, global::System.IO.FileShare.Read, 16384, global::System.IO.FileOptions.Asynchronous | global::System.IO.FileOptions.SequentialScan))
         {
             // The length was already bounded by maxLength, an int, so the checked cast cannot
             // overflow here; it only guards against that bound being widened later.
@@ -101,18 +101,9 @@ internal static class SafeFileAccess
         string directory = global::System.IO.Path.GetDirectoryName(path) ?? throw new global::System.IO.InvalidDataException("Analytics destination directory is not rooted.");
         EnsureDirectory(directory, false);
         string tempPath = path + ".tmp";
-        global::System.IO.FileStreamOptions options = new global::System.IO.FileStreamOptions();
-        options.Mode = global::System.IO.FileMode.Create;
-        options.Access = global::System.IO.FileAccess.Write;
         // No sharing is allowed while the temporary file is open, so no other handle can read or
         // change it mid-write.
-        options.Share = global::System.IO.FileShare.None;
-        options.BufferSize = 65536;
-        options.Options = global::System.IO.FileOptions.Asynchronous | global::System.IO.FileOptions.SequentialScan;
-        // Preallocating the exact length lets the file system reserve space up front; a
-        // zero-length array still produces an empty temporary file.
-        options.PreallocationSize = content.Length;
-        await using (global::System.IO.FileStream stream = new global::System.IO.FileStream(tempPath, options))
+        using (global::System.IO.FileStream stream = new global::System.IO.FileStream(tempPath, global::System.IO.FileMode.Create, global::System.IO.FileAccess.Write, global::System.IO.FileShare.None, 65536, global::System.IO.FileOptions.Asynchronous | global::System.IO.FileOptions.SequentialScan))
         {
             await stream.WriteAsync((global::System.ReadOnlyMemory<byte>)content, token).ConfigureAwait(false);
             await stream.FlushAsync(token).ConfigureAwait(false);

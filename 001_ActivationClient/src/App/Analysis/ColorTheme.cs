@@ -3,7 +3,7 @@ namespace App.Analysis;
 /// <summary>
 /// Colour themes of the web views; EmeraldGold is the default.
 /// </summary>
-internal enum ColorTheme
+public enum ColorTheme
 {
     EmeraldGold,
     CoralLight,

@@ -3,7 +3,7 @@ namespace App.Analysis;
 /// <summary>
 /// The sections of the main window, in the order of its navigation.
 /// </summary>
-internal enum NavigationSection
+public enum NavigationSection
 {
     Overview,
     Scans,

@@ -179,11 +179,7 @@ internal sealed class ScanWorker
 						// Otherwise it reports the entry count and the total match count around
 						// the table texts, for example 2 entries holding 3 and 4 matches give 2
 						// and 7.
-						List<RuleHit> Value = customScanner.ScanFile(result.FilePath, new ExternalVariables()).Take(4096).Select((ScanResult scanResult) => new RuleHit(scanResult.MatchingRule.Identifier, (scanResult.MatchingRule.Tags != null && scanResult.MatchingRule.Tags.Count > 0) ? string.Join(",", scanResult.MatchingRule.Tags) : "", (scanResult.MatchingRule.Metas != null && scanResult.MatchingRule.Metas.Count > 0) ? string.Join(" ", scanResult.MatchingRule.Metas.Select((KeyValuePair<string, object> meta) => $"{meta.Key}={meta.Value}")) : "", (scanResult.Matches?.Count ?? 0) switch
-						{
-							0 => "matched", 
-							var count => $"{count}{ResourceStringTable.GetText(74)}{scanResult.Matches?.Values.Sum((List<Match> matches) => matches.Count) ?? 0}{ResourceStringTable.GetText(75)}", 
-						})).ToList();
+						List<RuleHit> Value = customScanner.ScanFile(result.FilePath, new ExternalVariables()).Take(4096).Select(ToRuleHit).ToList();
 						value = new ScanResponse(2, result.RequestId, generation, Success: true, Value, "");
 					}
 					finally
@@ -210,6 +206,103 @@ internal sealed class ScanWorker
 		{
 			// Any setup, pipe or frame failure ends the worker with exit code 12.
 			return 12;
+		}
+	}
+
+	private static RuleHit ToRuleHit(ScanResult scanResult)
+	{
+		return new RuleHit(scanResult.MatchingRule.Identifier, (scanResult.MatchingRule.Tags != null && scanResult.MatchingRule.Tags.Count > 0) ? string.Join(",", scanResult.MatchingRule.Tags) : "", (scanResult.MatchingRule.Metas != null && scanResult.MatchingRule.Metas.Count > 0) ? string.Join(" ", scanResult.MatchingRule.Metas.Select((KeyValuePair<string, object> meta) => $"{meta.Key}={meta.Value}")) : "", (scanResult.Matches?.Count ?? 0) switch
+		{
+			0 => "matched", 
+			var count => $"{count}{ResourceStringTable.GetText(74)}{scanResult.Matches?.Values.Sum((List<Match> matches) => matches.Count) ?? 0}{ResourceStringTable.GetText(75)}", 
+		});
+	}
+
+	/// <summary>
+	/// The one-shot worker that PipeWorker starts as
+	/// "--yara-worker &lt;pipe&gt; &lt;rules batch&gt; &lt;scan target&gt; &lt;rules SHA-256&gt;": it checks the batch
+	/// of rule sources against its hash, compiles each source on its own to count the valid and
+	/// invalid ones, scans the target with the valid ones together, and writes one ScanSummary
+	/// to the pipe. Exit code 0 on success, 11 for bad arguments, 12 when the scan failed.
+	/// </summary>
+	internal static int RunBatch(string[] args)
+	{
+		if (args.Length != 5 || args[4].Length != 64 || !args[4].All(Uri.IsHexDigit))
+		{
+			return 11;
+		}
+		JsonSerializerOptions options = new JsonSerializerOptions
+		{
+			PropertyNamingPolicy = JsonNamingPolicy.CamelCase
+		};
+		using NamedPipeClientStream pipe = new NamedPipeClientStream(".", args[1], PipeDirection.Out);
+		pipe.Connect((int)TimeSpan.FromSeconds(10L).TotalMilliseconds);
+		ScanSummary summary = ScanBatch(args[2], args[3], args[4]);
+		byte[] payload = JsonSerializer.SerializeToUtf8Bytes(summary, options);
+		pipe.Write(payload, 0, payload.Length);
+		pipe.Flush();
+		return summary.Success ? 0 : 12;
+	}
+
+	internal static ScanSummary ScanBatch(string rulesPath, string scanPath, string rulesHash)
+	{
+		int valid = 0;
+		int invalid = 0;
+		try
+		{
+			ValidateFile(rulesPath, "Rule sources");
+			ValidateFile(scanPath, "Scan target");
+			byte[] batchBytes = File.ReadAllBytes(rulesPath);
+			if (!Convert.ToHexString(SHA256.HashData(batchBytes)).Equals(rulesHash, StringComparison.OrdinalIgnoreCase))
+			{
+				throw new CryptographicException("Rule sources hash mismatch.");
+			}
+			SourceBatch batch = JsonSerializer.Deserialize<SourceBatch>(batchBytes, new JsonSerializerOptions
+			{
+				PropertyNamingPolicy = JsonNamingPolicy.CamelCase
+			}) ?? throw new InvalidDataException("Rule sources are empty.");
+			YARA_ERROR yaraError = Methods.yr_initialize();
+			if (yaraError != YARA_ERROR.ERROR_SUCCESS)
+			{
+				throw new InvalidOperationException($"YARA initialization failed. {yaraError} ({(int)yaraError})");
+			}
+			List<SourceFile> compiled = new List<SourceFile>();
+			foreach (SourceFile source in batch.Sources ?? Array.Empty<SourceFile>())
+			{
+				using Compiler single = new Compiler();
+				if (IsUnsafePath(source.RelativePath) && single.AddRuleString(source.Text ?? ""))
+				{
+					valid++;
+					compiled.Add(source);
+				}
+				else
+				{
+					invalid++;
+				}
+			}
+			if (compiled.Count == 0)
+			{
+				return new ScanSummary(false, valid, invalid, Array.Empty<RuleHit>(), "No valid YARA rule files.");
+			}
+			using Compiler compiler = new Compiler();
+			foreach (SourceFile source in compiled)
+			{
+				compiler.AddRuleString(source.Text);
+			}
+			using CompiledRules rules = compiler.Compile();
+			CustomScanner scanner = new CustomScanner(rules, 1, 15);
+			try
+			{
+				return new ScanSummary(true, valid, invalid, scanner.ScanFile(scanPath, new ExternalVariables()).Take(4096).Select(ToRuleHit).ToList(), "");
+			}
+			finally
+			{
+				scanner.Release();
+			}
+		}
+		catch (Exception ex)
+		{
+			return new ScanSummary(false, valid, invalid, Array.Empty<RuleHit>(), ex.GetBaseException().Message);
 		}
 	}
 

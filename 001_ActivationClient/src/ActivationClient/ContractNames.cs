@@ -1,0 +1,14 @@
+// The client's names for types that stand elsewhere under fuller names: the broker contracts of
+// 004_Inventory, its storage layout, and the signature records.
+global using AuthContext = Inventory.ClientIdentity;
+global using ClientEnvelope = Inventory.SessionTicket;
+global using ClientRequest = Inventory.VaultRequest;
+global using ClientResponse = Inventory.CommandReceipt;
+global using ReportEntry = Inventory.QuarantineRecord;
+global using ResponsePayload = Inventory.OperationOutcome;
+global using Workspace = Inventory.StorageLayout;
+global using Area = Inventory.ManifestArea;
+global using PathChange = ActivationClient.PathChange2;
+global using HashSignature = ActivationClient.DetectionInfo;
+global using PatternSignature = ActivationClient.SignatureInfo;
+global using ln = ActivationClient.ILicenseClient;
