@@ -16,11 +16,11 @@ public interface IContentDownloader
 /// </summary>
 internal static class FeedEndpoints
 {
-    private static readonly Uri BaseUri = new(Environment.GetEnvironmentVariable("SYVIRIO_FEED_BASE_URI") ?? "http://127.0.0.1:8780/", UriKind.Absolute);
+    internal static Uri AdvisoriesUri => new(BaseUri, "advisories.xml");
 
-    internal static Uri AdvisoriesUri { get; } = new(BaseUri, "advisories.xml");
+    internal static Uri KnownExploitedVulnerabilitiesUri => new(BaseUri, "known-exploited-vulnerabilities.json");
 
-    internal static Uri KnownExploitedVulnerabilitiesUri { get; } = new(BaseUri, "known-exploited-vulnerabilities.json");
+    private static Uri BaseUri => new(Environment.GetEnvironmentVariable("SYVIRIO_FEED_BASE_URI") ?? "http://127.0.0.1:8780/", UriKind.Absolute);
 }
 
 /// <summary>

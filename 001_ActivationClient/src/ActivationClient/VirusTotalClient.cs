@@ -25,7 +25,6 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
     private const string ProviderName = "VirusTotal";
     private const int MaximumResponseBytes = 4 * 1024 * 1024;
     private const int MaximumUploadBytes = 32 * 1024 * 1024;
-    private static readonly Uri BaseUri = new(Environment.GetEnvironmentVariable("SYVIRIO_LOOKUP_BASE_URI") ?? "http://127.0.0.1:8781/", UriKind.Absolute);
     private readonly string apiKey;
     private readonly HttpClient client;
 
@@ -39,7 +38,7 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
 
         this.apiKey = apiKey;
         client = handler is null ? new HttpClient() : new HttpClient(handler, disposeHandler: false);
-        client.BaseAddress = BaseUri;
+        client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("SYVIRIO_LOOKUP_BASE_URI") ?? "http://127.0.0.1:8781/", UriKind.Absolute);
     }
 
     public async Task<ProviderResponse> LookupAsync(Indicator2 indicator, TimeSpan timeout, CancellationToken cancellation)

@@ -1,0 +1,56 @@
+// Stand-in for the threat-feed servers (security advisories as XML, known exploited
+// vulnerabilities as JSON), which can't be reached from here: a small HTTP server on 127.0.0.1
+// that serves the feed documents it is given by file name. Point the program at it with
+// SYVIRIO_FEED_BASE_URI.
+using System.Net;
+
+namespace Stubs;
+
+/// <summary>
+/// Serves each document under "/&lt;name&gt;"; any other path answers 404.
+/// </summary>
+public sealed class FeedServer : IDisposable
+{
+    private readonly HttpListener listener = new();
+    private readonly Dictionary<string, byte[]> documents;
+
+    public FeedServer(int port, IDictionary<string, byte[]> documents)
+    {
+        this.documents = new Dictionary<string, byte[]>(documents, StringComparer.Ordinal);
+        BaseUri = $"http://127.0.0.1:{port}/";
+        listener.Prefixes.Add(BaseUri);
+        listener.Start();
+        _ = Task.Run(ServeAsync);
+    }
+
+    public string BaseUri { get; }
+
+    public void Dispose() => listener.Close();
+
+    private async Task ServeAsync()
+    {
+        while (listener.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = await listener.GetContextAsync().ConfigureAwait(false);
+            }
+            catch (Exception exception) when (exception is HttpListenerException or ObjectDisposedException)
+            {
+                return;
+            }
+
+            using HttpListenerResponse response = context.Response;
+            if (documents.TryGetValue(context.Request.Url!.AbsolutePath.TrimStart('/'), out byte[]? body))
+            {
+                response.StatusCode = 200;
+                response.OutputStream.Write(body, 0, body.Length);
+            }
+            else
+            {
+                response.StatusCode = 404;
+            }
+        }
+    }
+}

@@ -1,0 +1,105 @@
+// Stand-in for the online look-up provider's service (its API version 3), which can't be reached
+// from here: a small HTTP server on 127.0.0.1 that answers the calls VirusTotalClient makes from
+// the reports and comments it is given. Point the client at it with SYVIRIO_LOOKUP_BASE_URI.
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+
+namespace Stubs;
+
+/// <summary>
+/// Reports are malicious-engine counts by report path ("files/&lt;hash&gt;", "domains/&lt;name&gt;",
+/// ...); an uploaded file becomes a file report with no detections. Calls without the key are
+/// refused with 401, unknown items answer 404.
+/// </summary>
+public sealed class LookupProviderServer : IDisposable
+{
+    private readonly HttpListener listener = new();
+    private readonly string apiKey;
+    private readonly Dictionary<string, int> reports;
+    private readonly Dictionary<string, string[]> comments;
+
+    public LookupProviderServer(int port, string apiKey, IDictionary<string, int> reports, IDictionary<string, string[]> comments)
+    {
+        this.apiKey = apiKey;
+        this.reports = new Dictionary<string, int>(reports, StringComparer.OrdinalIgnoreCase);
+        this.comments = new Dictionary<string, string[]>(comments, StringComparer.OrdinalIgnoreCase);
+        BaseUri = $"http://127.0.0.1:{port}/";
+        listener.Prefixes.Add(BaseUri);
+        listener.Start();
+        _ = Task.Run(ServeAsync);
+    }
+
+    public string BaseUri { get; }
+
+    public void Dispose() => listener.Close();
+
+    private async Task ServeAsync()
+    {
+        while (listener.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = await listener.GetContextAsync().ConfigureAwait(false);
+            }
+            catch (Exception exception) when (exception is HttpListenerException or ObjectDisposedException)
+            {
+                return;
+            }
+
+            using HttpListenerResponse response = context.Response;
+            (int status, object body) = Answer(context.Request);
+            byte[] json = JsonSerializer.SerializeToUtf8Bytes(body);
+            response.StatusCode = status;
+            response.ContentType = "application/json";
+            response.OutputStream.Write(json, 0, json.Length);
+        }
+    }
+
+    private (int, object) Answer(HttpListenerRequest request)
+    {
+        if (request.Headers["x-apikey"] != apiKey)
+        {
+            return (401, Error("WrongCredentialsError"));
+        }
+
+        string path = request.Url!.AbsolutePath.TrimStart('/');
+        const string prefix = "api/v3/";
+        if (!path.StartsWith(prefix, StringComparison.Ordinal))
+        {
+            return (404, Error("NotFoundError"));
+        }
+
+        path = path.Substring(prefix.Length);
+        if (request.HttpMethod == "POST" && path == "files")
+        {
+            using var copy = new MemoryStream();
+            request.InputStream.CopyTo(copy);
+            string id = Convert.ToHexString(SHA256.HashData(copy.ToArray())).ToLowerInvariant();
+            lock (reports)
+            {
+                reports["files/" + id] = 0;
+            }
+
+            return (200, new { data = new { type = "analysis", id } });
+        }
+
+        if (path.EndsWith("/comments", StringComparison.Ordinal))
+        {
+            return comments.TryGetValue(path.Substring(0, path.Length - "/comments".Length), out string[]? texts)
+                ? (200, new { data = texts.Select(text => new { type = "comment", attributes = new { text } }).ToArray() })
+                : (200, new { data = Array.Empty<object>() });
+        }
+
+        lock (reports)
+        {
+            return reports.TryGetValue(path, out int malicious)
+                ? (200, new { data = new { id = path.Substring(path.IndexOf('/') + 1), type = path.Substring(0, path.IndexOf('/')), attributes = new { last_analysis_stats = new { malicious, harmless = 0, undetected = 70 - malicious } } } })
+                : (404, Error("NotFoundError"));
+        }
+    }
+
+    private static object Error(string code) => new { error = new { code, message = code } };
+}
