@@ -347,7 +347,7 @@ namespace ActivationClient
 
             // CRLF is folded to LF before splitting. A lone CR left at a line end is then removed
             // by Trim.
-            string[] lines = text.Replace("\r\n", "\n", StringComparison.Ordinal).Split('\n', StringSplitOptions.None);
+            string[] lines = text.Replace("\r\n", "\n").Split('\n', StringSplitOptions.None);
             // The 1024-line cap counts blank and comment lines too, because it is applied before
             // they are skipped.
             if (lines.Length > 1024)
@@ -786,7 +786,7 @@ namespace ActivationClient
 
         private static byte[] ParseHex(string text)
         {
-            string compact = text.Replace(" ", string.Empty, StringComparison.Ordinal);
+            string compact = text.Replace(" ", string.Empty);
             int length = compact.Length;
             // Spaces are removed before validation. The 4096-character cap allows at most 2048
             // bytes, and the minimum is one byte.

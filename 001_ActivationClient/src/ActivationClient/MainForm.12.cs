@@ -144,8 +144,8 @@ public partial class MainForm : Form
         private static void SendMessages(NativeMessageSender messageSender)
         {
             // ICON_BIG is used by the taskbar and Alt+Tab, ICON_SMALL by the caption bar.
-            SendMessage(messageSender.form.Handle, WM_SETICON, ICON_BIG, messageSender.form.appIcon.Handle);
-            SendMessage(messageSender.form.Handle, WM_SETICON, ICON_SMALL, messageSender.form.appIcon.Handle);
+            SendMessage(messageSender.form.Handle, WM_SETICON, (IntPtr)ICON_BIG, messageSender.form.appIcon.Handle);
+            SendMessage(messageSender.form.Handle, WM_SETICON, (IntPtr)ICON_SMALL, messageSender.form.appIcon.Handle);
         }
 
         internal static void Run(NativeMessageSender messageSender)
@@ -271,7 +271,7 @@ public partial class MainForm : Form
                 ImageAlign = ContentAlignment.MiddleCenter,
                 Margin = new Padding(0, 0, 0, 8),
                 Padding = Padding.Empty,
-                Size = new Size(IntMath.Combine(88, 10), 54),
+                Size = new Size(IntMath.InnerExtent(88, 10), 54),
                 TabStop = true,
                 Text = string.Empty,
                 UseVisualStyleBackColor = false

@@ -21,12 +21,12 @@ public partial class MainForm : Form
         // The flow is cleared first so that calling this again does not duplicate buttons. The
         // call order below sets the sidebar order.
         layout.MenuFlow.Controls.Clear();
-        AddNavigationButton(EncryptedStrings.Lookup(24), ButtonPayload.Overview, ButtonAction.Overview, IconStyle.Home);
+        AddNavigationButton(EncryptedStrings.Lookup(24), ButtonPayload.Home, ButtonAction.Home, IconStyle.Home);
         AddNavigationButton(EncryptedStrings.Lookup(8602), ButtonPayload.Protection, ButtonAction.Guard, IconStyle.Shield);
-        AddNavigationButton(EncryptedStrings.Lookup(8603), ButtonPayload.Security, ButtonAction.Scans, IconStyle.Scan);
-        AddNavigationButton(EncryptedStrings.Lookup(8604), ButtonPayload.Detection, ButtonAction.ThreatNews, IconStyle.News);
-        AddNavigationButton(EncryptedStrings.Lookup(8605), ButtonPayload.System, ButtonAction.Reports, IconStyle.Report);
-        AddNavigationButton(EncryptedStrings.Lookup(44), ButtonPayload.Administration, ButtonAction.Update, IconStyle.Update);
+        AddNavigationButton(EncryptedStrings.Lookup(8603), ButtonPayload.Analyze, ButtonAction.Scans, IconStyle.Scan);
+        AddNavigationButton(EncryptedStrings.Lookup(8604), ButtonPayload.Intelligence, ButtonAction.ThreatNews, IconStyle.Intelligence);
+        AddNavigationButton(EncryptedStrings.Lookup(8605), ButtonPayload.Respond, ButtonAction.Reports, IconStyle.Report);
+        AddNavigationButton(EncryptedStrings.Lookup(44), ButtonPayload.Administration, ButtonAction.Update, IconStyle.Download);
     }
 
     private void AddNavigationButton(string text, ButtonPayload group, ButtonAction action, IconStyle icon)
@@ -47,7 +47,7 @@ public partial class MainForm : Form
         {
             BackColor = Palette.Surface,
             ForeColor = Palette.TextPrimary,
-            Name = string.Concat(title.Replace(" ", string.Empty, StringComparison.Ordinal), EncryptedStrings.Lookup(8606)),
+            Name = string.Concat(title.Replace(" ", string.Empty), EncryptedStrings.Lookup(8606)),
             Padding = new Padding(18),
             UseVisualStyleBackColor = false
         };
@@ -223,7 +223,7 @@ public partial class MainForm : Form
         TabPage page = GetSectionPage(section);
         // Overview and Help get a single page. Any other action that falls through to here gets
         // its own page followed by Help.
-        if (section != ButtonAction.Overview && section != ButtonAction.Help)
+        if (section != ButtonAction.Home && section != ButtonAction.Help)
         {
             return [page, GetSectionPage(ButtonAction.Help)];
         }
@@ -265,22 +265,6 @@ public partial class MainForm : Form
     /// Walks depth-first and yields a splitter before the splitters nested inside it. The root
     /// itself is never yielded.
     /// </summary>
-    private static IEnumerable<SplitContainer> EnumerateSplitContainers(Control root)
-    {
-        foreach (Control child in root.Controls)
-        {
-            if (child is SplitContainer split)
-            {
-                yield return split;
-            }
-
-            foreach (SplitContainer nested in EnumerateSplitContainers(child))
-            {
-                yield return nested;
-            }
-        }
-    }
-
     private void RefreshNavigationState()
     {
         if (layout == null)

@@ -78,7 +78,7 @@ public partial class MainForm : Form
             }
             foreach (var footerButton in footerButtons)
             {
-                footerButton.Size = new(ScaleForDpi(IntMath.Combine(88, 10)), ScaleForDpi(54));
+                footerButton.Size = new(ScaleForDpi(IntMath.InnerExtent(88, 10)), ScaleForDpi(54));
                 footerButton.Margin = new(0, 0, 0, ScaleForDpi(8));
             }
             // activeIndex holds the nav icon size last drawn. Icons are rebuilt only when the DPI

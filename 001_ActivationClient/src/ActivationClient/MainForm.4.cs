@@ -158,11 +158,7 @@ namespace ActivationClient
             // With nothing pending, the tooltip falls back to the plain title.
             if (pending.Count != 0)
             {
-                System.Runtime.CompilerServices.DefaultInterpolatedStringHandler defaultInterpolatedStringHandler = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(40, 1);
-                defaultInterpolatedStringHandler.AppendLiteral("g.app.string.pendingcount");
-                defaultInterpolatedStringHandler.AppendFormatted(pending.Count);
-                defaultInterpolatedStringHandler.AppendLiteral("g.app.string.pendingcount.1");
-                text = defaultInterpolatedStringHandler.ToStringAndClear();
+                text = $"g.app.string.pendingcount{pending.Count}g.app.string.pendingcount.1";
             }
             else
             {

@@ -23,7 +23,7 @@ namespace ActivationClient {
             card.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 112.0F));
             card.Controls.Add(new PictureBox {
                 Dock = DockStyle.Fill,
-                Image = CreateIcon(23, color, IconStyle.GlyphCharacter),
+                Image = CreateIcon(23, color, IconStyle.Help),
                 SizeMode = PictureBoxSizeMode.CenterImage,
             }, 0, 0);
             card.Controls.Add(new Label { Dock = DockStyle.Fill, Font = new Font(EncryptedStrings.Lookup(20), 9.5F, FontStyle.Bold), Text = title, TextAlign = ContentAlignment.MiddleLeft }, 1, 0);

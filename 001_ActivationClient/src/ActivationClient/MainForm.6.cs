@@ -96,7 +96,7 @@ namespace ActivationClient
             {
                 // Only ASCII spaces are removed from the text. Two labels that differ only by
                 // spaces would therefore produce the same control name.
-                button.Name = EncryptedStrings.Lookup(9371) + button.Text.Replace(" ", string.Empty, StringComparison.Ordinal) + EncryptedStrings.Lookup(53);
+                button.Name = EncryptedStrings.Lookup(9371) + button.Text.Replace(" ", string.Empty) + EncryptedStrings.Lookup(53);
                 // The indexer throws KeyNotFoundException for any button whose text has no entry
                 // in widths. Every label passed to CreateSettingTable needs a matching key, with
                 // exact case because the comparer is ordinal.

@@ -2,7 +2,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Text.Json;
 using App.Controls;
-using SyviRio.Free.Contracts;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 

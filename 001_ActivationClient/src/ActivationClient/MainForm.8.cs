@@ -67,8 +67,8 @@ namespace ActivationClient
                 {
                     return;
                 }
-                // The menu is placed at layout.m's top-right corner and opens to the right.
-                this.MenuStrip.Show((Control)this.Owner.layout.m, new Point(this.Owner.layout.m.Width, 0), ToolStripDropDownDirection.Right);
+                // The menu is placed at layout.MenuButton's top-right corner and opens to the right.
+                this.MenuStrip.Show((Control)this.Owner.layout.MenuButton, new Point(this.Owner.layout.MenuButton.Width, 0), ToolStripDropDownDirection.Right);
             }
         }
 
@@ -229,7 +229,7 @@ namespace ActivationClient
             // CRLF and lone CR are turned into LF before splitting, so each physical line is
             // parsed on its own and a quoted field can never span lines.
             string[] lines = text
-                .Replace("\r\n", "\n", StringComparison.Ordinal).Replace('\r', '\n').Split('\n');
+                .Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
             for (int lineIndex = 0; lineIndex < lines.Length; ++lineIndex)
             {
                 string line = lines[lineIndex];

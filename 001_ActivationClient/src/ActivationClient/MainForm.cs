@@ -590,7 +590,7 @@ public partial class MainForm : Form
 		SubscribeTheme();
 		// This runs after BuildCommandRail and ApplyLayoutStyles have built the navigation, so
 		// every ButtonAction button is registered by then.
-		ShowSection(ButtonAction.Overview);
+		ShowSection(ButtonAction.Home);
 		ApplyLayout();
 		// Layout was already applied by ApplyLayout, so resuming does not force another pass.
 		ResumeLayout(performLayout: false);
@@ -678,27 +678,27 @@ public partial class MainForm : Form
 		// Only the panel is cleared. The order of the AddNavItem calls below is the order of the
 		// buttons in NavFlow.
 		layout.NavFlow.Controls.Clear();
-		AddNavItem(layout.NavButton1, ButtonAction.Overview, EncryptedStrings.Lookup(24), IconStyle.Home);
-		AddNavItem(layout.NavButton2, ButtonAction.Protection, EncryptedStrings.Lookup(38), IconStyle.Shield);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8589)), ButtonAction.Tools, EncryptedStrings.Lookup(7204), IconStyle.Shield);
-		AddNavItem(layout.NavButton3, ButtonAction.Reports, EncryptedStrings.Lookup(39), IconStyle.Chart);
-		AddNavItem(layout.NavButton4, ButtonAction.Export, EncryptedStrings.Lookup(40), IconStyle.Document);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8590)), ButtonAction.History, EncryptedStrings.Lookup(7228), IconStyle.Search);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8591)), ButtonAction.Log, EncryptedStrings.Lookup(4011), IconStyle.Gear);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8592)), ButtonAction.Settings, EncryptedStrings.Lookup(8593), IconStyle.Search);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8594)), ButtonAction.Actions, EncryptedStrings.Lookup(3748), IconStyle.List);
-		AddNavItem(layout.NavButton5, ButtonAction.Details, EncryptedStrings.Lookup(41), IconStyle.Globe);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8595)), ButtonAction.Lookup, EncryptedStrings.Lookup(7220), IconStyle.Globe);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8596)), ButtonAction.MemoryForensics, EncryptedStrings.Lookup(7222), IconStyle.Memory);
+		AddNavItem(layout.NavButton1, ButtonAction.Home, EncryptedStrings.Lookup(24), IconStyle.Home);
+		AddNavItem(layout.NavButton2, ButtonAction.Guard, EncryptedStrings.Lookup(38), IconStyle.Shield);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8589)), ButtonAction.RansomwareGuard, EncryptedStrings.Lookup(7204), IconStyle.Shield);
+		AddNavItem(layout.NavButton3, ButtonAction.Reports, EncryptedStrings.Lookup(39), IconStyle.Report);
+		AddNavItem(layout.NavButton4, ButtonAction.Quarantine, EncryptedStrings.Lookup(40), IconStyle.Report);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8590)), ButtonAction.Scans, EncryptedStrings.Lookup(7228), IconStyle.Search);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8591)), ButtonAction.Update, EncryptedStrings.Lookup(4011), IconStyle.Management);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8592)), ButtonAction.SecurityIntegrations, EncryptedStrings.Lookup(8593), IconStyle.Search);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8594)), ButtonAction.AutomatedUnpacker, EncryptedStrings.Lookup(3748), IconStyle.Package);
+		AddNavItem(layout.NavButton5, ButtonAction.ThreatNews, EncryptedStrings.Lookup(41), IconStyle.Search);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8595)), ButtonAction.Lookup, EncryptedStrings.Lookup(7220), IconStyle.Search);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8596)), ButtonAction.MemoryForensics, EncryptedStrings.Lookup(7222), IconStyle.Advanced);
 		// The last argument overrides the accessible name, which otherwise defaults to the label
 		// text.
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8597)), ButtonAction.CisoReport, EncryptedStrings.Lookup(8598), IconStyle.Globe, EncryptedStrings.Lookup(7224));
-		AddNavItem(layout.NavButton6, ButtonAction.Intelligence, EncryptedStrings.Lookup(42), IconStyle.Gear);
-		AddNavItem(layout.NavButton7, ButtonAction.CveAlerts, EncryptedStrings.Lookup(43), IconStyle.Bolt);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8599)), ButtonAction.Management, EncryptedStrings.Lookup(3841), IconStyle.Database);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8600)), ButtonAction.DarkWeb, EncryptedStrings.Lookup(7202), IconStyle.Building);
-		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8601)), ButtonAction.DatabaseManager, EncryptedStrings.Lookup(7196), IconStyle.Globe);
-		AddNavItem(layout.NavButton8, ButtonAction.Enterprise, EncryptedStrings.Lookup(44), IconStyle.Building);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8597)), ButtonAction.FinalCisoReport, EncryptedStrings.Lookup(8598), IconStyle.Search, EncryptedStrings.Lookup(7224));
+		AddNavItem(layout.NavButton6, ButtonAction.Intelligence, EncryptedStrings.Lookup(42), IconStyle.Management);
+		AddNavItem(layout.NavButton7, ButtonAction.CveAlerts, EncryptedStrings.Lookup(43), IconStyle.ZeroDay);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8599)), ButtonAction.Management, EncryptedStrings.Lookup(3841), IconStyle.Management);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8600)), ButtonAction.DarkWebIntel, EncryptedStrings.Lookup(7202), IconStyle.Advanced);
+		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8601)), ButtonAction.DatabaseManager, EncryptedStrings.Lookup(7196), IconStyle.Search);
+		AddNavItem(layout.NavButton8, ButtonAction.EnterpriseTools, EncryptedStrings.Lookup(44), IconStyle.Advanced);
 		AddNavItem(layout.NavButton9, ButtonAction.Help, EncryptedStrings.Lookup(45), IconStyle.Help);
 	}
 

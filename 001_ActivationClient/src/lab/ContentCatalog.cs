@@ -163,14 +163,14 @@ namespace VulnerabilityFeeds
         /// and text that is already "\n"-only comes back unchanged. A null text throws, because
         /// Replace is called on it directly.
         /// </summary>
-        private static string NormalizeNewlines(string text) => text.Replace("\r\n", "\n", StringComparison.Ordinal).Replace('\r', '\n');
+        private static string NormalizeNewlines(string text) => text.Replace("\r\n", "\n").Replace('\r', '\n');
 
         /// <summary>
         /// Despite the name, this splits on commas, not on line breaks. Each piece is trimmed and
         /// empty pieces are dropped, so " a, ,b ," gives ["a", "b"]. An empty or all-comma string
         /// gives an empty list, and a null text throws.
         /// </summary>
-        private static IReadOnlyList<string> SplitLines(string text) => text.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        private static IReadOnlyList<string> SplitLines(string text) => text.Split(',').Select(part => part.Trim()).Where(part => part.Length > 0).ToArray();
 
         /// <summary>
         /// This entry depends on two other section lists, so those lists must be available before

@@ -197,7 +197,7 @@ public sealed class ReportBuilder
     /// </summary>
     private static void AppendReferenceTables(StringBuilder html, string terms)
     {
-        var rows = new[]
+        var rows = new (string score, string title, string urls, string preview)[]
         {
             (score: EncryptedStrings.Lookup(7691), title: EncryptedStrings.Lookup(7692), urls: EncryptedStrings.Lookup(7693), preview: EncryptedStrings.Lookup(7694)),
             (EncryptedStrings.Lookup(7695), EncryptedStrings.Lookup(7696), EncryptedStrings.Lookup(7697), EncryptedStrings.Lookup(7698)),
@@ -217,7 +217,7 @@ public sealed class ReportBuilder
         }
 
         html.AppendLine(EncryptedStrings.Lookup(7724));
-        var techniques = new[]
+        var techniques = new (string technique, string api, string why)[]
         {
             (technique: EncryptedStrings.Lookup(77), api: EncryptedStrings.Lookup(7725), why: EncryptedStrings.Lookup(7726)),
             (EncryptedStrings.Lookup(7727), EncryptedStrings.Lookup(7728), EncryptedStrings.Lookup(7729)),
@@ -304,7 +304,7 @@ public sealed class ReportBuilder
         html.AppendLine(EncryptedStrings.Lookup(7787));
         html.AppendLine(EncryptedStrings.Lookup(7788));
         html.AppendLine(EncryptedStrings.Lookup(7789));
-        var credits = new[]
+        var credits = new (string module, string title, string credit, string detail)[]
         {
             (module: EncryptedStrings.Lookup(7790), title: EncryptedStrings.Lookup(7791), credit: EncryptedStrings.Lookup(7792), detail: EncryptedStrings.Lookup(7793)),
             (EncryptedStrings.Lookup(7794), EncryptedStrings.Lookup(7795), EncryptedStrings.Lookup(7796), EncryptedStrings.Lookup(7797)),
@@ -385,7 +385,7 @@ public sealed class ReportBuilder
         var normalized = NormalizeText(text);
         // Empty and whitespace-only lines are dropped, so a blank line between two numbered items
         // does not split them into two lists.
-        var lines = normalized.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Where(line => !string.IsNullOrWhiteSpace(line)).ToArray();
+        var lines = normalized.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(line => line.Trim()).Where(line => !string.IsNullOrWhiteSpace(line)).ToArray();
         var html = new StringBuilder();
         string? openList = null;
         foreach (var line in lines)
@@ -493,12 +493,12 @@ public sealed class ReportBuilder
         // decides what gets wrapped first.
         foreach (var keyword in new[] { EncryptedStrings.Lookup(7900), EncryptedStrings.Lookup(7901), EncryptedStrings.Lookup(7902), EncryptedStrings.Lookup(7903), EncryptedStrings.Lookup(7904), EncryptedStrings.Lookup(7905), EncryptedStrings.Lookup(7906), EncryptedStrings.Lookup(7907), EncryptedStrings.Lookup(7908), EncryptedStrings.Lookup(7909), EncryptedStrings.Lookup(7910), EncryptedStrings.Lookup(7911), EncryptedStrings.Lookup(7912), EncryptedStrings.Lookup(7913), EncryptedStrings.Lookup(7914) })
         {
-            encoded = encoded.Replace(keyword, EncryptedStrings.Lookup(7915) + keyword + EncryptedStrings.Lookup(7649), StringComparison.Ordinal);
+            encoded = encoded.Replace(keyword, EncryptedStrings.Lookup(7915) + keyword + EncryptedStrings.Lookup(7649));
         }
 
         foreach (var token in new[] { EncryptedStrings.Lookup(7916), EncryptedStrings.Lookup(7917), EncryptedStrings.Lookup(7918), EncryptedStrings.Lookup(7919), EncryptedStrings.Lookup(7920), EncryptedStrings.Lookup(7921), EncryptedStrings.Lookup(7922), EncryptedStrings.Lookup(7923), EncryptedStrings.Lookup(7924), EncryptedStrings.Lookup(7925), EncryptedStrings.Lookup(7926), EncryptedStrings.Lookup(7927), EncryptedStrings.Lookup(7928), EncryptedStrings.Lookup(7929), EncryptedStrings.Lookup(7930), EncryptedStrings.Lookup(7931), EncryptedStrings.Lookup(7932) })
         {
-            encoded = encoded.Replace(token, EncryptedStrings.Lookup(7933) + token + EncryptedStrings.Lookup(7649), StringComparison.Ordinal);
+            encoded = encoded.Replace(token, EncryptedStrings.Lookup(7933) + token + EncryptedStrings.Lookup(7649));
         }
 
         return encoded;
@@ -510,7 +510,7 @@ public sealed class ReportBuilder
     /// </summary>
     private static void AppendCapabilityMatrix(StringBuilder html)
     {
-        var rows = new[]
+        var rows = new (string name, bool first, bool second, bool third)[]
         {
             (name: EncryptedStrings.Lookup(7934), first: true, second: true, third: true),
             (EncryptedStrings.Lookup(7935), true, true, true),
@@ -732,7 +732,7 @@ public sealed class ReportBuilder
         // Splits the query on spaces and drops one-character words, which would mark nearly every
         // line. Duplicates are removed ignoring case. Words are ordered longest first, so a longer
         // term is wrapped before a shorter term it contains.
-        var words = terms.Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Where(word => word.Length > 1).Distinct(StringComparer.OrdinalIgnoreCase).OrderByDescending(word => word.Length).ToArray();
+        var words = terms.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(word => word.Trim()).Where(word => word.Length > 1).Distinct(StringComparer.OrdinalIgnoreCase).OrderByDescending(word => word.Length).ToArray();
         if (words.Length == 0)
         {
             return encoded;
@@ -801,7 +801,7 @@ public sealed class ReportBuilder
         // After serialising, one ordinal replace is made on the JSON so it can sit inside the
         // page's script block. The replacement puts a backslash before the slash, which JSON
         // readers read back as the same character, so the data keeps its value.
-        return System.Text.Json.JsonSerializer.Serialize(value, JsonOptions).Replace(EncryptedStrings.Lookup(7896), "<\\/", StringComparison.Ordinal);
+        return System.Text.Json.JsonSerializer.Serialize(value, JsonOptions).Replace(EncryptedStrings.Lookup(7896), "<\\/");
     }
 
     /// <summary>
