@@ -36,8 +36,7 @@ public partial class MainForm : Form
             var folderLoader = new FolderListLoader();
             folderLoader.Dialog = new FolderBrowserDialog
             {
-                Description = EncryptedStrings.Lookup(10115),
-                UseDescriptionForTitle = true
+                Description = EncryptedStrings.Lookup(10115)
             };
             // The dialog is disposed only after GetFolderPaths has run.
             using (folderLoader.Dialog)
@@ -198,7 +197,7 @@ public partial class MainForm : Form
                     }
 
                     profile?.Info(EncryptedStrings.Lookup(10136) + processedCount + EncryptedStrings.Lookup(10137) + totalCount + EncryptedStrings.Lookup(10138) + clock.Elapsed + EncryptedStrings.Lookup(288));
-                    await DelayAsync(cancelRequested, processedCount, totalCount, clock.Elapsed);
+                    await ReportScanResultsAsync(clock.Elapsed, cancelRequested, processedCount, totalCount);
                     homeCaption.Text = (cancelRequested ? EncryptedStrings.Lookup(3818) : EncryptedStrings.Lookup(3815)) + EncryptedStrings.Lookup(10139) + processedCount.ToString(EncryptedStrings.Lookup(802)) + EncryptedStrings.Lookup(10140) + totalCount.ToString(EncryptedStrings.Lookup(802)) + EncryptedStrings.Lookup(10141);
                 }
                 catch (OperationCanceledException) when (cancelHandler.CancelSource.IsCancellationRequested)
@@ -258,7 +257,7 @@ public partial class MainForm : Form
             stopwatch.Stop();
             // Reports one processed item only when the lookup succeeded, and one match only for an
             // indicator match.
-            await DelayAsync(kind != EncryptedStrings.Lookup(3815), analysis.OperationStatus == LookupOutcome.Succeeded ? 1 : 0, analysis.Verdict == MatchVerdict.IndicatorMatch ? 1 : 0, stopwatch.Elapsed);
+            await ReportScanResultsAsync(stopwatch.Elapsed, kind != EncryptedStrings.Lookup(3815), analysis.OperationStatus == LookupOutcome.Succeeded ? 1 : 0, analysis.Verdict == MatchVerdict.IndicatorMatch ? 1 : 0);
             homeCaption.Text = kind + EncryptedStrings.Lookup(8898) + analysis.OperationStatus + EncryptedStrings.Lookup(310) + analysis.Coverage + EncryptedStrings.Lookup(310) + analysis.Verdict + EncryptedStrings.Lookup(10041) + diagnosticInfo.Diagnostic;
             if (kind == EncryptedStrings.Lookup(3815))
             {
@@ -270,7 +269,7 @@ public partial class MainForm : Form
             }
 
             SuccessStatusLabel.Text = kind + EncryptedStrings.Lookup(8898) + DateTime.Now.ToString(EncryptedStrings.Lookup(10146));
-            DangerStatusLabel.Text = scanner.cf_.Pending.Count(CachedRowSelectors.Instance.IsVerdictMatch).ToString(CultureInfo.InvariantCulture);
+            DangerStatusLabel.Text = scanner.Queue.Pending.Count(CachedRowSelectors.Instance.IsVerdictMatch).ToString(CultureInfo.InvariantCulture);
             UpdateTrayStatus();
             // The button is shown only when it is usable: a successful lookup plus a non-blank
             // search box.

@@ -96,12 +96,12 @@ public partial class MainForm : Form
             ApplySectionScope(section);
             // The theme is applied after the swap so that pages created on first use get the
             // current palette too.
-            Theme.Apply(mainTabs, Palette, paletteHost.Version);
+            ThemeApplier.ApplyTheme(mainTabs, Palette, paletteHost.Version);
             RefreshNavigationState();
             // Only Scans and Lookup show the right pane. Every other section hides it.
             layout.RightPane.Visible = section == ButtonAction.Scans || section == ButtonAction.Lookup;
             UpdateSectionHeader(section);
-            AttachTabs(layout.LeftPane, mainTabs);
+            LayoutHelper.AddAndRefreshTab(layout.LeftPane, mainTabs);
         }
     }
 
@@ -378,14 +378,13 @@ public partial class MainForm : Form
         HookMouseDown(layout.LogoPicture);
         HookMouseDown(layout.TitleLabel);
         HookMouseDown(layout.SubtitleLabel);
-        refreshTimer = new Timer
+        refreshTimer = new System.Windows.Forms.Timer
         {
             Interval = 120,
         };
         refreshTimer.Tick += OnCancelClick;
         Resize += OnRefreshClick;
         ResizeEnd += OnPauseClick;
-        DpiChanged += OnDpiChanged;
         // Sets the toggle button's initial text and name from the current WindowState.
         UpdateWindowToggle();
     }

@@ -21,10 +21,10 @@ public partial class MainForm : Form
         {
             // Metrics are resolved at no less than 96 DPI, so a zero or low DeviceDpi still picks
             // a normal viewport class.
-            ShellLayoutMetrics metrics = IntMath.ResolveMetrics(ClientSize, Math.Max(96, DeviceDpi));
+            ShellLayoutMetrics metrics = IntMath.GetShellMetrics(ClientSize, Math.Max(96, (int)CreateGraphics().DpiX));
             var contentPadding = ScaleForDpi(metrics.ContentPadding);
             var verticalPadding = ScaleForDpi(Math.Max(10, metrics.ContentPadding - 4));
-            var sidebarPadding = ScaleForDpi(metrics.ViewportClass == ViewportClass.Wide ? 14 : 10);
+            var sidebarPadding = ScaleForDpi(metrics.ViewportClass == DensityMode.Expanded ? 14 : 10);
             layout.SuspendLayout();
             layout.BrandPanel.Height = ScaleForDpi(70);
             layout.BrandPanel.Padding = new(ScaleForDpi(18), ScaleForDpi(10), ScaleForDpi(18), ScaleForDpi(10));
@@ -70,9 +70,9 @@ public partial class MainForm : Form
                     navButton.MinimumSize = new(0, ScaleForDpi(metrics.NavigationButtonHeight));
                     navButton.Height = ScaleForDpi(metrics.NavigationButtonHeight);
                     navButton.Margin = new(0, 0, 0, ScaleForDpi(metrics.NavigationButtonGap));
-                    navButton.Padding = new(ScaleForDpi(metrics.NavigationHorizontalPadding), 0, ScaleForDpi(metrics.ViewportClass == ViewportClass.Narrow ? 2 : 6), 0);
+                    navButton.Padding = new(ScaleForDpi(metrics.NavigationHorizontalPadding), 0, ScaleForDpi(metrics.ViewportClass == DensityMode.Compact ? 2 : 6), 0);
                     // Only the wide layout lets labels run without an ellipsis.
-                    navButton.AutoEllipsis = metrics.ViewportClass != ViewportClass.Wide;
+                    navButton.AutoEllipsis = metrics.ViewportClass != DensityMode.Expanded;
                 }
                 ApplyNavFontSize(metrics.NavigationFontSize);
             }
@@ -83,7 +83,7 @@ public partial class MainForm : Form
             }
             // activeIndex holds the nav icon size last drawn. Icons are rebuilt only when the DPI
             // or that size has changed, because each rebuild allocates new bitmaps.
-            if (dpiValue != DeviceDpi || activeIndex != metrics.NavigationIconSize) { activeIndex = metrics.NavigationIconSize; RefreshIcons(true); }
+            if (dpiValue != (int)CreateGraphics().DpiX || activeIndex != metrics.NavigationIconSize) { activeIndex = metrics.NavigationIconSize; RefreshIcons(true); }
             layout.ResumeLayout(true);
             LayoutHelper.AddAndRefreshTab(layout.LeftPane, mainTabs);
         }
@@ -98,7 +98,7 @@ public partial class MainForm : Form
     private int ScaleForDpi(int value)
     {
         if (value == 0) return 0;
-        int dpi = DeviceDpi > 0 ? DeviceDpi : 96;
+        int dpi = (int)CreateGraphics().DpiX > 0 ? (int)CreateGraphics().DpiX : 96;
         return Math.Max(1, (int)Math.Round(value * dpi / 96d));
     }
 
@@ -118,7 +118,7 @@ public partial class MainForm : Form
     private void RefreshIcons(bool force)
     {
         // Unforced calls do nothing unless the DPI has changed since the last rebuild.
-        if (layout is null || (!force && dpiValue == DeviceDpi)) return;
+        if (layout is null || (!force && dpiValue == (int)CreateGraphics().DpiX)) return;
         // Each old image is disposed only after its replacement is assigned, so a control never
         // shows a disposed bitmap.
         var oldLogo = layout.LogoPicture.Image;
@@ -129,7 +129,7 @@ public partial class MainForm : Form
         // Any group not listed here, Administration included, gets the Management icon.
         foreach (var footerButton in footerButtons) { var groupStyle = buttonGroups[footerButton] switch { ButtonPayload.Home => IconStyle.Home, ButtonPayload.Protection => IconStyle.Shield, ButtonPayload.Analyze => IconStyle.Scan, ButtonPayload.Intelligence => IconStyle.Intelligence, ButtonPayload.Respond => IconStyle.Report, _ => IconStyle.Management }; var oldImage = footerButton.Image; footerButton.Image = CreateIcon(ScaleForDpi(30), Palette.TextSecondary, groupStyle); oldImage?.Dispose(); }
         // Recording the DPI lets later unforced calls skip the rebuild.
-        dpiValue = DeviceDpi;
+        dpiValue = (int)CreateGraphics().DpiX;
     }
 
     private void OnStatusChanged(object? sender, EventArgs e)

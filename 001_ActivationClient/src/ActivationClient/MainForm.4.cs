@@ -65,7 +65,6 @@ namespace ActivationClient
                 Location = new System.Drawing.Point(16, 18),
                 MaxLength = 4096,
                 Name = "g.app.input.value",
-                PlaceholderText = "g.app.input.placehold",
                 Size = new System.Drawing.Size(488, 27)
             };
 
@@ -233,7 +232,7 @@ namespace ActivationClient
             };
             foreach (LanguageInfo language in LanguageCatalog.GetLanguages())
             {
-                languageBox.Items.Add(new CodeNamePair(language.Code, language.DisplayName));
+                languageBox.Items.Add(language);
             }
             languageBox.DisplayMember = "g.app.interface.displayname";
             // The handler is attached before the initial SelectLanguage call. That call relies on
@@ -262,7 +261,7 @@ namespace ActivationClient
         /// </summary>
         private void OnLanguageSelected(object sender, System.EventArgs e)
         {
-            if (!loaded && (languageBox?.SelectedItem is CodeNamePair pair))
+            if (!loaded && (languageBox?.SelectedItem is LanguageInfo pair))
             {
                 LanguagePreference.SetLanguage(pair.Code);
             }
@@ -309,7 +308,7 @@ namespace ActivationClient
             }
             for (int i = 0; i < languageBox.Items.Count; i++)
             {
-                if (languageBox.Items[i] is CodeNamePair pair && pair.Code.Equals(code, System.StringComparison.OrdinalIgnoreCase))
+                if (languageBox.Items[i] is LanguageInfo pair && pair.Code.Equals(code, System.StringComparison.OrdinalIgnoreCase))
                 {
                     // Re-selecting the current index is skipped, so SelectedIndexChanged does not
                     // fire for no change.
@@ -371,10 +370,10 @@ namespace ActivationClient
             tableLayoutPanel.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 33.33f));
             // The first two cards keep their value labels in fields through ref, so they can be
             // updated later.
-            tableLayoutPanel.Controls.Add(BuildMetricCard("g.faq.btn.allow", GetPalette().Accent, ref accentLabel), 0, 0);
-            tableLayoutPanel.Controls.Add(BuildMetricCard("g.app.string.unspecified", GetPalette().Intelligence, ref captionLabel2), 0, 1);
+            tableLayoutPanel.Controls.Add(CreateInfoRow("g.faq.btn.allow", Palette.Accent, out accentLabel), 0, 0);
+            tableLayoutPanel.Controls.Add(CreateInfoRow("g.app.string.unspecified", Palette.Intelligence, out captionLabel2), 0, 1);
             System.Windows.Forms.Label dangerLabel = null;
-            tableLayoutPanel.Controls.Add(BuildMetricCard("g.app.string.error", GetPalette().Danger, ref dangerLabel), 0, 2);
+            tableLayoutPanel.Controls.Add(CreateInfoRow("g.app.string.error", Palette.Danger, out dangerLabel), 0, 2);
             layout.Controls.Add(tableLayoutPanel, 0, 1);
             card.Controls.Add(layout);
             return card;
@@ -446,7 +445,7 @@ namespace ActivationClient
             panel.Controls.Add(new System.Windows.Forms.PictureBox
             {
                 Dock = System.Windows.Forms.DockStyle.Fill,
-                Image = StandardBitmapMaker(30, color, iconStyle),
+                Image = CreateIcon(30, color, iconStyle),
                 SizeMode = System.Windows.Forms.PictureBoxSizeMode.CenterImage
             }, 0, 0);
             var tableLayoutPanel = new System.Windows.Forms.TableLayoutPanel
@@ -498,7 +497,7 @@ namespace ActivationClient
             tableLayoutPanel.Controls.Add(new System.Windows.Forms.PictureBox
             {
                 Dock = System.Windows.Forms.DockStyle.Fill,
-                Image = StandardBitmapMaker(25, color, iconStyle),
+                Image = CreateIcon(25, color, iconStyle),
                 SizeMode = System.Windows.Forms.PictureBoxSizeMode.CenterImage
             }, 0, 0);
             var tableLayoutPanel2 = new System.Windows.Forms.TableLayoutPanel

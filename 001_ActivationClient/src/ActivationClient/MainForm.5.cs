@@ -86,7 +86,7 @@ namespace ActivationClient {
             // With this off, the BackColor set in ApplyButtonStyle is painted instead of the
             // visual-style background.
             button.UseVisualStyleBackColor = false;
-            ApplyButtonStyle(button, 10);
+            ControlStyler.ApplyFlatButtonStyle(button, 10);
             return button;
         }
 
@@ -210,7 +210,7 @@ namespace ActivationClient {
                 ScrollBars = ScrollBars.Both,
                 SelectionMode = DataGridViewSelectionMode.FullRowSelect,
             };
-            ApplyGridTheme(grid, Palette);
+            ControlStyler.ApplyGridTheme(grid, Palette);
             AttachContextMenu(grid);
             return grid;
         }

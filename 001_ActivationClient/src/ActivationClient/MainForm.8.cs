@@ -113,7 +113,7 @@ namespace ActivationClient
                 return;
             }
 
-            await this.RunScanAsync(this.IntelligenceActionButton, EncryptedStrings.Lookup(3818), searchAction.SearchAsync);
+            await this.RunItemAsync(EncryptedStrings.Lookup(3818), searchAction.SearchAsync, this.IntelligenceActionButton);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace ActivationClient
                             throw new InvalidDataException(EncryptedStrings.Lookup(10040));
                     }
 
-                    ThreatAssessment assessment = await this.licenseStore.b(indicatorType,
+                    ThreatAssessment assessment = await this.licenseStore.LookupIndicatorAsync(indicatorType,
                         this.NameTextBox?.Text ?? string.Empty,
                         this.cancelSource.Token);
                     // The form may have closed during the await, so nothing more touches the UI
@@ -181,15 +181,15 @@ namespace ActivationClient
                         return;
                     }
 
-                    ReportSaveResult saveResult = await this.licenseStore.qv(EncryptedStrings.Lookup(40), assessment, this.cancelSource.Token);
+                    ReportSaveResult saveResult = await this.licenseStore.SubmitVerdictAsync(EncryptedStrings.Lookup(40), assessment, this.cancelSource.Token);
                     this.detailLabel.Text = $"{assessment.OperationStatus}{EncryptedStrings.Lookup(310)}{assessment.Coverage}{EncryptedStrings.Lookup(310)}{assessment.Verdict}{EncryptedStrings.Lookup(10041)}{saveResult.Diagnostic}";
-                    await this.RenderAnalysisAsync(assessment, this.licenseStore.da_);
+                    await this.ShowReportAsync(this.licenseStore.LastResult, assessment);
 
                     // The second lookup runs only when da_ reports Succeeded after rendering.
-                    if (this.licenseStore.da_?.OperationStatus == LookupOutcome.Succeeded)
+                    if (this.licenseStore.LastResult?.OperationStatus == LookupOutcome.Succeeded)
                     {
                         this.detailsBox.Text = EncryptedStrings.Lookup(10042);
-                        (_, string observation, string diagnostic) = await this.licenseStore.g(indicatorType,
+                        (_, string observation, string diagnostic) = await this.licenseStore.GetCommentsAsync(indicatorType,
                             this.NameTextBox?.Text ?? string.Empty,
                             this.cancelSource.Token);
                         if (this.IsHandleReady())
@@ -290,7 +290,7 @@ namespace ActivationClient
                 return;
             }
 
-            await this.RunScanAsync(this.FirstActionButton, EncryptedStrings.Lookup(3815), this.SearchAsync);
+            await this.RunItemAsync(EncryptedStrings.Lookup(3815), this.SearchAsync, this.FirstActionButton);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Net;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using App.Analysis;
 using App.Resources;
 
 namespace ActivationClient;
@@ -66,7 +67,7 @@ public partial class MainForm : Form
                 EncryptedStrings.Lookup(10089)
             };
             // Search options become 3 when any YARA matches exist, otherwise 1.
-            await AnalyzeAsync(
+            await SendReportAsync(
                 EncryptedStrings.Lookup(10075),
                 EncryptedStrings.Lookup(10076),
                 new ArrayReadOnlyView<Badge>(badges),
@@ -97,7 +98,7 @@ public partial class MainForm : Form
             EncryptedStrings.Lookup(10100) + stats.HashRules.ToString(format) + EncryptedStrings.Lookup(288),
             EncryptedStrings.Lookup(10101)
         };
-        await AnalyzeAsync(
+        await SendReportAsync(
             EncryptedStrings.Lookup(10092),
             EncryptedStrings.Lookup(10093),
             new ArrayReadOnlyView<Badge>(hashBadges),

@@ -510,7 +510,7 @@ public partial class MainForm : Form
 		((Component)this).Disposed += OnFormClosed;
 		if (base.IsHandleCreated)
 		{
-			ApplyWindowIcons(this);
+			ActivateWindow();
 		}
 	}
 
@@ -524,7 +524,7 @@ public partial class MainForm : Form
 		// Managed resources are released only on an explicit Dispose, not from the finalizer path.
 		if (disposing)
 		{
-			DisposeResources();
+			ApplyTheme2();
 			components?.Dispose();
 		}
 		base.Dispose(disposing);

@@ -45,7 +45,7 @@ internal sealed class StatusForm : Form
         ButtonStyler.ApplyStyle(cancelButton, owner, ButtonRole.Default, 100);
         cancelButton.Click += new EventHandler(OnCancelButtonClick);
         base.Controls.AddRange(new Control[3] { label, statusLabel, cancelButton });
-        ThemeApplier.Apply(this, owner, 1);
+        ThemeApplier.ApplyTheme(this, owner, 1);
         base.CancelButton = cancelButton;
         base.FormClosing += new FormClosingEventHandler(OnFormClosing);
     }

@@ -61,6 +61,7 @@ internal sealed class ThemeNotifier
         this.preferences = preferences ?? throw new ArgumentNullException(nameof(preferences));
         this.context = context ?? throw new ArgumentNullException(nameof(context));
         CurrentTheme = ThemePresets.GetThemeByName(preferences.Read());
+        ResourceText.Current = CurrentTheme;
     }
 
     internal event EventHandler<ThemeChangedEventArgs>? ThemeChanged;
@@ -81,6 +82,7 @@ internal sealed class ThemeNotifier
         }
 
         CurrentTheme = theme;
+        ResourceText.Current = theme;
         Version++;
         bool persisted = preferences.Write(palette.ToString());
         var args = new ThemeChangedEventArgs(theme, Version);

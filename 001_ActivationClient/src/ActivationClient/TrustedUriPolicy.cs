@@ -58,6 +58,27 @@ public sealed class TrustedUriPolicy
             uri.OriginalString.Equals(TrustedHomeUri.OriginalString, StringComparison.Ordinal);
     }
 
+    /// <summary>
+    /// Opens the URI with the launcher when it is trusted. The message says why it was not opened.
+    /// </summary>
+    internal bool TryValidate(Uri uri, out string message)
+    {
+        if (!IsTrusted(uri))
+        {
+            message = "The address is not the product's website.";
+            return false;
+        }
+
+        if (!launcher(uri))
+        {
+            message = "The website could not be opened.";
+            return false;
+        }
+
+        message = string.Empty;
+        return true;
+    }
+
     private static bool LaunchWithShell(Uri uri)
     {
         // The handle is disposed at once; only whether a process came back is reported.
