@@ -20,6 +20,13 @@ public class ScanningServiceTests
     }
 
     [Fact]
+    public void OfflineClientStopsAtTheHiddenWorkspaceIdentifier()
+    {
+        var error = Assert.Throws<ArgumentException>(() => LookupClient.Create(true, null, _ => Path.GetTempPath()));
+        Assert.Equal(EncryptedStrings.Lookup(165), error.ParamName);
+    }
+
+    [Fact]
     public async Task ListedHashIsAMatchAndAnUnlistedOneIsNot()
     {
         byte[] content = Encoding.UTF8.GetBytes("listed sample");
