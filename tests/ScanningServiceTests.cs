@@ -22,8 +22,10 @@ public class ScanningServiceTests
     [Fact]
     public void OfflineClientStopsAtTheHiddenWorkspaceIdentifier()
     {
-        var error = Assert.Throws<ArgumentException>(() => LookupClient.Create(true, null, _ => Path.GetTempPath()));
+        var error = Assert.Throws<ArgumentException>(() => LookupClient.Create(true));
         Assert.Equal(EncryptedStrings.Lookup(165), error.ParamName);
+        // With a path resolver the workspace's folder name takes a GUID in a hidden format.
+        Assert.Throws<FormatException>(() => LookupClient.Create(true, null, _ => Path.GetTempPath()));
     }
 
     [Fact]
