@@ -9,48 +9,26 @@ namespace Stubs;
 /// <summary>
 /// Serves each document under "/&lt;name&gt;"; any other path answers 404.
 /// </summary>
-public sealed class FeedServer : IDisposable
+public sealed class FeedServer : LoopbackServer
 {
-    private readonly HttpListener listener = new();
     private readonly Dictionary<string, byte[]> documents;
 
     public FeedServer(int port, IDictionary<string, byte[]> documents)
+        : base(port)
     {
         this.documents = new Dictionary<string, byte[]>(documents, StringComparer.Ordinal);
-        BaseUri = $"http://127.0.0.1:{port}/";
-        listener.Prefixes.Add(BaseUri);
-        listener.Start();
-        _ = Task.Run(ServeAsync);
     }
 
-    public string BaseUri { get; }
-
-    public void Dispose() => listener.Close();
-
-    private async Task ServeAsync()
+    protected override void Respond(HttpListenerRequest request, HttpListenerResponse response)
     {
-        while (listener.IsListening)
+        if (documents.TryGetValue(request.Url!.AbsolutePath.TrimStart('/'), out byte[]? body))
         {
-            HttpListenerContext context;
-            try
-            {
-                context = await listener.GetContextAsync().ConfigureAwait(false);
-            }
-            catch (Exception exception) when (exception is HttpListenerException or ObjectDisposedException)
-            {
-                return;
-            }
-
-            using HttpListenerResponse response = context.Response;
-            if (documents.TryGetValue(context.Request.Url!.AbsolutePath.TrimStart('/'), out byte[]? body))
-            {
-                response.StatusCode = 200;
-                response.OutputStream.Write(body, 0, body.Length);
-            }
-            else
-            {
-                response.StatusCode = 404;
-            }
+            response.StatusCode = 200;
+            response.OutputStream.Write(body, 0, body.Length);
+        }
+        else
+        {
+            response.StatusCode = 404;
         }
     }
 }

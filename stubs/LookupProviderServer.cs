@@ -13,49 +13,27 @@ namespace Stubs;
 /// ...); an uploaded file becomes a file report with no detections. Calls without the key are
 /// refused with 401, unknown items answer 404.
 /// </summary>
-public sealed class LookupProviderServer : IDisposable
+public sealed class LookupProviderServer : LoopbackServer
 {
-    private readonly HttpListener listener = new();
     private readonly string apiKey;
     private readonly Dictionary<string, int> reports;
     private readonly Dictionary<string, string[]> comments;
 
     public LookupProviderServer(int port, string apiKey, IDictionary<string, int> reports, IDictionary<string, string[]> comments)
+        : base(port)
     {
         this.apiKey = apiKey;
         this.reports = new Dictionary<string, int>(reports, StringComparer.OrdinalIgnoreCase);
         this.comments = new Dictionary<string, string[]>(comments, StringComparer.OrdinalIgnoreCase);
-        BaseUri = $"http://127.0.0.1:{port}/";
-        listener.Prefixes.Add(BaseUri);
-        listener.Start();
-        _ = Task.Run(ServeAsync);
     }
 
-    public string BaseUri { get; }
-
-    public void Dispose() => listener.Close();
-
-    private async Task ServeAsync()
+    protected override void Respond(HttpListenerRequest request, HttpListenerResponse response)
     {
-        while (listener.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = await listener.GetContextAsync().ConfigureAwait(false);
-            }
-            catch (Exception exception) when (exception is HttpListenerException or ObjectDisposedException)
-            {
-                return;
-            }
-
-            using HttpListenerResponse response = context.Response;
-            (int status, object body) = Answer(context.Request);
-            byte[] json = JsonSerializer.SerializeToUtf8Bytes(body);
-            response.StatusCode = status;
-            response.ContentType = "application/json";
-            response.OutputStream.Write(json, 0, json.Length);
-        }
+        (int status, object body) = Answer(request);
+        byte[] json = JsonSerializer.SerializeToUtf8Bytes(body);
+        response.StatusCode = status;
+        response.ContentType = "application/json";
+        response.OutputStream.Write(json, 0, json.Length);
     }
 
     private (int, object) Answer(HttpListenerRequest request)
