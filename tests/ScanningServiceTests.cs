@@ -132,7 +132,7 @@ public class ScanningServiceTests
     }
 
     [Fact]
-    public void YaraWorkerScansWithTheValidRuleSources()
+    public async Task YaraWorkerScansWithTheValidRuleSources()
     {
         string directory = TempDirectory();
         var batch = new Scanner.Protocol.SourceBatch(new[]
@@ -153,5 +153,17 @@ public class ScanningServiceTests
         Assert.Equal(("Marker", "demo", "author=tests"), (hit.RuleName, hit.Tags, hit.Meta));
 
         Assert.False(Scanner.Protocol.ScanWorker.ScanBatch(rules, target, new string('0', 64)).Success);
+
+        // The worker mode that PipeWorker starts: one JSON outcome written to the caller's pipe.
+        string pipeName = "yara-test-" + Guid.NewGuid().ToString("N");
+        using var server = new System.IO.Pipes.NamedPipeServerStream(pipeName, System.IO.Pipes.PipeDirection.In);
+        var worker = Task.Run(() => Scanner.Protocol.ScanWorker.RunBatch(new[] { "--yara-worker", pipeName, rules, target, Convert.ToHexString(SHA256.HashData(json)) }));
+        server.WaitForConnection();
+        using var reader = new StreamReader(server);
+        string outcome = reader.ReadToEnd();
+        Assert.Equal(0, await worker);
+        using var document = System.Text.Json.JsonDocument.Parse(outcome);
+        Assert.True(document.RootElement.GetProperty("success").GetBoolean());
+        Assert.Equal("Marker", document.RootElement.GetProperty("hits")[0].GetProperty("ruleName").GetString());
     }
 }
