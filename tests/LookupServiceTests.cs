@@ -1,4 +1,6 @@
 using System.Net;
+using System.Reflection;
+using App.Resources;
 using System.Net.Sockets;
 using System.Text;
 using ActivationClient;
@@ -105,6 +107,36 @@ public class LookupServiceTests
         Assert.Equal(advisories, body.ToArray());
         await Assert.ThrowsAsync<InvalidDataException>(() => downloader.GetAsync(FeedEndpoints.KnownExploitedVulnerabilitiesUri, "kev", 4096, TimeSpan.FromSeconds(10), CancellationToken.None));
         await Assert.ThrowsAsync<InvalidOperationException>(() => downloader.GetAsync(new Uri(server.BaseUri + "other.xml"), "other", 4096, TimeSpan.FromSeconds(10), CancellationToken.None));
+    }
+
+    /// <summary>
+    /// The feed parsers LookupClient applies to what the downloader fetched. The vulnerability
+    /// feed's property names are hidden strings, so the document is written with the names the
+    /// reader looks up; the advisory feed's element names are hidden strings that can't be XML
+    /// names, so no advisory is found in it.
+    /// </summary>
+    [Fact]
+    public async Task FeedsFromTheFeedServerAreParsedAndMalformedOnesRejected()
+    {
+        string json = "{\"" + EncryptedStrings.Lookup(9892) + "\":[{\"" + EncryptedStrings.Lookup(9894) + "\":\"CVE-2026-0001\",\"" + EncryptedStrings.Lookup(9895) + "\":\"Remote code execution\",\""
+            + EncryptedStrings.Lookup(9896) + "\":\"2026-11-02\"},{\"" + EncryptedStrings.Lookup(9894) + "\":\"cve-2026-0001\",\"" + EncryptedStrings.Lookup(9895) + "\":\"Duplicate\"}]}";
+        byte[] xml = System.Text.Encoding.UTF8.GetBytes("<rss><channel><item><title>Advisory</title></item></channel></rss>");
+        using var server = new FeedServer(FreePort(), new Dictionary<string, byte[]> { ["advisories.xml"] = xml, ["known-exploited-vulnerabilities.json"] = System.Text.Encoding.UTF8.GetBytes(json) });
+        Environment.SetEnvironmentVariable("SYVIRIO_FEED_BASE_URI", server.BaseUri);
+        using SecureDownloader downloader = SecureDownloader.Create();
+        MethodInfo parseJson = typeof(LookupClient).GetMethod("ParseVulnerabilityJson", BindingFlags.NonPublic | BindingFlags.Static)!;
+        MethodInfo parseXml = typeof(LookupClient).GetMethod("ParseAdvisoryXml", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        ReadOnlyMemory<byte> body = await downloader.GetAsync(FeedEndpoints.KnownExploitedVulnerabilitiesUri, "kev", 4194304, TimeSpan.FromSeconds(10), CancellationToken.None);
+        var report = (AdvisoryReport)parseJson.Invoke(null, new object[] { body })!;
+        Advisory item = Assert.Single(report.Items);
+        Assert.Equal(("CVE-2026-0001", new DateTimeOffset(2026, 11, 2, 0, 0, 0, TimeSpan.Zero)), (item.Id, item.PublishedAtUtc));
+
+        var malformed = Assert.Throws<TargetInvocationException>(() => parseJson.Invoke(null, new object[] { new ReadOnlyMemory<byte>(System.Text.Encoding.UTF8.GetBytes("{\"items\":[]}")) }));
+        Assert.IsType<InvalidDataException>(malformed.InnerException);
+
+        ReadOnlyMemory<byte> advisories = await downloader.GetAsync(FeedEndpoints.AdvisoriesUri, "advisories", 1048576, TimeSpan.FromSeconds(10), CancellationToken.None);
+        Assert.Empty(((AdvisoryReport)parseXml.Invoke(null, new object[] { advisories })!).Items);
     }
 
     /// <summary>
