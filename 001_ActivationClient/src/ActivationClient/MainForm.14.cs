@@ -23,6 +23,18 @@ public partial class MainForm : Form
     // ---- Window lifecycle and chrome ----
 
     /// <summary>
+    /// The window's DPI from its Graphics: Control.DeviceDpi is missing from Mono's WinForms.
+    /// </summary>
+    private new int DeviceDpi
+    {
+        get
+        {
+            using Graphics graphics = CreateGraphics();
+            return (int)graphics.DpiX;
+        }
+    }
+
+    /// <summary>
     /// Once the window has a handle its icons are sent to the shell (Windows only) and the layout
     /// and tray text are brought up to date.
     /// </summary>
@@ -481,8 +493,6 @@ public partial class MainForm : Form
     {
         await SavePdfAsync();
     }
-
-    private void SelectLanguageFromEvent(string code) => SelectLanguage(code);
 
     private sealed class SearchAction
     {

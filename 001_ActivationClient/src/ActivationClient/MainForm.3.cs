@@ -21,7 +21,7 @@ public partial class MainForm : Form
         {
             // Metrics are resolved at no less than 96 DPI, so a zero or low DeviceDpi still picks
             // a normal viewport class.
-            ShellLayoutMetrics metrics = IntMath.GetShellMetrics(ClientSize, Math.Max(96, (int)CreateGraphics().DpiX));
+            ShellLayoutMetrics metrics = IntMath.GetShellMetrics(ClientSize, Math.Max(96, DeviceDpi));
             var contentPadding = ScaleForDpi(metrics.ContentPadding);
             var verticalPadding = ScaleForDpi(Math.Max(10, metrics.ContentPadding - 4));
             var sidebarPadding = ScaleForDpi(metrics.ViewportClass == DensityMode.Expanded ? 14 : 10);
@@ -83,7 +83,7 @@ public partial class MainForm : Form
             }
             // activeIndex holds the nav icon size last drawn. Icons are rebuilt only when the DPI
             // or that size has changed, because each rebuild allocates new bitmaps.
-            if (dpiValue != (int)CreateGraphics().DpiX || activeIndex != metrics.NavigationIconSize) { activeIndex = metrics.NavigationIconSize; RefreshIcons(true); }
+            if (dpiValue != DeviceDpi || activeIndex != metrics.NavigationIconSize) { activeIndex = metrics.NavigationIconSize; RefreshIcons(true); }
             layout.ResumeLayout(true);
             LayoutHelper.AddAndRefreshTab(layout.LeftPane, mainTabs);
         }
@@ -98,7 +98,7 @@ public partial class MainForm : Form
     private int ScaleForDpi(int value)
     {
         if (value == 0) return 0;
-        int dpi = (int)CreateGraphics().DpiX > 0 ? (int)CreateGraphics().DpiX : 96;
+        int dpi = DeviceDpi > 0 ? DeviceDpi : 96;
         return Math.Max(1, (int)Math.Round(value * dpi / 96d));
     }
 
@@ -118,7 +118,7 @@ public partial class MainForm : Form
     private void RefreshIcons(bool force)
     {
         // Unforced calls do nothing unless the DPI has changed since the last rebuild.
-        if (layout is null || (!force && dpiValue == (int)CreateGraphics().DpiX)) return;
+        if (layout is null || (!force && dpiValue == DeviceDpi)) return;
         // Each old image is disposed only after its replacement is assigned, so a control never
         // shows a disposed bitmap.
         var oldLogo = layout.LogoPicture.Image;
@@ -129,7 +129,7 @@ public partial class MainForm : Form
         // Any group not listed here, Administration included, gets the Management icon.
         foreach (var footerButton in footerButtons) { var groupStyle = buttonGroups[footerButton] switch { ButtonPayload.Home => IconStyle.Home, ButtonPayload.Protection => IconStyle.Shield, ButtonPayload.Analyze => IconStyle.Scan, ButtonPayload.Intelligence => IconStyle.Intelligence, ButtonPayload.Respond => IconStyle.Report, _ => IconStyle.Management }; var oldImage = footerButton.Image; footerButton.Image = CreateIcon(ScaleForDpi(30), Palette.TextSecondary, groupStyle); oldImage?.Dispose(); }
         // Recording the DPI lets later unforced calls skip the rebuild.
-        dpiValue = (int)CreateGraphics().DpiX;
+        dpiValue = DeviceDpi;
     }
 
     private void OnStatusChanged(object? sender, EventArgs e)
