@@ -25,14 +25,7 @@ public partial class MainForm : Form
     /// <summary>
     /// The window's DPI from its Graphics: Control.DeviceDpi is missing from Mono's WinForms.
     /// </summary>
-    private new int DeviceDpi
-    {
-        get
-        {
-            using Graphics graphics = CreateGraphics();
-            return (int)graphics.DpiX;
-        }
-    }
+    private new int DeviceDpi => ControlStyler.DeviceDpiOf(this);
 
     /// <summary>
     /// Once the window has a handle its icons are sent to the shell (Windows only) and the layout

@@ -55,7 +55,7 @@ internal static class ButtonStyler
             button.Padding = new Padding(14, 0, 14, 0);
             // DPI is floored at 96 so measuring never scales below 100%; the height is fixed at 32
             // before scaling.
-            var size = ButtonLayout.MeasureButtonSize(button.Text, button.Font, button.Padding, button.MinimumSize.Width, 32, Math.Max(96, (int)button.CreateGraphics().DpiX));
+            var size = ButtonLayout.MeasureButtonSize(button.Text, button.Font, button.Padding, button.MinimumSize.Width, 32, Math.Max(96, ControlStyler.DeviceDpiOf(button)));
             button.MinimumSize = size;
             // Width only grows: a 120-wide button measured at 100 stays 120, while the height
             // follows the measurement.

@@ -65,6 +65,15 @@ internal static class ControlStyler
     }
 
     /// <summary>
+    /// A control's DPI from its Graphics: Control.DeviceDpi is missing from Mono's WinForms.
+    /// </summary>
+    internal static int DeviceDpiOf(Control control)
+    {
+        using Graphics graphics = control.CreateGraphics();
+        return (int)graphics.DpiX;
+    }
+
+    /// <summary>
     /// The themed panels carry the colours, so the splitter itself draws no border.
     /// </summary>
     internal static void ApplySplitterStyle(SplitContainer split)
@@ -102,7 +111,7 @@ internal static class ControlStyler
         // Logical radius is scaled by DeviceDpi/96 and never below 96 DPI, then doubled and
         // clamped to the shorter side. For example, radius 10 at 144 DPI gives 15 and a diameter
         // of 30, but a 20-pixel-high button caps it at 20.
-        int diameter = Math.Min(Math.Max(1, (int)Math.Round(radius * Math.Max(96, (int)control.CreateGraphics().DpiX) / 96d)) * 2, Math.Min(control.Width, control.Height));
+        int diameter = Math.Min(Math.Max(1, (int)Math.Round(radius * Math.Max(96, ControlStyler.DeviceDpiOf(control)) / 96d)) * 2, Math.Min(control.Width, control.Height));
         using GraphicsPath path = new GraphicsPath();
         Rectangle bounds = new Rectangle(0, 0, control.Width, control.Height);
         path.AddArc(bounds.Left, bounds.Top, diameter, diameter, 180f, 90f);
@@ -574,6 +583,6 @@ internal sealed class ThemedTabControl : TabControl
         // Converts 96-DPI logical units to device pixels, rounding halves away from zero, with a
         // minimum of 1. For example, 20 at 120 DPI gives 25, 2 at 144 DPI gives 3, and anything
         // below 96 DPI is treated as 96.
-        return Math.Max(1, (int)Math.Round(value * Math.Max(96, (int)base.CreateGraphics().DpiX) / 96d, MidpointRounding.AwayFromZero));
+        return Math.Max(1, (int)Math.Round(value * Math.Max(96, ControlStyler.DeviceDpiOf(this)) / 96d, MidpointRounding.AwayFromZero));
     }
 }

@@ -27,7 +27,7 @@ internal sealed class ThemedCheckBox : CheckBox
         Size result = base.GetPreferredSize(proposedSize);
         // Box edge is 13 px at 96 DPI, scaled by DPI and never below 13; e.g. 144 DPI gives
         // round(19.5) = 20 (banker's rounding), and DPI under 96 still gives 13.
-        int boxSize = Math.Max(13, (int)Math.Round(13.0 * (double)Math.Max(96, (int)base.CreateGraphics().DpiX) / 96.0));
+        int boxSize = Math.Max(13, (int)Math.Round(13.0 * (double)Math.Max(96, ControlStyler.DeviceDpiOf(this)) / 96.0));
         Size size = TextRenderer.MeasureText(base.Text, base.Font, Size.Empty, TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         // Width is padding, box, a 5 px gap before the text, the text and 8 px of slack; the base
         // size still wins when it is larger.
@@ -48,7 +48,7 @@ internal sealed class ThemedCheckBox : CheckBox
         base.OnPaintBackground(e);
         // Must match the box size in GetPreferredSize so the disabled box lines up with the
         // measured layout.
-        int boxSize = Math.Max(13, (int)Math.Round(13.0 * (double)Math.Max(96, (int)base.CreateGraphics().DpiX) / 96.0));
+        int boxSize = Math.Max(13, (int)Math.Round(13.0 * (double)Math.Max(96, ControlStyler.DeviceDpiOf(this)) / 96.0));
         // Box is vertically centred, but never higher than the top padding.
         System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(base.Padding.Left, Math.Max(base.Padding.Top, (base.Height - boxSize) / 2), boxSize, boxSize);
         ControlPaint.DrawCheckBox(e.Graphics, rectangle, ButtonState.Inactive | (base.Checked ? ButtonState.Checked : ButtonState.Normal));
@@ -143,7 +143,7 @@ internal static class ButtonLayout
 
         void UpdateSize()
         {
-            Size size = MeasureButtonSize(button.Text, button.Font, button.Padding, minWidth, minHeight, Math.Max(96, (int)button.CreateGraphics().DpiX));
+            Size size = MeasureButtonSize(button.Text, button.Font, button.Padding, minWidth, minHeight, Math.Max(96, ControlStyler.DeviceDpiOf(button)));
             // MinimumSize is set before Size so that layout cannot shrink the button below the
             // measured size.
             button.MinimumSize = size;
