@@ -1,7 +1,7 @@
 // Stand-in for the threat-feed servers (security advisories as XML, known exploited
 // vulnerabilities as JSON), which can't be reached from here: a small HTTP server on 127.0.0.1
 // that serves the feed documents it is given by file name. Point the program at it with
-// SYVIRIO_FEED_BASE_URI.
+// FEED_BASE_URI.
 using System.Net;
 
 namespace Stubs;

@@ -1,6 +1,6 @@
 // Stand-in for the online look-up provider's service (its API version 3), which can't be reached
 // from here: a small HTTP server on 127.0.0.1 that answers the calls VirusTotalClient makes from
-// the reports and comments it is given. Point the client at it with SYVIRIO_LOOKUP_BASE_URI.
+// the reports and comments it is given. Point the client at it with LOOKUP_BASE_URI.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;

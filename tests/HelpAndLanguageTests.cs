@@ -3,7 +3,7 @@ using App.Analysis;
 using App.Resources;
 using VulnerabilityFeeds;
 
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 [Collection("environment")]
 public class HelpAndLanguageTests

@@ -1,6 +1,6 @@
 using Inventory;
 
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 /// <summary>
 /// The broker contracts' rules and their length-prefixed framing.

@@ -2,7 +2,7 @@ using System.Text;
 using System.Text.Json;
 using App.Licensing.Models;
 
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 public class LicensingCatalogTests
 {

@@ -8,7 +8,7 @@ using Inventory;
 using Stubs;
 using OperationOutcome = Inventory.OperationOutcome;
 
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 /// <summary>
 /// The look-up jobs through the classes LookupClient runs them with, against the stand-in
@@ -34,7 +34,7 @@ public class LookupServiceTests
         var server = new LookupProviderServer(FreePort(), ApiKey,
             new Dictionary<string, int> { ["files/" + KnownHash] = 12, ["domains/bad.example"] = 3 },
             new Dictionary<string, string[]> { ["files/" + KnownHash] = new[] { "Seen in a phishing kit.", "Drops a loader." } });
-        Environment.SetEnvironmentVariable("SYVIRIO_LOOKUP_BASE_URI", server.BaseUri);
+        Environment.SetEnvironmentVariable("LOOKUP_BASE_URI", server.BaseUri);
         return server;
     }
 
@@ -95,48 +95,37 @@ public class LookupServiceTests
         Assert.Throws<InvalidDataException>(() => new ReportRecord(1, "short", "Scans", DateTimeOffset.UtcNow, assessment));
     }
 
-    [Fact]
-    public async Task FeedsAreFetchedFromApprovedEndpointsWithinTheirLimit()
-    {
-        byte[] advisories = Encoding.UTF8.GetBytes("<rss><channel><item><title>Advisory</title></item></channel></rss>");
-        using var server = new FeedServer(FreePort(), new Dictionary<string, byte[]> { ["advisories.xml"] = advisories, ["known-exploited-vulnerabilities.json"] = new byte[5000] });
-        Environment.SetEnvironmentVariable("SYVIRIO_FEED_BASE_URI", server.BaseUri);
-        using SecureDownloader downloader = SecureDownloader.Create();
-
-        ReadOnlyMemory<byte> body = await downloader.GetAsync(FeedEndpoints.AdvisoriesUri, "advisories", 1048576, TimeSpan.FromSeconds(10), CancellationToken.None);
-        Assert.Equal(advisories, body.ToArray());
-        await Assert.ThrowsAsync<InvalidDataException>(() => downloader.GetAsync(FeedEndpoints.KnownExploitedVulnerabilitiesUri, "kev", 4096, TimeSpan.FromSeconds(10), CancellationToken.None));
-        await Assert.ThrowsAsync<InvalidOperationException>(() => downloader.GetAsync(new Uri(server.BaseUri + "other.xml"), "other", 4096, TimeSpan.FromSeconds(10), CancellationToken.None));
-    }
-
     /// <summary>
-    /// The feed parsers LookupClient applies to what the downloader fetched. The vulnerability
-    /// feed's property names are hidden strings, so the document is written with the names the
-    /// reader looks up; the advisory feed's element names are hidden strings that can't be XML
-    /// names, so no advisory is found in it.
+    /// The feeds fetched through the downloader from approved endpoints within their limit, and
+    /// the parsers LookupClient applies to them. The vulnerability feed's property names are
+    /// hidden strings, so the document is written with the names the reader looks up; the
+    /// advisory feed's element names are hidden strings that can't be XML names, so no advisory
+    /// is found in it.
     /// </summary>
     [Fact]
-    public async Task FeedsFromTheFeedServerAreParsedAndMalformedOnesRejected()
+    public async Task FeedsAreFetchedFromApprovedEndpointsWithinTheirLimitAndParsed()
     {
         string json = "{\"" + EncryptedStrings.Lookup(9892) + "\":[{\"" + EncryptedStrings.Lookup(9894) + "\":\"CVE-2026-0001\",\"" + EncryptedStrings.Lookup(9895) + "\":\"Remote code execution\",\""
             + EncryptedStrings.Lookup(9896) + "\":\"2026-11-02\"},{\"" + EncryptedStrings.Lookup(9894) + "\":\"cve-2026-0001\",\"" + EncryptedStrings.Lookup(9895) + "\":\"Duplicate\"}]}";
-        byte[] xml = System.Text.Encoding.UTF8.GetBytes("<rss><channel><item><title>Advisory</title></item></channel></rss>");
-        using var server = new FeedServer(FreePort(), new Dictionary<string, byte[]> { ["advisories.xml"] = xml, ["known-exploited-vulnerabilities.json"] = System.Text.Encoding.UTF8.GetBytes(json) });
-        Environment.SetEnvironmentVariable("SYVIRIO_FEED_BASE_URI", server.BaseUri);
+        byte[] xml = Encoding.UTF8.GetBytes("<rss><channel><item><title>Advisory</title></item></channel></rss>");
+        using var server = new FeedServer(FreePort(), new Dictionary<string, byte[]> { ["advisories.xml"] = xml, ["known-exploited-vulnerabilities.json"] = Encoding.UTF8.GetBytes(json) });
+        Environment.SetEnvironmentVariable("FEED_BASE_URI", server.BaseUri);
         using SecureDownloader downloader = SecureDownloader.Create();
         MethodInfo parseJson = typeof(LookupClient).GetMethod("ParseVulnerabilityJson", BindingFlags.NonPublic | BindingFlags.Static)!;
         MethodInfo parseXml = typeof(LookupClient).GetMethod("ParseAdvisoryXml", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        ReadOnlyMemory<byte> advisories = await downloader.GetAsync(FeedEndpoints.AdvisoriesUri, "advisories", 1048576, TimeSpan.FromSeconds(10), CancellationToken.None);
+        Assert.Equal(xml, advisories.ToArray());
+        Assert.Empty(((AdvisoryReport)parseXml.Invoke(null, new object[] { advisories })!).Items);
+        await Assert.ThrowsAsync<InvalidDataException>(() => downloader.GetAsync(FeedEndpoints.KnownExploitedVulnerabilitiesUri, "kev", 64, TimeSpan.FromSeconds(10), CancellationToken.None));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => downloader.GetAsync(new Uri(server.BaseUri + "other.xml"), "other", 4096, TimeSpan.FromSeconds(10), CancellationToken.None));
 
         ReadOnlyMemory<byte> body = await downloader.GetAsync(FeedEndpoints.KnownExploitedVulnerabilitiesUri, "kev", 4194304, TimeSpan.FromSeconds(10), CancellationToken.None);
         var report = (AdvisoryReport)parseJson.Invoke(null, new object[] { body })!;
         Advisory item = Assert.Single(report.Items);
         Assert.Equal(("CVE-2026-0001", new DateTimeOffset(2026, 11, 2, 0, 0, 0, TimeSpan.Zero)), (item.Id, item.PublishedAtUtc));
-
-        var malformed = Assert.Throws<TargetInvocationException>(() => parseJson.Invoke(null, new object[] { new ReadOnlyMemory<byte>(System.Text.Encoding.UTF8.GetBytes("{\"items\":[]}")) }));
+        var malformed = Assert.Throws<TargetInvocationException>(() => parseJson.Invoke(null, new object[] { new ReadOnlyMemory<byte>(Encoding.UTF8.GetBytes("{\"items\":[]}")) }));
         Assert.IsType<InvalidDataException>(malformed.InnerException);
-
-        ReadOnlyMemory<byte> advisories = await downloader.GetAsync(FeedEndpoints.AdvisoriesUri, "advisories", 1048576, TimeSpan.FromSeconds(10), CancellationToken.None);
-        Assert.Empty(((AdvisoryReport)parseXml.Invoke(null, new object[] { advisories })!).Items);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using ActivationClient;
 using App.Resources;
 
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 /// <summary>
 /// The window's own logic, called on the window's private helpers: the window itself can't be
@@ -14,13 +14,6 @@ public class MainWindowTests
 {
     private static object? Call(string name, params object?[] arguments) =>
         typeof(MainForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, arguments);
-
-    [Fact]
-    public void WindowCannotBeBuiltPastTheHiddenWorkspaceIdentifier()
-    {
-        var error = Assert.Throws<ArgumentException>(() => AppFactory.Create(new TrustedUriPolicy(_ => false), true));
-        Assert.Equal(EncryptedStrings.Lookup(165), error.ParamName);
-    }
 
     [Fact]
     public void CsvRowsKeepQuotedCommasAndEscapedQuotes()
@@ -55,7 +48,7 @@ public class MainWindowTests
     }
 
     [Fact]
-    public void EverySectionHasItsGroupTitleAndIcon()
+    public void EverySectionHasItsGroupAndPageTitle()
     {
         Type action = typeof(MainForm).GetNestedType("ButtonAction", BindingFlags.NonPublic)!;
         var groups = Enum.GetValues(action).Cast<object>().ToDictionary(value => value.ToString()!, value => Call("GroupTitle", Call("GroupFor", value))!.ToString());

@@ -1,4 +1,4 @@
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 /// <summary>
 /// Writes a minimal PE32 file: headers, one section of raw data and the given overlay after it.

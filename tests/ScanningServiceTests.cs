@@ -3,7 +3,7 @@ using System.Text;
 using ActivationClient;
 using App.Resources;
 
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 /// <summary>
 /// The scanning jobs through the classes LookupClient runs them with. LookupClient itself is not
@@ -67,18 +67,20 @@ public class ScanningServiceTests
         string baseDirectory = TempDirectory();
         string updates = TempDirectory();
         File.WriteAllText(Path.Combine(baseDirectory, SignatureDatabase.FileName), "H1 Known.Hash " + new string('b', 64) + "\nH2 Again " + new string('B', 64) + "\n");
-        File.WriteAllText(Path.Combine(updates, SignatureDatabase.FileName), "# patterns\nP1 Test Pattern 4D5A??00 FF\nP2 Broken 4D5?\n");
+        File.WriteAllText(Path.Combine(updates, SignatureDatabase.FileName), "# patterns\nP1 Test Pattern 4D5A??00 FF\nP2 Broken 4D5?\nP3 Led ??4D5A\n");
 
         SignatureDatabase database = SignatureDatabase.LoadWithUpdates(baseDirectory, updates);
         Assert.Equal(1, database.TotalSignatureCount);
         Assert.Equal(1, database.DuplicateCount);
-        Assert.Equal(1, database.PatternCount);
+        Assert.Equal(2, database.PatternCount);
         Assert.Equal(1, database.PatternErrors);
 
         SignatureInfo? hit = database.FindPattern(new byte[] { 1, 2, 0x4D, 0x5A, 0x77, 0x00, 0xFF, 3 });
         Assert.Equal("P1", hit!.Id);
         Assert.Equal("Test Pattern", hit.Name);
         Assert.Null(database.FindPattern(new byte[] { 0x4D, 0x5A, 0x77, 0x01, 0xFF }));
+        // A file shorter than a wildcard-led pattern simply does not match it.
+        Assert.Null(database.FindPattern(Array.Empty<byte>()));
         Assert.Equal("Known.Hash", database.FindByHashes("", "", new string('B', 64))!.DetectionName);
     }
 
@@ -139,6 +141,7 @@ public class ScanningServiceTests
         {
             new Scanner.Protocol.SourceFile("rules/marker.yar", "rule Marker : demo { meta: author = \"tests\" strings: $a = \"MARKER-42\" condition: $a }"),
             new Scanner.Protocol.SourceFile("rules/broken.yar", "rule Broken { condition: }"),
+            new Scanner.Protocol.SourceFile("rules/empty.yar", null!),
         });
         byte[] json = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(batch, new System.Text.Json.JsonSerializerOptions { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase });
         string rules = Path.Combine(directory, "rules.json");
@@ -148,7 +151,7 @@ public class ScanningServiceTests
 
         Scanner.Protocol.ScanSummary summary = Scanner.Protocol.ScanWorker.ScanBatch(rules, target, Convert.ToHexString(SHA256.HashData(json)));
         Assert.True(summary.Success, summary.Error);
-        Assert.Equal((1, 1), (summary.ValidRuleFiles, summary.InvalidRuleFiles));
+        Assert.Equal((2, 1), (summary.ValidRuleFiles, summary.InvalidRuleFiles));
         Scanner.Protocol.RuleHit hit = Assert.Single(summary.Hits);
         Assert.Equal(("Marker", "demo", "author=tests"), (hit.RuleName, hit.Tags, hit.Meta));
 

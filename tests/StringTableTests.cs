@@ -1,4 +1,4 @@
-namespace SyviRio.Free.Tests;
+namespace Tests;
 
 public class StringTableTests
 {

@@ -386,7 +386,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
         // colon, such as one naming an alternate data stream. The 32767 limit is the longest
         // extended Windows path.
         if (string.IsNullOrWhiteSpace(path)
-            || !(Path.IsPathRooted(path) && !Path.GetPathRoot(path)!.EndsWith(":"))
+            || !Path.IsPathFullyQualified(path)
             || path.Length > 32767
             || path.IndexOf(':', 3) >= 0)
         {

@@ -149,7 +149,7 @@ public sealed class InventoryEntry : IEquatable<InventoryEntry>
         // Rejects fully qualified paths, leading separators, any backslash and any colon, which
         // covers drive letters and alternate stream syntax. Only forward-slash relative paths get
         // past this point.
-        if ((System.IO.Path.IsPathRooted(relativePath) && !System.IO.Path.GetPathRoot(relativePath)!.EndsWith(":")) || relativePath.StartsWith('/')
+        if (System.IO.Path.IsPathFullyQualified(relativePath) || relativePath.StartsWith('/')
             || relativePath.StartsWith('\\') || relativePath.Contains('\\') || relativePath.Contains(':'))
             throw new ArgumentException(null, nameof(relativePath));
         foreach (string segment in relativePath.Split('/'))

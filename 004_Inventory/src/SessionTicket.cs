@@ -71,7 +71,7 @@ public sealed class SessionTicket : System.IEquatable<SessionTicket> {
       // Rejects a restore target that is blank, longer than 32767 characters, not fully qualified,
       // has a colon at index 3 or later, or has a reserved segment. The colon search starts at
       // index 3 so a drive prefix such as C:\ passes, while a colon later in the path is refused.
-      if (string.IsNullOrWhiteSpace(targetPath) || targetPath.Length > 32767 || !(System.IO.Path.IsPathRooted(targetPath) && !System.IO.Path.GetPathRoot(targetPath)!.EndsWith(":")) || targetPath.IndexOf(':', 3) >= 0 || SessionTicket.ContainsReservedSegment(targetPath))
+      if (string.IsNullOrWhiteSpace(targetPath) || targetPath.Length > 32767 || !System.IO.Path.IsPathFullyQualified(targetPath) || targetPath.IndexOf(':', 3) >= 0 || SessionTicket.ContainsReservedSegment(targetPath))
         throw new System.ArgumentException(global::p.c.s(80), global::p.c.s(81));
     }
     else if (targetPath != null)

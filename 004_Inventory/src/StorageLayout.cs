@@ -77,7 +77,7 @@ public sealed class StorageLayout {
     PathValidator.ValidatePathSegments(path, parameterName);
     // A colon is allowed only at index 1 as a drive separator; one anywhere later is rejected. For
     // example, a path with a stream suffix after the drive fails.
-    if (!(Path.IsPathRooted(path) && !Path.GetPathRoot(path)!.EndsWith(":")) || path.IndexOf(':', 2) >= 0)
+    if (!Path.IsPathFullyQualified(path) || path.IndexOf(':', 2) >= 0)
       throw new ArgumentException(global::p.c.s(170), parameterName);
     // Trimming the trailing separator keeps the later prefix tests exact, so a root written with
     // and without a final slash compares the same.

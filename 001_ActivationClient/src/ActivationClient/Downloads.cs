@@ -12,7 +12,7 @@ public interface IContentDownloader
 
 /// <summary>
 /// The two threat feeds. Their base address is a setting, the environment variable
-/// SYVIRIO_FEED_BASE_URI, which defaults to a feed server on this machine.
+/// FEED_BASE_URI, which defaults to a feed server on this machine.
 /// </summary>
 internal static class FeedEndpoints
 {
@@ -20,7 +20,7 @@ internal static class FeedEndpoints
 
     internal static Uri KnownExploitedVulnerabilitiesUri => new(BaseUri, "known-exploited-vulnerabilities.json");
 
-    private static Uri BaseUri => new(Environment.GetEnvironmentVariable("SYVIRIO_FEED_BASE_URI") ?? "http://127.0.0.1:8780/", UriKind.Absolute);
+    private static Uri BaseUri => new(Environment.GetEnvironmentVariable("FEED_BASE_URI") ?? "http://127.0.0.1:8780/", UriKind.Absolute);
 }
 
 /// <summary>

@@ -71,10 +71,6 @@ internal sealed partial class ResultCache
         }
 
         /// <summary>
-        /// Flags are only ever OR-ed in, so a kind never goes back from completed or disabled. An
-        /// empty reason keeps the earlier reason, and a non-empty one replaces it.
-        /// </summary>
-        /// <summary>
         /// Hash and hex results share one column, since a batch runs in one of the two modes. The
         /// overall status is Failed once any step failed, Completed once any step was recorded,
         /// and Queued before that.
@@ -93,6 +89,10 @@ internal sealed partial class ResultCache
                 failureReason);
         }
 
+        /// <summary>
+        /// Flags are only ever OR-ed in, so a kind never goes back from completed or disabled. An
+        /// empty reason keeps the earlier reason, and a non-empty one replaces it.
+        /// </summary>
         internal void Apply(ScanKind kind, bool disabled, bool completed, bool failed, string reason)
         {
             switch (kind)

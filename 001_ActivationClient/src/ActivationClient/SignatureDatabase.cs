@@ -82,6 +82,11 @@ internal sealed class SignatureDatabase
         foreach (PatternSignature signature in patterns)
         {
             BytePattern pattern = signature.Pattern;
+            if (content.Length < pattern.Length)
+            {
+                continue;
+            }
+
             byte anchor = pattern.Bytes[pattern.AnchorIndex];
             for (int start = Array.IndexOf(content, anchor, pattern.AnchorIndex); start >= 0; start = Array.IndexOf(content, anchor, start + 1))
             {

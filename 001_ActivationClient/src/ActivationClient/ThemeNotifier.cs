@@ -12,7 +12,7 @@ internal sealed class PreferenceFile
         Path = path;
     }
 
-    internal static string DefaultPath => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SyviRio", "Free", "theme.txt");
+    internal static string DefaultPath => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), App.Resources.EncryptedStrings.Lookup(754), App.Resources.EncryptedStrings.Lookup(9886), "theme.txt");
 
     internal string Path { get; }
 

@@ -17,7 +17,7 @@ internal static class XorText
 /// <summary>
 /// The online look-up provider's HTTP client (API version 3): file, URL, IP address and domain
 /// reports, file upload and comments. Its base address is a setting, the environment variable
-/// SYVIRIO_LOOKUP_BASE_URI, which defaults to a server on this machine. The key is 64 hex digits;
+/// LOOKUP_BASE_URI, which defaults to a server on this machine. The key is 64 hex digits;
 /// without one, look-ups answer Unavailable.
 /// </summary>
 internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
@@ -38,7 +38,7 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
 
         this.apiKey = apiKey;
         client = handler is null ? new HttpClient() : new HttpClient(handler, disposeHandler: false);
-        client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("SYVIRIO_LOOKUP_BASE_URI") ?? "http://127.0.0.1:8781/", UriKind.Absolute);
+        client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("LOOKUP_BASE_URI") ?? "http://127.0.0.1:8781/", UriKind.Absolute);
     }
 
     public async Task<ProviderResponse> LookupAsync(Indicator2 indicator, TimeSpan timeout, CancellationToken cancellation)

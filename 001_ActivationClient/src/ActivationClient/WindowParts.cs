@@ -153,15 +153,12 @@ internal sealed class CachedRowSelectors
     }
 }
 
-
-
-
 /// <summary>
 /// Keys of stored preferences.
 /// </summary>
 internal static class PreferenceHelper
 {
-    internal static string PrefixKey(string key) => "SyviRio.Free." + key;
+    internal static string PrefixKey(string key) => typeof(PreferenceHelper).Assembly.GetName().Name + "." + key;
 }
 
 /// <summary>

@@ -287,7 +287,10 @@ internal sealed class ScanWorker
 			using Compiler compiler = new Compiler();
 			foreach (SourceFile source in compiled)
 			{
-				compiler.AddRuleString(source.Text);
+				if (!compiler.AddRuleString(source.Text ?? ""))
+				{
+					return new ScanSummary(false, valid, invalid, Array.Empty<RuleHit>(), "The YARA rule files do not compile together.");
+				}
 			}
 			using CompiledRules rules = compiler.Compile();
 			CustomScanner scanner = new CustomScanner(rules, 1, 15);
