@@ -84,6 +84,31 @@ public class ScanningServiceTests
         Assert.Equal("Known.Hash", database.FindByHashes("", "", new string('B', 64))!.DetectionName);
     }
 
+    /// <summary>
+    /// The detection-library page's actions as it calls them through the rule store. The rule
+    /// files' extensions are hidden strings (ids 9554-9556) that no extension can equal, so an
+    /// import copies nothing and validation finds nothing to check; deleting works on the page's
+    /// own entries, and a built-in (PlainHashes) entry is refused.
+    /// </summary>
+    [Fact]
+    public void DetectionLibraryImportsValidatesAndDeletesThroughTheRuleStore()
+    {
+        var store = new RuleStore(TempDirectory(), TempDirectory());
+        string source = Path.Combine(TempDirectory(), "hashes.txt");
+        File.WriteAllText(source, "H1 Known " + new string('a', 64) + "\nnot a hash line\n");
+        Assert.Equal(0, store.ImportFiles(IndicatorCategory.CustomHashes, new[] { source }).CopiedFiles);
+        Assert.Equal(new ScanSummary(0, 0, 0, 0), store.SummarizeRules(IndicatorCategory.CustomHashes));
+        Assert.Throws<InvalidOperationException>(() => store.SummarizeRules(IndicatorCategory.PlainHashes));
+
+        string stored = Path.Combine(store.GetKindDirectory(IndicatorCategory.CustomHashes), "hashes.txt");
+        File.Copy(source, stored);
+        var entry = new FileEntry(IndicatorCategory.CustomHashes, "hashes.txt", Path.GetDirectoryName(stored)!, stored, 80, DateTimeOffset.UtcNow, "", false, true);
+        Assert.True(store.DeleteRule(entry));
+        Assert.False(File.Exists(stored));
+        Assert.False(store.DeleteRule(entry));
+        Assert.Throws<InvalidOperationException>(() => store.DeleteRule(entry with { Kind = IndicatorCategory.PlainHashes, IsMutable = false }));
+    }
+
     [Fact]
     public async Task SmallPeFileIsIdentifiedWithItsOverlay()
     {

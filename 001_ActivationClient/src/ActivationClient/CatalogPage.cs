@@ -13,10 +13,13 @@ internal sealed class CatalogPage : WebView2
 
     internal NavigationSection Section { get; private set; }
 
-    internal void ApplySourceAndTheme(NavigationSection section, ColorTheme theme)
+    /// <summary>
+    /// Navigates once the browser has been initialised.
+    /// </summary>
+    internal async void ApplySourceAndTheme(NavigationSection section, ColorTheme theme)
     {
         Section = section;
-        _ = EnsureCoreWebView2Async();
+        await EnsureCoreWebView2Async();
         CoreWebView2!.NavigateToString(catalog.RenderSection(section, theme, LanguagePreference.CurrentCode));
     }
 }

@@ -32,7 +32,8 @@ public sealed class LicenseService : ILicenseClient
 
     public static LicenseService CreateForCurrentUser()
     {
-        // Throws when the current token carries no user SID.
+        // The current token's user SID on Windows, the user name elsewhere. Throws when the
+        // token carries no user SID.
         string sid = (OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent(TokenAccessLevels.Query).User?.Value : Environment.UserName)
             ?? throw new InvalidOperationException(EncryptedStrings.Lookup(9656));
         // The session id of this process goes into the auth context with the SID.

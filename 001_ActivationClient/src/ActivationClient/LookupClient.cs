@@ -637,8 +637,8 @@ namespace ActivationClient
 
             using WindowsIdentity? identity = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent(TokenAccessLevels.Query) : null;
             string? sid = OperatingSystem.IsWindows() ? identity!.User?.Value : Environment.UserName;
-            // The per-user workspace is keyed by the current Windows account SID. Construction
-            // fails if no SID is available.
+            // The per-user workspace is keyed by the current Windows account SID, or off Windows
+            // by the user name. Construction fails if no SID is available.
             return sid is null ? throw new InvalidOperationException(EncryptedStrings.Lookup(9656)) : Workspace.CreateDefault(AppContext.BaseDirectory, sid);
         }
 

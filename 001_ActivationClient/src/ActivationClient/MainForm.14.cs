@@ -20,8 +20,6 @@ public partial class MainForm : Form
     private const int HitCaption = 2;
     private string? selectedPath;
 
-    // ---- Window lifecycle and chrome ----
-
     /// <summary>
     /// The window's DPI from its Graphics: Control.DeviceDpi is missing from Mono's WinForms.
     /// </summary>
@@ -130,8 +128,6 @@ public partial class MainForm : Form
         panel.Controls.Add(BuildEvidencePanel(), 0, 2);
         return panel;
     }
-
-    // ---- Small helpers the pages are built from ----
 
     private static Label CreateLabel(string text, bool bold, float size) =>
         new() { AutoEllipsis = true, Dock = DockStyle.Top, Font = new Font(EncryptedStrings.Lookup(20), size, bold ? FontStyle.Bold : FontStyle.Regular), Text = text, UseMnemonic = false, AutoSize = true };
@@ -406,8 +402,6 @@ public partial class MainForm : Form
         return html.Append("</body></html>").ToString();
     }
 
-    // ---- Scans and look-ups ----
-
     /// <summary>
     /// Chooses the file a single-item scan runs on; false when the user chose none.
     /// </summary>
@@ -442,15 +436,13 @@ public partial class MainForm : Form
     }
 
     /// <summary>
-    /// One row per observation of a single-item scan.
+    /// One row per observation of a single-item scan, filled by column as the batch scan's rows
+    /// are, with the chosen file as the target and the batch scan's placeholder file summary.
     /// </summary>
     private void PopulateGrid(DataGridView grid, ThreatAssessment assessment)
     {
         grid.Rows.Clear();
-        foreach (Observation observation in assessment.Evidence)
-        {
-            grid.Rows.Add(observation.Provider, observation.PolicyId, assessment.Verdict.ToString(), observation.Summary);
-        }
+        AddEvidenceRows(grid, assessment, CachedRowSelectors.Instance.CreateFileEntry2(selectedPath!), new FileSummary(EncryptedStrings.Lookup(10069), EncryptedStrings.Lookup(10069), false));
     }
 
     /// <summary>
@@ -489,7 +481,7 @@ public partial class MainForm : Form
 
     private sealed class SearchAction
     {
-        public MainForm Owner = null!;
+        public MainForm Owner;
 
         public string? Query;
 
@@ -498,18 +490,18 @@ public partial class MainForm : Form
 
     private sealed class CopyCodeAction
     {
-        public MainForm Owner = null!;
+        public MainForm Owner;
 
-        public LanguageChangedEventArgs Item = null!;
+        public LanguageChangedEventArgs Item;
 
         internal void CopyCode() => Owner.SelectLanguage(Item.Language.Code);
     }
 
     private sealed class TrayMenuHandlers
     {
-        public MainForm Owner = null!;
+        public MainForm Owner;
 
-        public ToolStripMenuItem MenuItem = null!;
+        public ToolStripMenuItem MenuItem;
 
         internal void RestoreWindow(object sender, EventArgs e)
         {

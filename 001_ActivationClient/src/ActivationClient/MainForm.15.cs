@@ -69,8 +69,6 @@ public partial class MainForm : Form
         return CreateTabPage(PageTitle(ButtonAction.Help), body);
     }
 
-    // ---- Scans ----
-
     private void EnsureScanTabs()
     {
         page03 ??= CreateScansPage();
@@ -121,10 +119,14 @@ public partial class MainForm : Form
         actionButton6 = CreateActionButton("savePdf", "Save report as PDF", true, Palette.TextPrimary);
         actionButton6.Click += OnFormLoadAsync;
         actionButton6.Visible = false;
+        searchBox = CreateSearchBox(string.Empty, 200, false);
         var buttons = new BufferedFlowPanel { Dock = DockStyle.Top, AutoSize = true };
-        buttons.Controls.AddRange([FirstActionButton, IntelligenceActionButton, batchHash, batchPattern, actionButton6]);
+        buttons.Controls.AddRange([FirstActionButton, IntelligenceActionButton, batchHash, batchPattern, searchBox, actionButton6]);
+        var status = new BufferedFlowPanel { Dock = DockStyle.Top, AutoSize = true };
+        status.Controls.AddRange([SuccessStatusLabel = new Label { AutoSize = true, ForeColor = Palette.Success }, DangerStatusLabel = new Label { AutoSize = true, ForeColor = Palette.Danger }]);
         var body = new Panel { Dock = DockStyle.Fill };
         body.Controls.Add(CreateViewPanel(homeWebView, homeWebViewNotice));
+        body.Controls.Add(status);
         body.Controls.Add(homeCaption);
         body.Controls.Add(buttons);
         return CreateTabPage(PageTitle(ButtonAction.Scans), body);
@@ -139,8 +141,6 @@ public partial class MainForm : Form
         panel.Controls.Add(notice);
         return panel;
     }
-
-    // ---- Lookup ----
 
     private TabPage CreateLookupPage()
     {
@@ -167,8 +167,6 @@ public partial class MainForm : Form
         body.Controls.Add(HintLabel, 0, 2);
         return CreateTabPage(PageTitle(ButtonAction.Lookup), body);
     }
-
-    // ---- Threat feeds ----
 
     private TabPage CreateIntelligencePage()
     {
@@ -243,8 +241,6 @@ public partial class MainForm : Form
         }
     }
 
-    // ---- Database manager ----
-
     private TabPage CreateDatabaseManagerPage()
     {
         categoryTabs = new ThemedTabControl { Dock = DockStyle.Fill, Theme = Palette };
@@ -253,10 +249,12 @@ public partial class MainForm : Form
         customYaraView = CreateListView(["Name", "Folder", "Size", "Status"]);
         itemList4 = CreateListView(["Name", "Folder", "Size", "Status"]);
         itemList5 = CreateListView(["Name", "Folder", "Size", "Status"]);
-        foreach ((string title, ListView list) in new[] { ("Custom hashes", customHashesView), ("Plain hashes", itemList4), ("Custom signatures", customSignaturesView), ("Custom YARA rules", customYaraView), ("Set aside", itemList5) })
+        foreach ((string title, IndicatorCategory category, ListView list) in new[] { ("Custom hashes", IndicatorCategory.CustomHashes, customHashesView), ("Plain hashes", IndicatorCategory.PlainHashes, itemList4), ("Set aside", IndicatorCategory.RemovedFiles, itemList5), ("Custom signatures", IndicatorCategory.CustomSignatures, customSignaturesView), ("Custom YARA rules", IndicatorCategory.CustomYaraRules, customYaraView) })
         {
             list.SelectedIndexChanged += (_, _) => SaveSettingsInBackground();
-            categoryTabs.TabPages.Add(CreateTabPage(title, list));
+            TabPage tab = CreateTabPage(title, list);
+            tab.Tag = category;
+            categoryTabs.TabPages.Add(tab);
             ColumnResizer.Resize(ColumnResizer.Create(list));
         }
 
@@ -267,11 +265,27 @@ public partial class MainForm : Form
         deleteButton = CreateActionButton("Delete", 130);
         refreshButton = CreateActionButton("refresh", "Refresh", true, Palette.TextPrimary);
         refreshButton.Click += (_, _) => ReloadItemsInBackground();
+        var status = CreateEllipsisLabel(string.Empty);
+        status.Dock = DockStyle.Bottom;
+        status.Height = 28;
+        okButton.Click += (_, _) => RunRuleAction(status, category => folderPicker(this) is { Length: > 0 } path ? $"Imported {licenseStore.Paths.ImportFiles(category, [path]).CopiedFiles} file(s)." : null);
+        cancelButton.Click += (_, _) => RunRuleAction(status, category =>
+        {
+            var summary = licenseStore.Paths.SummarizeRules(category);
+            return $"{summary.CheckedFiles} file(s) checked, {summary.RenamedInvalidFiles} set aside; {summary.ValidEntries} valid and {summary.InvalidEntries} invalid entries.";
+        });
+        applyButton.Click += (_, _) => RunRuleAction(status, category =>
+        {
+            using var dialog = new FolderBrowserDialog();
+            return dialog.ShowDialog(this) == DialogResult.OK ? $"Imported {licenseStore.Paths.ImportFromFolder(category, dialog.SelectedPath).CopiedFiles} file(s)." : null;
+        });
+        deleteButton.Click += (_, _) => RunRuleAction(status, _ => GetSelectedEntry() is { } entry ? (licenseStore.Paths.DeleteRule(entry) ? "Deleted " : "Already gone: ") + entry.Name : null);
         var buttons = new BufferedFlowPanel { Dock = DockStyle.Bottom, Height = 48 };
         buttons.Controls.AddRange([okButton, cancelButton, applyButton, deleteButton, refreshButton]);
         var body = new Panel { Dock = DockStyle.Fill };
         body.Controls.Add(categoryTabs);
         body.Controls.Add(buttons);
+        body.Controls.Add(status);
         FillRuleLists();
         return CreateTabPage(PageTitle(ButtonAction.DatabaseManager), body);
     }
@@ -298,7 +312,23 @@ public partial class MainForm : Form
         ControlStateUpdater.Run(ControlStateUpdater.Create(this));
     }
 
-    // ---- The provider's report ----
+    /// <summary>
+    /// Runs one detection-library action on the current tab's category, shows its answer (or what
+    /// the rule store refused) in the page's status text, and fills the lists again.
+    /// </summary>
+    private void RunRuleAction(Label status, Func<IndicatorCategory, string?> action)
+    {
+        try
+        {
+            status.Text = action((IndicatorCategory)categoryTabs.SelectedTab.Tag) ?? status.Text;
+        }
+        catch (Exception exception) when (exception is InvalidOperationException or InvalidDataException or IOException or UnauthorizedAccessException)
+        {
+            status.Text = exception.Message;
+        }
+
+        FillRuleLists();
+    }
 
     private static string BuildReportText(JsonElement root, JsonElement section) =>
         string.Join(Environment.NewLine, section.EnumerateObject().Where(property => property.Value.ValueKind is JsonValueKind.String or JsonValueKind.Number).Select(property => property.Name + ": " + property.Value));

@@ -158,7 +158,7 @@ public partial class MainForm : Form
                 section = NavigationSection.SecurityIntegrations;
                 break;
             // FinalCisoReport and EnterpriseTools share one chart source. Actions not listed here,
-            // such as Overview and Help, fall to Overview.
+            // such as Home and Help, fall to Overview.
             case ButtonAction.FinalCisoReport:
             case ButtonAction.EnterpriseTools:
                 section = NavigationSection.EnterpriseTools;
@@ -212,7 +212,7 @@ public partial class MainForm : Form
             return [.. enterprisePages, GetSectionPage(ButtonAction.Help)];
         }
 
-        // FinalCisoReport is the only section besides Overview and Help that gets no Help tab.
+        // FinalCisoReport is the only section besides Home and Help that gets no Help tab.
         if (section == ButtonAction.FinalCisoReport)
         {
             cisoReportPage ??= CreateCisoReportPage();
@@ -221,7 +221,7 @@ public partial class MainForm : Form
         }
 
         TabPage page = GetSectionPage(section);
-        // Overview and Help get a single page. Any other action that falls through to here gets
+        // Home and Help get a single page. Any other action that falls through to here gets
         // its own page followed by Help.
         if (section != ButtonAction.Home && section != ButtonAction.Help)
         {
@@ -261,10 +261,6 @@ public partial class MainForm : Form
             _ => overviewPage ?? (overviewPage = CreateOverviewPage()),
         };
     }
-    /// <summary>
-    /// Walks depth-first and yields a splitter before the splitters nested inside it. The root
-    /// itself is never yielded.
-    /// </summary>
     private void RefreshNavigationState()
     {
         if (layout == null)

@@ -230,6 +230,7 @@ namespace ActivationClient
                 Margin = new System.Windows.Forms.Padding(0, 2, 12, 2),
                 Name = "g.app.widget.admin"
             };
+            App.Flags.FlagPainter.ConfigureOwnerDrawCombo(languageBox);
             foreach (LanguageInfo language in LanguageCatalog.GetLanguages())
             {
                 languageBox.Items.Add(language);

@@ -83,8 +83,8 @@ namespace ActivationClient {
             button.MinimumSize = new Size(130, 32);
             button.Name = name;
             button.Text = text;
-            // With this off, the BackColor set in ApplyButtonStyle is painted instead of the
-            // visual-style background.
+            // With this off, the BackColor the theme sets is painted instead of the visual-style
+            // background.
             button.UseVisualStyleBackColor = false;
             ControlStyler.ApplyFlatButtonStyle(button, 10);
             return button;

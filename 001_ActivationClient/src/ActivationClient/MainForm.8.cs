@@ -185,7 +185,7 @@ namespace ActivationClient
                     this.detailLabel.Text = $"{assessment.OperationStatus}{EncryptedStrings.Lookup(310)}{assessment.Coverage}{EncryptedStrings.Lookup(310)}{assessment.Verdict}{EncryptedStrings.Lookup(10041)}{saveResult.Diagnostic}";
                     await this.ShowReportAsync(this.licenseStore.LastResult, assessment);
 
-                    // The second lookup runs only when da_ reports Succeeded after rendering.
+                    // The second lookup runs only when the last result reports Succeeded after rendering.
                     if (this.licenseStore.LastResult?.OperationStatus == LookupOutcome.Succeeded)
                     {
                         this.detailsBox.Text = EncryptedStrings.Lookup(10042);

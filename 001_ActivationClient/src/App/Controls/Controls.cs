@@ -403,7 +403,7 @@ internal sealed class ThemedTabControl : TabControl
     }
 
     /// <summary>
-    /// DeviceDpi is only reliable once a handle exists, so sizing is recomputed here.
+    /// The DPI is only reliable once a handle exists, so sizing is recomputed here.
     /// </summary>
     protected override void OnHandleCreated(EventArgs e)
     {
