@@ -56,11 +56,17 @@ public class LookupServiceTests
         File.WriteAllText(file, "sample for upload");
         ProviderResponse upload = await client.UploadFileAsync(file, TimeSpan.FromSeconds(10), CancellationToken.None);
         Assert.Equal(LookupOutcome.Succeeded, upload.OperationStatus);
-        Assert.Contains("\"analysis\"", upload.RawJson);
+        Assert.Contains("submitted, analysis ", upload.Summary);
+        string uploaded = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
+        ProviderResponse uploadedReport = await client.LookupAsync(new Indicator2(IndicatorType.FileHash, uploaded), TimeSpan.FromSeconds(10), CancellationToken.None);
+        Assert.Contains("last_analysis_stats", uploadedReport.RawJson);
+        Assert.Equal(LookupOutcome.Unavailable, (await client.UploadFileAsync(file + ".missing", TimeSpan.FromSeconds(10), CancellationToken.None)).OperationStatus);
 
         (LookupOutcome status, string text, _) = await client.GetCommentsAsync(new Indicator2(IndicatorType.FileHash, KnownHash), TimeSpan.FromSeconds(10), CancellationToken.None);
         Assert.Equal(LookupOutcome.Succeeded, status);
         Assert.Contains("Drops a loader.", text);
+        (LookupOutcome unknownStatus, string unknownText, _) = await client.GetCommentsAsync(new Indicator2(IndicatorType.Domain, "quiet.example"), TimeSpan.FromSeconds(10), CancellationToken.None);
+        Assert.Equal((LookupOutcome.Succeeded, ""), (unknownStatus, unknownText));
 
         using var wrongKey = new VirusTotalClient(new string('f', 64), null);
         ProviderResponse refused = await wrongKey.LookupAsync(new Indicator2(IndicatorType.FileHash, KnownHash), TimeSpan.FromSeconds(10), CancellationToken.None);

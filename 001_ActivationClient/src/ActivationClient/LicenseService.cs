@@ -73,7 +73,7 @@ public sealed class LicenseService : ILicenseClient
         {
             return BuildResponse(request, ResponsePayload.ProtocolError, "The broker did not answer in time.");
         }
-        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or TimeoutException or PlatformNotSupportedException)
+        catch (Exception exception) when (exception is IOException or InvalidDataException or UnauthorizedAccessException or TimeoutException or PlatformNotSupportedException)
         {
             return BuildResponse(request, ResponsePayload.ProtocolError, exception.Message);
         }

@@ -63,9 +63,14 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
         }
 
         var file = new FileInfo(Path.GetFullPath(path));
-        if (!file.Exists || file.Length > MaximumUploadBytes)
+        if (!file.Exists)
         {
-            return new ProviderResponse(LookupOutcome.Oversized, CoverageLevel.None, MatchVerdict.Inconclusive, ProviderName, "upload", "The file is missing or larger than 32 MiB.", string.Empty);
+            return Unavailable("The file is missing.");
+        }
+
+        if (file.Length > MaximumUploadBytes)
+        {
+            return new ProviderResponse(LookupOutcome.Oversized, CoverageLevel.None, MatchVerdict.Inconclusive, ProviderName, "upload", "The file is larger than 32 MiB.", string.Empty);
         }
 
         var content = new MultipartFormDataContent();
@@ -89,7 +94,8 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
         }
 
         (LookupOutcome status, string body) = await SendAsync(new HttpRequestMessage(HttpMethod.Get, ReportPath(indicator) + "/comments"), timeout, cancellation).ConfigureAwait(false);
-        if (status != LookupOutcome.Succeeded)
+        // An empty body is the provider's 404: it holds no comments on the item.
+        if (status != LookupOutcome.Succeeded || body.Length == 0)
         {
             return (status, string.Empty, body);
         }
@@ -149,7 +155,8 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
     /// <summary>
     /// A report with engines calling the item malicious is an indicator match; anything else
     /// stays inconclusive, since the provider's view is never complete. An unknown item (no
-    /// report) is answered with an empty document.
+    /// report) is answered with an empty document. An upload is answered with an analysis: the
+    /// file was submitted, and its analysis id is given.
     /// </summary>
     private static ProviderResponse ToResponse(LookupOutcome status, string body, string subject)
     {
@@ -167,7 +174,13 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
         {
             using JsonDocument document = JsonDocument.Parse(body);
             int malicious = 0;
-            if (document.RootElement.TryGetProperty("data", out JsonElement data)
+            bool hasData = document.RootElement.TryGetProperty("data", out JsonElement data);
+            if (hasData && data.TryGetProperty("type", out JsonElement type) && type.GetString() == "analysis")
+            {
+                return new ProviderResponse(LookupOutcome.Succeeded, CoverageLevel.None, MatchVerdict.Inconclusive, ProviderName, "upload", $"{subject}: the file was submitted, analysis {(data.TryGetProperty("id", out JsonElement id) ? id.GetString() : string.Empty)}.", body);
+            }
+
+            if (hasData
                 && data.TryGetProperty("attributes", out JsonElement attributes)
                 && attributes.TryGetProperty("last_analysis_stats", out JsonElement stats)
                 && stats.TryGetProperty("malicious", out JsonElement count))

@@ -2,6 +2,8 @@
 // from here: a small HTTP server on 127.0.0.1 that answers the calls VirusTotalClient makes from
 // the reports and comments it is given. Point the client at it with LOOKUP_BASE_URI.
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -10,8 +12,8 @@ namespace Stubs;
 
 /// <summary>
 /// Reports are malicious-engine counts by report path ("files/&lt;hash&gt;", "domains/&lt;name&gt;",
-/// ...); an uploaded file becomes a file report with no detections. Calls without the key are
-/// refused with 401, unknown items answer 404.
+/// ...); an uploaded file becomes a file report with no detections, under its SHA-256. Calls
+/// without the key are refused with 401, unknown items (and their comments) answer 404.
 /// </summary>
 public sealed class LookupProviderServer : LoopbackServer
 {
@@ -53,9 +55,10 @@ public sealed class LookupProviderServer : LoopbackServer
         path = path.Substring(prefix.Length);
         if (request.HttpMethod == "POST" && path == "files")
         {
-            using var copy = new MemoryStream();
-            request.InputStream.CopyTo(copy);
-            string id = Convert.ToHexString(SHA256.HashData(copy.ToArray())).ToLowerInvariant();
+            var body = new StreamContent(request.InputStream);
+            body.Headers.ContentType = MediaTypeHeaderValue.Parse(request.ContentType);
+            HttpContent file = body.ReadAsMultipartAsync().GetAwaiter().GetResult().Contents.First(part => part.Headers.ContentDisposition?.Name?.Trim('"') == "file");
+            string id = Convert.ToHexString(SHA256.HashData(file.ReadAsByteArrayAsync().GetAwaiter().GetResult())).ToLowerInvariant();
             lock (reports)
             {
                 reports["files/" + id] = 0;
@@ -64,15 +67,16 @@ public sealed class LookupProviderServer : LoopbackServer
             return (200, new { data = new { type = "analysis", id } });
         }
 
-        if (path.EndsWith("/comments", StringComparison.Ordinal))
-        {
-            return comments.TryGetValue(path.Substring(0, path.Length - "/comments".Length), out string[]? texts)
-                ? (200, new { data = texts.Select(text => new { type = "comment", attributes = new { text } }).ToArray() })
-                : (200, new { data = Array.Empty<object>() });
-        }
-
         lock (reports)
         {
+            if (path.EndsWith("/comments", StringComparison.Ordinal))
+            {
+                string item = path.Substring(0, path.Length - "/comments".Length);
+                return comments.TryGetValue(item, out string[]? texts) || reports.ContainsKey(item)
+                    ? (200, new { data = (texts ?? Array.Empty<string>()).Select(text => new { type = "comment", attributes = new { text } }).ToArray() })
+                    : (404, Error("NotFoundError"));
+            }
+
             return reports.TryGetValue(path, out int malicious)
                 ? (200, new { data = new { id = path.Substring(path.IndexOf('/') + 1), type = path.Substring(0, path.IndexOf('/')), attributes = new { last_analysis_stats = new { malicious, harmless = 0, undetected = 70 - malicious } } } })
                 : (404, Error("NotFoundError"));
