@@ -63,14 +63,9 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
         }
 
         var file = new FileInfo(Path.GetFullPath(path));
-        if (!file.Exists)
+        if (!file.Exists || file.Length > MaximumUploadBytes)
         {
-            return Unavailable("The file is missing.");
-        }
-
-        if (file.Length > MaximumUploadBytes)
-        {
-            return new ProviderResponse(LookupOutcome.Oversized, CoverageLevel.None, MatchVerdict.Inconclusive, ProviderName, "upload", "The file is larger than 32 MiB.", string.Empty);
+            return new ProviderResponse(file.Exists ? LookupOutcome.Oversized : LookupOutcome.Unavailable, CoverageLevel.None, MatchVerdict.Inconclusive, ProviderName, "upload", "The file is missing or larger than 32 MiB.", string.Empty);
         }
 
         var content = new MultipartFormDataContent();
