@@ -28,6 +28,11 @@ public class InventoryContractTests
         Assert.Equal("corr-1", read.CorrelationId);
         Assert.Equal(VaultOperation.ListVault, read.Request.Operation);
         Assert.Equal(10, read.Request.VaultPage!.MaximumItems);
+
+        using var empty = new MemoryStream();
+        await LengthPrefixedText.WriteTextAsync(empty, "", CancellationToken.None);
+        empty.Position = 0;
+        Assert.Equal("", await LengthPrefixedText.ReadTextAsync(empty, CancellationToken.None));
     }
 
     [Fact]
@@ -89,7 +94,8 @@ public class InventoryContractTests
 
     /// <summary>
     /// Roots must be absolute; valid roots reach the manifest identifier, whose required prefix
-    /// and parts are hidden strings (Contracts.cs IdentifierValidator), so the layout stops there.
+    /// and parts are hidden strings (Contracts.cs IdentifierValidator), so the layout stops there
+    /// and its entries are checked through its private constructor.
     /// </summary>
     [Fact]
     public void StorageLayoutChecksRootsThenStopsAtTheHiddenManifestPrefix()
@@ -100,5 +106,15 @@ public class InventoryContractTests
 
         var manifest = Assert.Throws<ArgumentException>(() => StorageLayout.Create(Path.Combine(root, "vault"), Path.Combine(root, "app"), Path.Combine(root, "staging"), "manifest-1-2-3"));
         Assert.Equal(p.c.s(165), manifest.ParamName);
+
+        // Past the hidden prefix, through the layout's own constructor: the indicator areas lie
+        // below the application root, and a vault entry below the vault root.
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var layout = (StorageLayout)typeof(StorageLayout).GetConstructors(flags).Single(constructor => constructor.GetParameters().Length == 4)
+            .Invoke(new object[] { Path.Combine(root, "vault"), Path.Combine(root, "app"), Path.Combine(root, "staging"), "manifest" });
+        Assert.All(layout.Entries, entry => Assert.StartsWith(Path.Combine(root, "app") + Path.DirectorySeparatorChar, entry.AbsolutePath));
+        var vaultEntry = new FileEntry(ManifestArea.FileIndicators, CategoryKind.UserIndicators, "objects", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User);
+        var resolved = (ManifestEntry)typeof(StorageLayout).GetMethod("Record", flags)!.Invoke(layout, new object[] { vaultEntry })!;
+        Assert.Equal((Path.Combine(root, "vault", "objects"), p.c.s(168) + "/objects"), (resolved.AbsolutePath, resolved.ManifestPrefix));
     }
 }

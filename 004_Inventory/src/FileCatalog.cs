@@ -21,11 +21,11 @@ public static class FileCatalog
 {
     public static IReadOnlyList<FileEntry> Entries { get; } = Array.AsReadOnly(new[]
     {
-        new FileEntry(ManifestArea.FileIndicators, CategoryKind.UserIndicators, "indicators/file", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
-        new FileEntry(ManifestArea.BlockedDownloadUrls, CategoryKind.UserIndicators, "indicators/blocked-download-url", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
-        new FileEntry(ManifestArea.DownloadHosts, CategoryKind.UserIndicators, "indicators/download-host", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
-        new FileEntry(ManifestArea.UserActivityHosts, CategoryKind.UserIndicators, "indicators/user-activity-host", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
-        new FileEntry(ManifestArea.TelemetryHosts, CategoryKind.UserIndicators, "indicators/telemetry-host", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.FileIndicators, CategoryKind.UserIndicators, "indicators/file", false, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.BlockedDownloadUrls, CategoryKind.UserIndicators, "indicators/blocked-download-url", false, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.DownloadHosts, CategoryKind.UserIndicators, "indicators/download-host", false, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.UserActivityHosts, CategoryKind.UserIndicators, "indicators/user-activity-host", false, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
+        new FileEntry(ManifestArea.TelemetryHosts, CategoryKind.UserIndicators, "indicators/telemetry-host", false, false, AccessExpectation.CurrentUser, AuthorityLevel.User),
     });
 
     public static FileEntry FindByArea(ManifestArea area) =>

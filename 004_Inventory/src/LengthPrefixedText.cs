@@ -98,9 +98,9 @@ public static class LengthPrefixedText
 
         int length = BinaryPrimitives.ReadInt32LittleEndian(data);
 
-        // Zero is rejected, so an empty string can be written but never read back; the
-        // exact-length check also refuses trailing bytes.
-        if (length < 1 || length > MaxPayloadSize || data.Length != LengthPrefixSize + length)
+        // Zero is accepted, so an empty string reads back as written; the exact-length check also
+        // refuses trailing bytes.
+        if (length < 0 || length > MaxPayloadSize || data.Length != LengthPrefixSize + length)
         {
             throw new InvalidDataException("ObjectCodec payload length is invalid.");
         }
@@ -141,7 +141,7 @@ public static class LengthPrefixedText
 
         // This check runs before allocating, so a negative or huge prefix fails without reading
         // the body.
-        if (length < 1 || length > MaxPayloadSize)
+        if (length < 0 || length > MaxPayloadSize)
         {
             throw new InvalidDataException("ObjectCodec payload length is invalid.");
         }

@@ -128,9 +128,9 @@ public sealed class StorageLayout {
   }
 
   private ManifestEntry Record(FileEntry entry) {
-    // A vault entry resolves under ApplicationRoot and any other entry under VaultRoot, with a
+    // A vault entry resolves under VaultRoot and any other entry under ApplicationRoot, with a
     // matching prefix. The manifest prefix keeps forward slashes while the absolute path uses the
     // platform separator.
-    return new ManifestEntry(entry.Area, entry.Category, Path.Combine(entry.IsVault ? ApplicationRoot : VaultRoot, entry.RelativePath.Replace('/', Path.DirectorySeparatorChar)), (entry.IsVault ? global::p.c.s(169) : global::p.c.s(168)) + "/" + entry.RelativePath, entry.IsSingleFile, entry.AclExpectation, entry.AuthorityCeiling);
+    return new ManifestEntry(entry.Area, entry.Category, Path.Combine(entry.IsVault ? VaultRoot : ApplicationRoot, entry.RelativePath.Replace('/', Path.DirectorySeparatorChar)), (entry.IsVault ? global::p.c.s(168) : global::p.c.s(169)) + "/" + entry.RelativePath, entry.IsSingleFile, entry.AclExpectation, entry.AuthorityCeiling);
   }
 }
