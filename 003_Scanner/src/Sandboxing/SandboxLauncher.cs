@@ -185,7 +185,7 @@ namespace Sandboxing
                         // sub-authority (the integrity RID) sits at 8 + (count - 1) * 4. With one
                         // sub-authority that is offset 8; with two it is offset 12.
                         int integrityRid = Marshal.ReadInt32(IntPtr.Add(label.Label.Sid, 8 + (subAuthorityCount - 1) * 4));
-                        return integrityRid <= SecurityMandatoryLowRid;
+                        return integrityRid > SecurityMandatoryLowRid;
                     }
                     finally
                     {
