@@ -87,6 +87,7 @@ public sealed class DocumentStore : IDisposable
         SafeFileAccess.EnsureDirectory(Directory, true);
         byte[] Content = SafeFileAccess.EncodeBounded(new SchemaOption(1, Indicator.Id, Indicator.Kind, Indicator.Value, true, AlertMode.AlertOnly), MaximumIndicatorDocumentBytes);
         string Destination = System.IO.Path.Combine(Directory, FileName(Indicator.Kind, Indicator.Value));
+        using IDisposable ExclusiveWrite = await AcquireExclusiveWriteAsync(Cancellation).ConfigureAwait(false);
         if (File.Exists(Destination))
         {
             SchemaOption Existing = await ReadAsync(Destination, Cancellation).ConfigureAwait(false);

@@ -26,6 +26,7 @@ namespace ActivationClient
         private readonly IContentDownloader downloader;
         private IIndicatorLookup lookup;
         private readonly object lookupGate = new();
+        private readonly List<IIndicatorLookup> retiredLookups = new();
         private readonly w evidenceLoader;
         private readonly Func<bool, string> pathResolver;
         private readonly DocumentStore documentStore;
@@ -96,8 +97,10 @@ namespace ActivationClient
             {
                 previous = lookup;
                 lookup = replacement;
+                // A request may still be awaiting the previous lookup, so it is disposed with this
+                // client rather than here.
+                retiredLookups.Add(previous);
             }
-            (previous as IDisposable)?.Dispose();
         }
 
         internal async Task<ProviderResponse> UploadFileAsync(string path, CancellationToken cancellation)
@@ -662,10 +665,11 @@ namespace ActivationClient
             indicators.Dispose();
             documentStore.Dispose();
             evidenceArchive.Dispose();
-            // The lookup is disposed under the gate so it cannot be swapped at the same moment.
+            // The lookups are disposed under the gate so they cannot be swapped at the same moment.
             lock (lookupGate)
             {
                 (lookup as IDisposable)?.Dispose();
+                retiredLookups.ForEach(retired => (retired as IDisposable)?.Dispose());
             }
             indexGate.Dispose();
             ruleSetGate.Dispose();

@@ -330,8 +330,10 @@ public partial class MainForm : Form
             }
 
             // Recomputed on each maximize from the monitor the form is on, so the window fills
-            // that screen's working area without covering the taskbar.
-            toggler.owner.MaximizedBounds = Screen.FromControl(toggler.owner).WorkingArea;
+            // that screen's working area without covering the taskbar. The bounds are taken
+            // relative to that monitor's origin, which the system adds itself.
+            Screen screen = Screen.FromControl(toggler.owner);
+            toggler.owner.MaximizedBounds = new Rectangle(screen.WorkingArea.X - screen.Bounds.X, screen.WorkingArea.Y - screen.Bounds.Y, screen.WorkingArea.Width, screen.WorkingArea.Height);
             toggler.owner.WindowState = FormWindowState.Maximized;
         }
 

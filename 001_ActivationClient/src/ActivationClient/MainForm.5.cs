@@ -259,7 +259,15 @@ namespace ActivationClient {
                     return;
                 }
                 // UTF8Encoding(true) writes a byte order mark at the start of the file.
-                File.WriteAllText(dialog.FileName, text, new UTF8Encoding(true));
+                // A read-only, locked or full target is reported in the caption instead.
+                try {
+                    File.WriteAllText(dialog.FileName, text, new UTF8Encoding(true));
+                } catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) {
+                    if (homeCaption != null) {
+                        homeCaption.Text = ex.Message;
+                    }
+                    return;
+                }
                 if (homeCaption != null) {
                     homeCaption.Text = EncryptedStrings.Lookup(8892) + dialog.FileName;
                 }

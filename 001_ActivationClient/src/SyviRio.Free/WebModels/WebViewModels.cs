@@ -742,20 +742,19 @@ public sealed class ReportBuilder
         foreach (var word in words)
         {
             var encodedWord = Encode(word);
-            result = ReplaceIgnoreCase(result, encodedWord, EncryptedStrings.Lookup(8021) + encodedWord + EncryptedStrings.Lookup(8022));
+            result = ReplaceIgnoreCase(result, encodedWord, EncryptedStrings.Lookup(8021), EncryptedStrings.Lookup(8022));
         }
 
         return result;
     }
 
     /// <summary>
-    /// Replaces every non-overlapping match from left to right, ignoring case. The replacement text
-    /// is inserted as given, so the matched text takes the case of the search term, not its
-    /// original case. Search must be non-empty: with an empty search, IndexOf keeps returning the
-    /// current position and the loop never ends. Highlight ensures this by dropping words shorter
-    /// than two characters.
+    /// Wraps every non-overlapping match from left to right, ignoring case, between prefix and
+    /// suffix, so the matched text keeps its original case. Search must be non-empty: with an
+    /// empty search, IndexOf keeps returning the current position and the loop never ends.
+    /// Highlight ensures this by dropping words shorter than two characters.
     /// </summary>
-    private static string ReplaceIgnoreCase(string text, string search, string replacement)
+    private static string ReplaceIgnoreCase(string text, string search, string prefix, string suffix)
     {
         var index = text.IndexOf(search, StringComparison.OrdinalIgnoreCase);
         if (index < 0)
@@ -763,16 +762,15 @@ public sealed class ReportBuilder
             return text;
         }
 
-        // Sized for the text plus one replacement. Further matches let the builder grow on its
-        // own.
-        var result = new StringBuilder(text.Length + replacement.Length);
+        // Sized for the text plus one wrapping. Further matches let the builder grow on its own.
+        var result = new StringBuilder(text.Length + prefix.Length + suffix.Length);
         var position = 0;
         while (index >= 0)
         {
             result.Append(text, position, index - position);
-            result.Append(replacement);
+            result.Append(prefix).Append(text, index, search.Length).Append(suffix);
             // Resumes after the whole match, so matches never overlap. With "aa" in "aaa", only
-            // the first two characters are replaced.
+            // the first two characters are wrapped.
             position = index + search.Length;
             index = text.IndexOf(search, position, StringComparison.OrdinalIgnoreCase);
         }
