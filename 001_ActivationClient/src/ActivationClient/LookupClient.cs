@@ -92,14 +92,12 @@ namespace ActivationClient
         {
             ThrowIfDisposed();
             var replacement = new VirusTotalClient(apiKey, null);
-            IIndicatorLookup previous;
             lock (lookupGate)
             {
-                previous = lookup;
-                lookup = replacement;
                 // A request may still be awaiting the previous lookup, so it is disposed with this
                 // client rather than here.
-                retiredLookups.Add(previous);
+                retiredLookups.Add(lookup);
+                lookup = replacement;
             }
         }
 

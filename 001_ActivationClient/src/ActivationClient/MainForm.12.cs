@@ -333,7 +333,8 @@ public partial class MainForm : Form
             // that screen's working area without covering the taskbar. The bounds are taken
             // relative to that monitor's origin, which the system adds itself.
             Screen screen = Screen.FromControl(toggler.owner);
-            toggler.owner.MaximizedBounds = new Rectangle(screen.WorkingArea.X - screen.Bounds.X, screen.WorkingArea.Y - screen.Bounds.Y, screen.WorkingArea.Width, screen.WorkingArea.Height);
+            Rectangle workingArea = screen.WorkingArea;
+            toggler.owner.MaximizedBounds = new Rectangle(workingArea.Location - (Size)screen.Bounds.Location, workingArea.Size);
             toggler.owner.WindowState = FormWindowState.Maximized;
         }
 
