@@ -36,7 +36,7 @@ public class HelpAndLanguageTests
         string shipped = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "001_ActivationClient", "src", "ActivationClient", "Explanations", "result-prevention.json");
         File.Copy(shipped, Path.Combine(folder, "result-prevention.json"), overwrite: true);
 
-        g overview = Assert.Single(CatalogReader.ParseGroups(language));
+        ExplanationGroup overview = Assert.Single(CatalogReader.ParseGroups(language));
         Assert.Equal("Reading a scan result", overview.Title);
         Assert.Equal(3, CatalogReader.ParseItems(language).Count);
         Assert.Throws<InvalidDataException>(() => CatalogReader.ParseItems("xx"));

@@ -58,18 +58,18 @@ public class LookupServiceTests
         Assert.Equal(LookupOutcome.Succeeded, upload.OperationStatus);
         Assert.Contains("submitted, analysis ", upload.Summary);
         string uploaded = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
-        ProviderResponse uploadedReport = await client.LookupAsync(new Indicator2(IndicatorType.FileHash, uploaded), TimeSpan.FromSeconds(10), CancellationToken.None);
+        ProviderResponse uploadedReport = await client.LookupAsync(new LookupIndicator(IndicatorType.FileHash, uploaded), TimeSpan.FromSeconds(10), CancellationToken.None);
         Assert.Contains("last_analysis_stats", uploadedReport.RawJson);
         Assert.Equal(LookupOutcome.Unavailable, (await client.UploadFileAsync(file + ".missing", TimeSpan.FromSeconds(10), CancellationToken.None)).OperationStatus);
 
-        (LookupOutcome status, string text, _) = await client.GetCommentsAsync(new Indicator2(IndicatorType.FileHash, KnownHash), TimeSpan.FromSeconds(10), CancellationToken.None);
+        (LookupOutcome status, string text, _) = await client.GetCommentsAsync(new LookupIndicator(IndicatorType.FileHash, KnownHash), TimeSpan.FromSeconds(10), CancellationToken.None);
         Assert.Equal(LookupOutcome.Succeeded, status);
         Assert.Contains("Drops a loader.", text);
-        (LookupOutcome unknownStatus, string unknownText, _) = await client.GetCommentsAsync(new Indicator2(IndicatorType.Domain, "quiet.example"), TimeSpan.FromSeconds(10), CancellationToken.None);
+        (LookupOutcome unknownStatus, string unknownText, _) = await client.GetCommentsAsync(new LookupIndicator(IndicatorType.Domain, "quiet.example"), TimeSpan.FromSeconds(10), CancellationToken.None);
         Assert.Equal((LookupOutcome.Succeeded, ""), (unknownStatus, unknownText));
 
         using var wrongKey = new VirusTotalClient(new string('f', 64), null);
-        ProviderResponse refused = await wrongKey.LookupAsync(new Indicator2(IndicatorType.FileHash, KnownHash), TimeSpan.FromSeconds(10), CancellationToken.None);
+        ProviderResponse refused = await wrongKey.LookupAsync(new LookupIndicator(IndicatorType.FileHash, KnownHash), TimeSpan.FromSeconds(10), CancellationToken.None);
         Assert.Equal(LookupOutcome.Unavailable, refused.OperationStatus);
     }
 

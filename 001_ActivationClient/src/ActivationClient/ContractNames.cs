@@ -8,7 +8,5 @@ global using ReportEntry = Inventory.QuarantineRecord;
 global using ResponsePayload = Inventory.OperationOutcome;
 global using Workspace = Inventory.StorageLayout;
 global using Area = Inventory.ManifestArea;
-global using PathChange = ActivationClient.PathChange2;
 global using HashSignature = ActivationClient.DetectionInfo;
 global using PatternSignature = ActivationClient.SignatureInfo;
-global using ln = ActivationClient.ILicenseClient;

@@ -8,7 +8,7 @@ namespace ActivationClient;
 /// A loaded file: its bytes as evidence, how loading went, its SHA-256 and canonical path, and,
 /// where the file system gives one, its exact identity for the broker.
 /// </summary>
-internal sealed record a(
+internal sealed record LoadedEvidence(
     EvidenceArtifact? Input,
     LookupOutcome OperationStatus,
     string Diagnostic,
@@ -18,7 +18,7 @@ internal sealed record a(
 /// <summary>
 /// Loads a file as evidence: a bounded, regular, non-link file read within a timeout.
 /// </summary>
-internal sealed class w
+internal sealed class EvidenceLoader
 {
     private const int MaximumEvidenceBytes = 32 * 1024 * 1024;
 
@@ -27,12 +27,12 @@ internal sealed class w
     /// <summary>
     /// Relative paths resolve against the working directory, or the process's when null.
     /// </summary>
-    internal w(string? workingDirectory)
+    internal EvidenceLoader(string? workingDirectory)
     {
         this.workingDirectory = workingDirectory;
     }
 
-    internal async Task<a> q(string path, TimeSpan timeout, CancellationToken cancellation)
+    internal async Task<LoadedEvidence> LoadAsync(string path, TimeSpan timeout, CancellationToken cancellation)
     {
         TimeoutValidator.EnsureValidTimeout(timeout);
         string canonicalPath;
@@ -77,10 +77,10 @@ internal sealed class w
 
         string sha256 = Convert.ToHexString(SHA256.HashData(content));
         var artifact = new EvidenceArtifact(Path.GetFileName(canonicalPath), content, "sha256:" + sha256);
-        return new a(artifact, LookupOutcome.Succeeded, string.Empty, (sha256, canonicalPath), ReadExactIdentity(canonicalPath, content.Length, info.LastWriteTimeUtc, sha256));
+        return new LoadedEvidence(artifact, LookupOutcome.Succeeded, string.Empty, (sha256, canonicalPath), ReadExactIdentity(canonicalPath, content.Length, info.LastWriteTimeUtc, sha256));
     }
 
-    private static a Failure(LookupOutcome outcome, string diagnostic, string path) =>
+    private static LoadedEvidence Failure(LookupOutcome outcome, string diagnostic, string path) =>
         new(null, outcome, diagnostic, (string.Empty, path), null);
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace ActivationClient
     /// One overview group of the explanation file: its key, title, body and an optional platform
     /// note.
     /// </summary>
-    internal sealed record class g(
+    internal sealed record class ExplanationGroup(
         string Id,
         string Title,
         string Body,
@@ -79,7 +79,7 @@ namespace ActivationClient
         /// Every entry under "overview" needs a non-empty title and body. Any bad entry fails the
         /// whole load rather than being skipped.
         /// </summary>
-        internal static IReadOnlyList<g> ParseGroups(string language)
+        internal static IReadOnlyList<ExplanationGroup> ParseGroups(string language)
         {
             using JsonDocument document = OpenDocument(language);
             if (!TryGetPropertyLenient(document.RootElement,
@@ -91,7 +91,7 @@ namespace ActivationClient
                 throw new InvalidDataException("概要説明ファイルが正しくありません。");
             }
 
-            List<g> groups = [];
+            List<ExplanationGroup> groups = [];
 
             foreach (JsonProperty property in
                 section.EnumerateObject())
@@ -117,14 +117,14 @@ namespace ActivationClient
                 }
 
                 groups.Add(
-                    new g(
+                    new ExplanationGroup(
                         property.Name,
                         title,
                         body,
                         platformNote));
             }
 
-            return new ReadOnlyCollection<g>(groups);
+            return new ReadOnlyCollection<ExplanationGroup>(groups);
         }
 
         /// <summary>

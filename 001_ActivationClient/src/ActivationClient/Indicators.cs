@@ -15,7 +15,7 @@ public sealed record Indicator(string Id, QueryFormat Kind, string Value, bool I
 /// <summary>
 /// An indicator to look up, in its canonical written form.
 /// </summary>
-public sealed record Indicator2(IndicatorType Kind, string CanonicalIndicator);
+public sealed record LookupIndicator(IndicatorType Kind, string CanonicalIndicator);
 
 /// <summary>
 /// Looks up a normalized SHA-256 in the local reputation data.
@@ -30,7 +30,7 @@ public interface ISha256Lookup : IDisposable
 /// </summary>
 public interface IIndicatorLookup
 {
-    Task<ProviderResponse> LookupAsync(Indicator2 indicator, TimeSpan timeout, CancellationToken cancellation);
+    Task<ProviderResponse> LookupAsync(LookupIndicator indicator, TimeSpan timeout, CancellationToken cancellation);
 }
 
 internal static class TimeoutValidator
@@ -61,7 +61,7 @@ internal static class IndicatorNormalizer
     /// text, and domains lower-case names without a final dot. Anything else throws
     /// InvalidDataException.
     /// </summary>
-    internal static Indicator2 CreateIndicator(IndicatorType kind, string indicator)
+    internal static LookupIndicator CreateIndicator(IndicatorType kind, string indicator)
     {
         string text = indicator?.Trim() ?? string.Empty;
         if (text.Length == 0 || text.Length > MaximumIndicatorLength || text.Any(char.IsControl))
@@ -77,7 +77,7 @@ internal static class IndicatorNormalizer
             IndicatorType.Domain => NormalizeDomain(text),
             _ => throw new InvalidDataException(nameof(indicator)),
         };
-        return new Indicator2(kind, canonical);
+        return new LookupIndicator(kind, canonical);
     }
 
     private static string NormalizeDomain(string text)

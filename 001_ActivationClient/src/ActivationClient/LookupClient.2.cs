@@ -55,7 +55,7 @@ namespace ActivationClient
         /// Lists the detection library's rule files; a strict run first sets aside the files that
         /// fail validation.
         /// </summary>
-        private EntryListResult f(bool strict, CancellationToken token)
+        private EntryListResult ListRuleFiles(bool strict, CancellationToken token)
         {
             var categories = new[] { IndicatorCategory.PlainHashes, IndicatorCategory.CustomHashes, IndicatorCategory.CustomSignatures, IndicatorCategory.CustomYaraRules, IndicatorCategory.RemovedFiles };
             if (strict)

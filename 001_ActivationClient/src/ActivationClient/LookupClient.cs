@@ -27,11 +27,11 @@ namespace ActivationClient
         private IIndicatorLookup lookup;
         private readonly object lookupGate = new();
         private readonly List<IIndicatorLookup> retiredLookups = new();
-        private readonly w evidenceLoader;
+        private readonly EvidenceLoader evidenceLoader;
         private readonly Func<bool, string> pathResolver;
         private readonly DocumentStore documentStore;
         private readonly EvidenceArchive evidenceArchive;
-        private readonly ln licenseService;
+        private readonly ILicenseClient licenseService;
         private readonly RuleStore ruleStore;
         private readonly RuleFileLoader ruleLoader;
         private readonly bool vaultDisabled;
@@ -44,12 +44,12 @@ namespace ActivationClient
         private bool disposed;
         private readonly ObservationPublisher publisher;
 
-        private LookupClient(bool offline, IContentDownloader? downloader, Func<bool, string>? pathResolver, ISha256Lookup? sha256Lookup = null, w? evidenceLoader = null, IIndicatorLookup? lookupProvider = null, DocumentStore? documentStore = null, EvidenceArchive? evidenceArchive = null, ln? licenseService = null)
+        private LookupClient(bool offline, IContentDownloader? downloader, Func<bool, string>? pathResolver, ISha256Lookup? sha256Lookup = null, EvidenceLoader? evidenceLoader = null, IIndicatorLookup? lookupProvider = null, DocumentStore? documentStore = null, EvidenceArchive? evidenceArchive = null, ILicenseClient? licenseService = null)
         {
             this.offline = offline;
             this.sha256Lookup = sha256Lookup ?? AppFactory.CreateSession(indicators);
-            this.evidenceLoader = evidenceLoader ?? new w(null);
-            lookup = lookupProvider ?? (offline ? new OfflineLookupProvider() : new VirusTotalClient(XorText.Text, null));
+            this.evidenceLoader = evidenceLoader ?? new EvidenceLoader(null);
+            lookup = lookupProvider ?? (offline ? new OfflineLookupProvider() : new VirusTotalClient(BuiltInApiKey.Text, null));
             this.downloader = downloader ?? (offline ? new BundledDownloader() : AppFactory.GetSettings());
             this.pathResolver = pathResolver ?? DefaultDataRoot;
             Workspace workspace = CreateWorkspace(offline, pathResolver);
@@ -118,7 +118,7 @@ namespace ActivationClient
         internal async Task<(LookupOutcome, string, string)> GetCommentsAsync(IndicatorType kind, string indicator, CancellationToken cancellation)
         {
             ThrowIfDisposed();
-            Indicator2 normalized = IndicatorNormalizer.CreateIndicator(kind, indicator);
+            LookupIndicator normalized = IndicatorNormalizer.CreateIndicator(kind, indicator);
             IIndicatorLookup current;
             lock (lookupGate) current = lookup;
             // Comments are available only through the online client. Otherwise the result is
@@ -129,15 +129,15 @@ namespace ActivationClient
         }
 
         internal static LookupClient Create(bool offline, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(offline, downloader, pathResolver);
-        internal static LookupClient CreateWithStore(ISha256Lookup sha256Lookup, w evidenceLoader, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(true, downloader, pathResolver, sha256Lookup, evidenceLoader);
-        internal static LookupClient CreateWithProvider(ISha256Lookup sha256Lookup, w evidenceLoader, IIndicatorLookup lookupProvider, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(true, downloader, pathResolver, sha256Lookup, evidenceLoader, lookupProvider);
-        internal static LookupClient CreateWithServices(ISha256Lookup sha256Lookup, w evidenceLoader, IIndicatorLookup lookupProvider, DocumentStore documentStore, EvidenceArchive evidenceArchive, ln licenseService, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(true, downloader, pathResolver, sha256Lookup, evidenceLoader, lookupProvider, documentStore, evidenceArchive, licenseService);
+        internal static LookupClient CreateWithStore(ISha256Lookup sha256Lookup, EvidenceLoader evidenceLoader, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(true, downloader, pathResolver, sha256Lookup, evidenceLoader);
+        internal static LookupClient CreateWithProvider(ISha256Lookup sha256Lookup, EvidenceLoader evidenceLoader, IIndicatorLookup lookupProvider, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(true, downloader, pathResolver, sha256Lookup, evidenceLoader, lookupProvider);
+        internal static LookupClient CreateWithServices(ISha256Lookup sha256Lookup, EvidenceLoader evidenceLoader, IIndicatorLookup lookupProvider, DocumentStore documentStore, EvidenceArchive evidenceArchive, ILicenseClient licenseService, IContentDownloader? downloader = null, Func<bool, string>? pathResolver = null) => new(true, downloader, pathResolver, sha256Lookup, evidenceLoader, lookupProvider, documentStore, evidenceArchive, licenseService);
 
         internal async Task<ThreatAssessment> ScanContentAsync(string path, CancellationToken cancellation)
         {
             ThrowIfDisposed();
             await EnsureIndexLoadedAsync(cancellation).ConfigureAwait(true);
-            a loaded = await evidenceLoader.q(path, TimeSpan.FromSeconds(20), cancellation).ConfigureAwait(true);
+            LoadedEvidence loaded = await evidenceLoader.LoadAsync(path, TimeSpan.FromSeconds(20), cancellation).ConfigureAwait(true);
             // When loading fails, the loader's own status and diagnostic are reported.
             if (loaded.Input is null) return CreateFailure(loaded.OperationStatus, loaded.Diagnostic, EncryptedStrings.Lookup(10352));
             EvidenceArtifact artifact = loaded.Input;
@@ -199,7 +199,7 @@ namespace ActivationClient
         {
             ThrowIfDisposed();
             await EnsureIndexLoadedAsync(cancellation).ConfigureAwait(true);
-            a loaded = await evidenceLoader.q(filePath, TimeSpan.FromSeconds(20), cancellation).ConfigureAwait(true);
+            LoadedEvidence loaded = await evidenceLoader.LoadAsync(filePath, TimeSpan.FromSeconds(20), cancellation).ConfigureAwait(true);
             // When loading fails, the loader's own status and diagnostic are reported.
             if (loaded.Input is null) return CreateFailure(loaded.OperationStatus, loaded.Diagnostic, EncryptedStrings.Lookup(10314));
             EvidenceArtifact artifact = loaded.Input;
@@ -277,7 +277,7 @@ namespace ActivationClient
             // Cleared first so that results answered from the local index or the SHA-256
             // reputation path leave LastResult null.
             LastResult = null;
-            Indicator2 normalized = IndicatorNormalizer.CreateIndicator(kind, indicator);
+            LookupIndicator normalized = IndicatorNormalizer.CreateIndicator(kind, indicator);
             if (kind == IndicatorType.FileHash)
             {
                 await EnsureIndexLoadedAsync(cancellation).ConfigureAwait(true);
@@ -594,7 +594,7 @@ namespace ActivationClient
         internal async Task<ClientResponse> CreateVaultEntryAsync(string identity, CancellationToken cancellation)
         {
             ThrowIfDisposed();
-            a loaded = await evidenceLoader.q(identity, TimeSpan.FromSeconds(20), cancellation).ConfigureAwait(true);
+            LoadedEvidence loaded = await evidenceLoader.LoadAsync(identity, TimeSpan.FromSeconds(20), cancellation).ConfigureAwait(true);
             if (loaded.ExactIdentity is null)
             {
                 string failedId = Guid.NewGuid().ToString(EncryptedStrings.Lookup(764));
@@ -609,7 +609,7 @@ namespace ActivationClient
         internal Task<EntryListResult> RunAsync(bool strict, CancellationToken token)
         {
             ThrowIfDisposed();
-            return Task.Run(() => f(strict, token), token);
+            return Task.Run(() => ListRuleFiles(strict, token), token);
         }
 
         internal string ResolvePath(bool alternate)
@@ -645,7 +645,7 @@ namespace ActivationClient
 
         private static bool IsFileAccessError(Exception exception) => exception is IOException or SecurityException or UnauthorizedAccessException or NotSupportedException;
 
-        internal static IReadOnlyList<g> ParseRuleEntries(string text) => CatalogReader.ParseGroups(text);
+        internal static IReadOnlyList<ExplanationGroup> ParseRuleEntries(string text) => CatalogReader.ParseGroups(text);
 
         internal static IReadOnlyList<FindingRecord> ParseRuleSources(string text) => CatalogReader.ParseItems(text);
 
@@ -811,7 +811,7 @@ namespace ActivationClient
 
         private sealed class OfflineLookupProvider : IIndicatorLookup
         {
-            public Task<ProviderResponse> LookupAsync(Indicator2 indicator, TimeSpan timeout, CancellationToken cancellation)
+            public Task<ProviderResponse> LookupAsync(LookupIndicator indicator, TimeSpan timeout, CancellationToken cancellation)
             {
                 TimeoutValidator.EnsureValidTimeout(timeout);
                 cancellation.ThrowIfCancellationRequested();

@@ -47,12 +47,12 @@ public partial class MainForm : Form
                 }
 
                 var paths = await Task.Run(folderLoader.GetFolderPaths, cancelSource.Token);
-                targets = paths.Select(CachedRowSelectors.Instance.CreateFileEntry2).ToArray();
+                targets = paths.Select(CachedRowSelectors.Instance.CreateFileTarget).ToArray();
             }
         }
         else
         {
-            targets = await Task.Run(CachedRowSelectors.Instance.GetFileEntries2, cancelSource.Token);
+            targets = await Task.Run(CachedRowSelectors.Instance.GetProcessTargets, cancelSource.Token);
         }
 
         // Returns before the button is disabled or the grids are cleared, so earlier results stay
@@ -72,13 +72,13 @@ public partial class MainForm : Form
             var title = cancelRequested ? options.SelectedOption == WatchScope.Custom ? EncryptedStrings.Lookup(10118) : EncryptedStrings.Lookup(10117) : options.SelectedOption == WatchScope.Custom ? EncryptedStrings.Lookup(9598) : EncryptedStrings.Lookup(9597);
             using var context = new StatusForm(Palette, title);
             context.CancelRequested += cancelHandler.OnCancel;
-            var resultsGrid = cancelRequested ? exportGridOne : reportGrid1;
-            var detailsGrid = cancelRequested ? exportGridTwo : reportGrid2;
+            var resultsGrid = cancelRequested ? signatureResultsGrid : scanResultsGrid;
+            var detailsGrid = cancelRequested ? signatureDetailsGrid : scanDetailsGrid;
             var filter = cancelRequested ? exportSelector : reportStrip;
             resultsGrid.Rows.Clear();
             detailsGrid.Rows.Clear();
             var catalog = new ResultCache(10000);
-            using var profile = cancelRequested ? new FileLogger(licenseStore.ResolvePath(true)) : null;
+            using var profile = cancelRequested ? new FileLogger(lookupClient.ResolvePath(true)) : null;
             var processedCount = 0;
             var totalCount = 0;
             var clock = Stopwatch.StartNew();
@@ -120,7 +120,7 @@ public partial class MainForm : Form
                         ThreatAssessment currentReport;
                         try
                         {
-                            currentReport = cancelRequested ? await licenseStore.ScanFileAsync(currentPath, string.Empty, cancelHandler.CancelSource.Token) : await licenseStore.ScanContentAsync(currentPath, cancelHandler.CancelSource.Token);
+                            currentReport = cancelRequested ? await lookupClient.ScanFileAsync(currentPath, string.Empty, cancelHandler.CancelSource.Token) : await lookupClient.ScanContentAsync(currentPath, cancelHandler.CancelSource.Token);
                             try
                             {
                                 // An inspection failure is only logged. The scan result still
@@ -152,8 +152,8 @@ public partial class MainForm : Form
                         // missing, failed and scanned files alike, while totalCount counts
                         // indicator matches only.
                         processedCount++;
-                        var js = currentReport.Verdict == MatchVerdict.IndicatorMatch;
-                        if (js)
+                        var isMatch = currentReport.Verdict == MatchVerdict.IndicatorMatch;
+                        if (isMatch)
                         {
                             totalCount++;
                             AddEvidenceRows(resultsGrid, currentReport, currentFile, baseline);
@@ -161,29 +161,29 @@ public partial class MainForm : Form
 
                         if (cancelRequested)
                         {
-                            var qf = string.Join(" ", currentReport.Evidence.Select(CachedRowSelectors.Instance.GetSummary));
-                            // qj and qg both need js, so a file with no match never gets either
-                            // flag. The tests are case-insensitive. For example, js true with qf
-                            // holding neither keyword gives false/false here, and qj is then
-                            // forced to true below.
-                            var qj = js && qf.Contains(EncryptedStrings.Lookup(10126), StringComparison.OrdinalIgnoreCase) && !qf.Contains(EncryptedStrings.Lookup(10127), StringComparison.OrdinalIgnoreCase);
-                            var qg = js && qf.Contains(EncryptedStrings.Lookup(10128), StringComparison.OrdinalIgnoreCase) && !qf.Contains(EncryptedStrings.Lookup(10129), StringComparison.OrdinalIgnoreCase);
+                            var summaries = string.Join(" ", currentReport.Evidence.Select(CachedRowSelectors.Instance.GetSummary));
+                            // hexMatched and yaraMatched both need isMatch, so a file with no
+                            // match never gets either flag. The tests are case-insensitive. For
+                            // example, isMatch true with summaries holding neither keyword gives
+                            // false/false here, and hexMatched is then forced to true below.
+                            var hexMatched = isMatch && summaries.Contains(EncryptedStrings.Lookup(10126), StringComparison.OrdinalIgnoreCase) && !summaries.Contains(EncryptedStrings.Lookup(10127), StringComparison.OrdinalIgnoreCase);
+                            var yaraMatched = isMatch && summaries.Contains(EncryptedStrings.Lookup(10128), StringComparison.OrdinalIgnoreCase) && !summaries.Contains(EncryptedStrings.Lookup(10129), StringComparison.OrdinalIgnoreCase);
                             // A match whose summaries hit neither keyword test is still flagged
-                            // through qj, so no match is recorded with both flags false.
-                            if (js && !qj && !qg)
+                            // through hexMatched, so no match is recorded with both flags false.
+                            if (isMatch && !hexMatched && !yaraMatched)
                             {
-                                qj = true;
+                                hexMatched = true;
                             }
 
-                            currentHash.RecordHex(true, qj, false, null);
+                            currentHash.RecordHex(true, hexMatched, false, null);
                             // The first and third arguments are always opposite, because both come
                             // from the same Contains test.
-                            currentHash.RecordYara(!qf.Contains(EncryptedStrings.Lookup(10130), StringComparison.OrdinalIgnoreCase), qg, qf.Contains(EncryptedStrings.Lookup(10130), StringComparison.OrdinalIgnoreCase), null);
-                            profile?.Info(EncryptedStrings.Lookup(10131) + currentPath + EncryptedStrings.Lookup(10132) + currentReport.Verdict + EncryptedStrings.Lookup(10133) + currentReport.Coverage + EncryptedStrings.Lookup(10134) + qj + EncryptedStrings.Lookup(10135) + qg);
+                            currentHash.RecordYara(!summaries.Contains(EncryptedStrings.Lookup(10130), StringComparison.OrdinalIgnoreCase), yaraMatched, summaries.Contains(EncryptedStrings.Lookup(10130), StringComparison.OrdinalIgnoreCase), null);
+                            profile?.Info(EncryptedStrings.Lookup(10131) + currentPath + EncryptedStrings.Lookup(10132) + currentReport.Verdict + EncryptedStrings.Lookup(10133) + currentReport.Coverage + EncryptedStrings.Lookup(10134) + hexMatched + EncryptedStrings.Lookup(10135) + yaraMatched);
                         }
                         else
                         {
-                            currentHash.RecordHash(true, js, false, null);
+                            currentHash.RecordHash(true, isMatch, false, null);
                         }
                     }
 
@@ -252,8 +252,8 @@ public partial class MainForm : Form
                 return;
             }
 
-            var diagnosticInfo = await licenseStore.SubmitVerdictAsync(kind, analysis, cancelSource.Token);
-            PopulateGrid(kind == EncryptedStrings.Lookup(3815) ? reportGrid1 : exportGridOne, analysis);
+            var diagnosticInfo = await lookupClient.SubmitVerdictAsync(kind, analysis, cancelSource.Token);
+            PopulateGrid(kind == EncryptedStrings.Lookup(3815) ? scanResultsGrid : signatureResultsGrid, analysis);
             stopwatch.Stop();
             // Reports one processed item only when the lookup succeeded, and one match only for an
             // indicator match.
@@ -273,8 +273,8 @@ public partial class MainForm : Form
             UpdateTrayStatus();
             // The button is shown only when it is usable: a successful lookup plus a non-blank
             // search box.
-            actionButton6.Enabled = analysis.OperationStatus == LookupOutcome.Succeeded && !string.IsNullOrWhiteSpace(searchBox?.Text);
-            actionButton6.Visible = actionButton6.Enabled;
+            savePdfButton.Enabled = analysis.OperationStatus == LookupOutcome.Succeeded && !string.IsNullOrWhiteSpace(searchBox?.Text);
+            savePdfButton.Visible = savePdfButton.Enabled;
         }
         catch (OperationCanceledException) when (isShuttingDown) { }
         catch (Exception ex) when (ex is InvalidDataException or IOException or UnauthorizedAccessException)

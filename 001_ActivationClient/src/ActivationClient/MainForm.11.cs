@@ -37,7 +37,7 @@ public partial class MainForm : Form
 			// No culture is given here, so the score uses the current culture's decimal separator.
 			string epss = num.HasValue ? ("EPSS: " + num.GetValueOrDefault().ToString(EncryptedStrings.Lookup(8457))) : "EPSS: unavailable";
 			string content = string.Join(Environment.NewLine + Environment.NewLine, q.Keyword, labels, cvss, epss, q.IsEnabled ? EncryptedStrings.Lookup(10159) : EncryptedStrings.Lookup(10158), q.Scope, EncryptedStrings.Lookup(10160));
-			string html = ReportBuilder2.RenderSummary(q, pinnedPaths.Contains(q.Keyword), default(ColorTheme));
+			string html = FeedItemView.RenderSummary(q, pinnedPaths.Contains(q.Keyword), default(ColorTheme));
 			await RenderPreviewAsync(PreviewView, PreviewCaption, content, html);
 		}
 		else
@@ -68,7 +68,7 @@ public partial class MainForm : Form
 		if (entry != null)
 		{
 			// An empty tag list shows fallback text instead of an empty join.
-			await RenderPreviewAsync(mainView, mainCaption, string.Join(Environment.NewLine + Environment.NewLine, entry.Summary, entry.Message, "Published: " + FormatDate(entry.CreatedAt, EncryptedStrings.Lookup(10161)), "Source: " + entry.Author, (entry.Tags.Count == 0) ? EncryptedStrings.Lookup(8420) : string.Join(EncryptedStrings.Lookup(7765), (IEnumerable<string>)entry.Tags), entry.Owner), ReportBuilder2.RenderPage(entry, knownPaths.Contains(entry.Title), default(ColorTheme)));
+			await RenderPreviewAsync(mainView, mainCaption, string.Join(Environment.NewLine + Environment.NewLine, entry.Summary, entry.Message, "Published: " + FormatDate(entry.CreatedAt, EncryptedStrings.Lookup(10161)), "Source: " + entry.Author, (entry.Tags.Count == 0) ? EncryptedStrings.Lookup(8420) : string.Join(EncryptedStrings.Lookup(7765), (IEnumerable<string>)entry.Tags), entry.Owner), FeedItemView.RenderPage(entry, knownPaths.Contains(entry.Title), default(ColorTheme)));
 		}
 		else
 		{

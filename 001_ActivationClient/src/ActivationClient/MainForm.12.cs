@@ -41,7 +41,7 @@ public partial class MainForm : Form
         detailLabel.Text = EncryptedStrings.Lookup(10169);
         try
         {
-            ProviderResponse result = await licenseStore.UploadFileAsync(fileInfo.FullName, cancelSource.Token);
+            ProviderResponse result = await lookupClient.UploadFileAsync(fileInfo.FullName, cancelSource.Token);
             // The await can outlast the form, so stop before touching any control once the handle
             // is gone.
             if (!IsHandleReady())

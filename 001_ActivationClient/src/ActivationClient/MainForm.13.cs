@@ -78,11 +78,11 @@ namespace ActivationClient
         {
             private static int UnhookAndDispose(CleanupHelper helper)
             {
-                // The button and combo box are null-checked, but httpClient and licenseStore are
+                // The button and combo box are null-checked, but httpClient and lookupClient are
                 // not, so both must exist before cleanup runs.
-                if (helper.form.actionButton6 != null)
+                if (helper.form.savePdfButton != null)
                 {
-                    helper.form.actionButton6.Click -= helper.form.OnFormLoadAsync;
+                    helper.form.savePdfButton.Click -= helper.form.OnFormLoadAsync;
                 }
                 if (helper.form.languageBox != null)
                 {
@@ -94,7 +94,7 @@ namespace ActivationClient
                 helper.form.dialogForm?.Dispose();
                 helper.form.dialogForm = null;
                 helper.form.httpClient.Dispose();
-                helper.form.licenseStore.Dispose();
+                helper.form.lookupClient.Dispose();
                 return -1;
             }
 

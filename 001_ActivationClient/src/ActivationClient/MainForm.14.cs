@@ -251,10 +251,6 @@ public partial class MainForm : Form
 
     private BufferedFlowPanel CreateLinkRow(string[] labels) => CreateButtonRow(labels);
 
-    private static BufferedFlowPanel ExecuteMxSecond(MainForm owner, string[] labels) => owner.CreateButtonRow(labels);
-
-    private static BufferedFlowPanel ExecuteMxThird(MainForm owner, string[] labels) => owner.CreateButtonRow(labels);
-
     private TableLayoutPanel BuildSummaryRow(string title, string subtitle, IconStyle icon, Color accent, out FlowLayoutPanel flow, out Label label, out TableLayoutPanel table)
     {
         table = new BufferedTablePanel { ColumnCount = 1, Dock = DockStyle.Fill, RowCount = 3 };
@@ -405,7 +401,7 @@ public partial class MainForm : Form
     /// <summary>
     /// Chooses the file a single-item scan runs on; false when the user chose none.
     /// </summary>
-    private bool nd(string kind)
+    private bool TryPickScanFile(string kind)
     {
         selectedPath = folderPicker(this);
         if (string.IsNullOrEmpty(selectedPath))
@@ -420,12 +416,12 @@ public partial class MainForm : Form
     /// <summary>
     /// The hash scan of the chosen file.
     /// </summary>
-    private Task<ThreatAssessment> SearchAsync() => licenseStore.ScanContentAsync(selectedPath!, cancelSource.Token);
+    private Task<ThreatAssessment> SearchAsync() => lookupClient.ScanContentAsync(selectedPath!, cancelSource.Token);
 
     /// <summary>
     /// The signature and YARA scan of the chosen file, with a known byte pattern.
     /// </summary>
-    private Task<ThreatAssessment> ScanSelectedFileAsync(string knownHash) => licenseStore.ScanFileAsync(selectedPath!, knownHash, cancelSource.Token);
+    private Task<ThreatAssessment> ScanSelectedFileAsync(string knownHash) => lookupClient.ScanFileAsync(selectedPath!, knownHash, cancelSource.Token);
 
     private async Task SetButtonEnabledAsync(Button button, bool useYara)
     {
@@ -442,7 +438,7 @@ public partial class MainForm : Form
     private void PopulateGrid(DataGridView grid, ThreatAssessment assessment)
     {
         grid.Rows.Clear();
-        AddEvidenceRows(grid, assessment, CachedRowSelectors.Instance.CreateFileEntry2(selectedPath!), new FileSummary(EncryptedStrings.Lookup(10069), EncryptedStrings.Lookup(10069), false));
+        AddEvidenceRows(grid, assessment, CachedRowSelectors.Instance.CreateFileTarget(selectedPath!), new FileSummary(EncryptedStrings.Lookup(10069), EncryptedStrings.Lookup(10069), false));
     }
 
     /// <summary>

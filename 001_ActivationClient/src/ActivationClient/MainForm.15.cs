@@ -71,9 +71,9 @@ public partial class MainForm : Form
 
     private void EnsureScanTabs()
     {
-        page03 ??= CreateScansPage();
-        ReportsTab ??= CreateResultTabs("Results", reportGrid1 = CreateOverviewGrid(), reportGrid2 = CreateSectionsGrid(), out reportStrip);
-        ExportTab ??= CreateResultTabs("Signature results", exportGridOne = CreateImportsGrid(), exportGridTwo = CreateStringsGrid(), out exportSelector);
+        scansPage ??= CreateScansPage();
+        ReportsTab ??= CreateResultTabs("Results", scanResultsGrid = CreateOverviewGrid(), scanDetailsGrid = CreateSectionsGrid(), out reportStrip);
+        ExportTab ??= CreateResultTabs("Signature results", signatureResultsGrid = CreateImportsGrid(), signatureDetailsGrid = CreateStringsGrid(), out exportSelector);
         SettingsTab ??= CreateTabPage("Settings", CreateButtonGrid());
         ActionsTab ??= CreateTabPage("Actions", CreateSelectorPanel());
     }
@@ -99,7 +99,7 @@ public partial class MainForm : Form
     /// </summary>
     private void PrepareSectionTabs(ButtonAction section)
     {
-        HomeTab = section == ButtonAction.Lookup ? lookupPage : page03;
+        HomeTab = section == ButtonAction.Lookup ? lookupPage : scansPage;
     }
 
     private TabPage CreateScansPage()
@@ -116,12 +116,12 @@ public partial class MainForm : Form
         batchHash.Click += async (_, _) => await RunComparisonAsync(batchHash, false);
         Button batchPattern = CreateActionButton("batchPattern", "Batch signature scan", true, Palette.TextPrimary);
         batchPattern.Click += async (_, _) => await RunComparisonAsync(batchPattern, true);
-        actionButton6 = CreateActionButton("savePdf", "Save report as PDF", true, Palette.TextPrimary);
-        actionButton6.Click += OnFormLoadAsync;
-        actionButton6.Visible = false;
+        savePdfButton = CreateActionButton("savePdf", "Save report as PDF", true, Palette.TextPrimary);
+        savePdfButton.Click += OnFormLoadAsync;
+        savePdfButton.Visible = false;
         searchBox = CreateSearchBox(string.Empty, 200, false);
         var buttons = new BufferedFlowPanel { Dock = DockStyle.Top, AutoSize = true };
-        buttons.Controls.AddRange([FirstActionButton, IntelligenceActionButton, batchHash, batchPattern, searchBox, actionButton6]);
+        buttons.Controls.AddRange([FirstActionButton, IntelligenceActionButton, batchHash, batchPattern, searchBox, savePdfButton]);
         var status = new BufferedFlowPanel { Dock = DockStyle.Top, AutoSize = true };
         status.Controls.AddRange([SuccessStatusLabel = new Label { AutoSize = true, ForeColor = Palette.Success }, DangerStatusLabel = new Label { AutoSize = true, ForeColor = Palette.Danger }]);
         var body = new Panel { Dock = DockStyle.Fill };
@@ -217,13 +217,13 @@ public partial class MainForm : Form
         {
             if (advisories)
             {
-                profiles = (await licenseStore.FetchPrimaryFeedAsync(cancelSource.Token)).Items;
+                profiles = (await lookupClient.FetchPrimaryFeedAsync(cancelSource.Token)).Items;
                 items.AddRange(profiles);
             }
 
             if (vulnerabilities)
             {
-                recentProfiles = (await licenseStore.FetchSecondaryFeedAsync(cancelSource.Token)).Items;
+                recentProfiles = (await lookupClient.FetchSecondaryFeedAsync(cancelSource.Token)).Items;
                 items.AddRange(recentProfiles);
             }
         }
@@ -247,9 +247,9 @@ public partial class MainForm : Form
         customHashesView = CreateListView(["Name", "Folder", "Size", "Status"]);
         customSignaturesView = CreateListView(["Name", "Folder", "Size", "Status"]);
         customYaraView = CreateListView(["Name", "Folder", "Size", "Status"]);
-        itemList4 = CreateListView(["Name", "Folder", "Size", "Status"]);
-        itemList5 = CreateListView(["Name", "Folder", "Size", "Status"]);
-        foreach ((string title, IndicatorCategory category, ListView list) in new[] { ("Custom hashes", IndicatorCategory.CustomHashes, customHashesView), ("Plain hashes", IndicatorCategory.PlainHashes, itemList4), ("Set aside", IndicatorCategory.RemovedFiles, itemList5), ("Custom signatures", IndicatorCategory.CustomSignatures, customSignaturesView), ("Custom YARA rules", IndicatorCategory.CustomYaraRules, customYaraView) })
+        plainHashesView = CreateListView(["Name", "Folder", "Size", "Status"]);
+        removedFilesView = CreateListView(["Name", "Folder", "Size", "Status"]);
+        foreach ((string title, IndicatorCategory category, ListView list) in new[] { ("Custom hashes", IndicatorCategory.CustomHashes, customHashesView), ("Plain hashes", IndicatorCategory.PlainHashes, plainHashesView), ("Set aside", IndicatorCategory.RemovedFiles, removedFilesView), ("Custom signatures", IndicatorCategory.CustomSignatures, customSignaturesView), ("Custom YARA rules", IndicatorCategory.CustomYaraRules, customYaraView) })
         {
             list.SelectedIndexChanged += (_, _) => SaveSettingsInBackground();
             TabPage tab = CreateTabPage(title, list);
@@ -268,18 +268,18 @@ public partial class MainForm : Form
         var status = CreateEllipsisLabel(string.Empty);
         status.Dock = DockStyle.Bottom;
         status.Height = 28;
-        okButton.Click += (_, _) => RunRuleAction(status, category => folderPicker(this) is { Length: > 0 } path ? $"Imported {licenseStore.Paths.ImportFiles(category, [path]).CopiedFiles} file(s)." : null);
+        okButton.Click += (_, _) => RunRuleAction(status, category => folderPicker(this) is { Length: > 0 } path ? $"Imported {lookupClient.Paths.ImportFiles(category, [path]).CopiedFiles} file(s)." : null);
         cancelButton.Click += (_, _) => RunRuleAction(status, category =>
         {
-            var summary = licenseStore.Paths.SummarizeRules(category);
+            var summary = lookupClient.Paths.SummarizeRules(category);
             return $"{summary.CheckedFiles} file(s) checked, {summary.RenamedInvalidFiles} set aside; {summary.ValidEntries} valid and {summary.InvalidEntries} invalid entries.";
         });
         applyButton.Click += (_, _) => RunRuleAction(status, category =>
         {
             using var dialog = new FolderBrowserDialog();
-            return dialog.ShowDialog(this) == DialogResult.OK ? $"Imported {licenseStore.Paths.ImportFromFolder(category, dialog.SelectedPath).CopiedFiles} file(s)." : null;
+            return dialog.ShowDialog(this) == DialogResult.OK ? $"Imported {lookupClient.Paths.ImportFromFolder(category, dialog.SelectedPath).CopiedFiles} file(s)." : null;
         });
-        deleteButton.Click += (_, _) => RunRuleAction(status, _ => GetSelectedEntry() is { } entry ? (licenseStore.Paths.DeleteRule(entry) ? "Deleted " : "Already gone: ") + entry.Name : null);
+        deleteButton.Click += (_, _) => RunRuleAction(status, _ => GetSelectedEntry() is { } entry ? (lookupClient.Paths.DeleteRule(entry) ? "Deleted " : "Already gone: ") + entry.Name : null);
         var buttons = new BufferedFlowPanel { Dock = DockStyle.Bottom, Height = 48 };
         buttons.Controls.AddRange([okButton, cancelButton, applyButton, deleteButton, refreshButton]);
         var body = new Panel { Dock = DockStyle.Fill };
@@ -295,7 +295,7 @@ public partial class MainForm : Form
     /// </summary>
     private void FillRuleLists()
     {
-        foreach ((IndicatorCategory category, ListView list) in new[] { (IndicatorCategory.CustomHashes, customHashesView), (IndicatorCategory.PlainHashes, itemList4), (IndicatorCategory.CustomSignatures, customSignaturesView), (IndicatorCategory.CustomYaraRules, customYaraView), (IndicatorCategory.RemovedFiles, itemList5) })
+        foreach ((IndicatorCategory category, ListView list) in new[] { (IndicatorCategory.CustomHashes, customHashesView), (IndicatorCategory.PlainHashes, plainHashesView), (IndicatorCategory.CustomSignatures, customSignaturesView), (IndicatorCategory.CustomYaraRules, customYaraView), (IndicatorCategory.RemovedFiles, removedFilesView) })
         {
             if (list == null)
             {
@@ -303,7 +303,7 @@ public partial class MainForm : Form
             }
 
             list.Items.Clear();
-            foreach (FileEntry entry in licenseStore.Paths.ListRules(category))
+            foreach (FileEntry entry in lookupClient.Paths.ListRules(category))
             {
                 list.Items.Add(new ListViewItem([entry.Name, entry.Folder, entry.Length.ToString(), entry.Status]) { Tag = entry });
             }

@@ -11,7 +11,7 @@ namespace ActivationClient;
 
 public partial class MainForm : Form
 {
-    private void BuildNavigation2()
+    private void BuildMenuNavigation()
     {
         if (layout == null)
         {
@@ -240,23 +240,23 @@ public partial class MainForm : Form
         return section switch
         {
             ButtonAction.Guard => guardPage ?? (guardPage = CreateGuardPage()),
-            ButtonAction.Scans => page03 ?? (page03 = CreateScansPage()),
+            ButtonAction.Scans => scansPage ?? (scansPage = CreateScansPage()),
             ButtonAction.Lookup => lookupPage ?? (lookupPage = CreateLookupPage()),
             ButtonAction.MemoryForensics => memoryForensicsPage ?? (memoryForensicsPage = CreateMemoryForensicsPage()),
-            ButtonAction.AutomatedUnpacker => page14 ?? (page14 = CreateAutomatedUnpackerPage()),
+            ButtonAction.AutomatedUnpacker => automatedUnpackerPage ?? (automatedUnpackerPage = CreateAutomatedUnpackerPage()),
             ButtonAction.FinalCisoReport => cisoReportPage ?? (cisoReportPage = CreateCisoReportPage()),
             ButtonAction.Intelligence => intelligencePage ?? (intelligencePage = CreateIntelligencePage()),
-            ButtonAction.ThreatNews => page18 ?? (page18 = CreateThreatNewsPage()),
+            ButtonAction.ThreatNews => threatNewsPage ?? (threatNewsPage = CreateThreatNewsPage()),
             ButtonAction.CveAlerts => cveAlertsPage ?? (cveAlertsPage = CreateCveAlertsPage()),
             ButtonAction.DarkWebIntel => darkWebPage ?? (darkWebPage = CreateDarkWebPage()),
-            ButtonAction.Reports => page21 ?? (page21 = CreateReportsPage()),
+            ButtonAction.Reports => reportsPage ?? (reportsPage = CreateReportsPage()),
             ButtonAction.Quarantine => ToolsTab ?? (ToolsTab = CreateQuarantinePage()),
             ButtonAction.DatabaseManager => databaseManagerPage ?? (databaseManagerPage = CreateDatabaseManagerPage()),
-            ButtonAction.RansomwareGuard => page24 ?? (page24 = CreateRansomwareGuardPage()),
+            ButtonAction.RansomwareGuard => ransomwareGuardPage ?? (ransomwareGuardPage = CreateRansomwareGuardPage()),
             ButtonAction.EnterpriseTools => enterprisePage ?? (enterprisePage = CreateEnterprisePages()[0]),
-            ButtonAction.SecurityIntegrations => page26 ?? (page26 = CreateSecurityIntegrationsPage()),
+            ButtonAction.SecurityIntegrations => securityIntegrationsPage ?? (securityIntegrationsPage = CreateSecurityIntegrationsPage()),
             ButtonAction.Management => managementPage ?? (managementPage = CreateManagementPage()),
-            ButtonAction.Update => page28 ?? (page28 = CreateUpdatePage()),
+            ButtonAction.Update => updatePage ?? (updatePage = CreateUpdatePage()),
             ButtonAction.Help => helpPage ?? (helpPage = CreateHelpPage()),
             _ => overviewPage ?? (overviewPage = CreateOverviewPage()),
         };

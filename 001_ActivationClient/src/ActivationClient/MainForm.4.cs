@@ -81,7 +81,7 @@ namespace ActivationClient
         }
 
         /// <summary>
-        /// Hands the typed key to licenseStore and reports the outcome in HintLabel and
+        /// Hands the typed key to lookupClient and reports the outcome in HintLabel and
         /// detailLabel. It does nothing if either of the two text controls is null.
         /// </summary>
         private void OnActivateClick(object sender, EventArgs e)
@@ -92,7 +92,7 @@ namespace ActivationClient
             }
             try
             {
-                licenseStore.SwapLookupEndpoint(SecretTextBox.Text);
+                lookupClient.SwapLookupEndpoint(SecretTextBox.Text);
                 // The key box is cleared on both the success and the InvalidDataException paths,
                 // so the entered text does not stay on screen.
                 SecretTextBox.Clear();
@@ -176,7 +176,7 @@ namespace ActivationClient
             }
         }
 
-        private void ApplyTheme2()
+        private void ReleaseResources()
         {
             CleanupHelper.Cleanup(CleanupHelper.Create(this));
         }

@@ -449,9 +449,9 @@ namespace ActivationClient
             {
                 Padding = Padding.Empty,
                 UseVisualStyleBackColor = false,
-                Controls = { CreateResultGrid(columns), ExecuteMxSecond(this, actions) }
+                Controls = { CreateResultGrid(columns), CreateButtonRow(actions) }
             };
-            // Index 1 is the control from ExecuteMxSecond, because the collection initialiser
+            // Index 1 is the control from CreateButtonRow, because the collection initialiser
             // added the result grid first. Swapping the initialiser order makes these two lines
             // resize the grid instead.
             page.Controls[1].Dock = DockStyle.Top;
@@ -478,7 +478,7 @@ namespace ActivationClient
                 HorizontalScrollbar = true,
                 Enabled = false
             });
-            BufferedFlowPanel actionRow = ExecuteMxThird(this, [
+            BufferedFlowPanel actionRow = CreateButtonRow([
                 EncryptedStrings.Lookup(9460),
                 EncryptedStrings.Lookup(9500)
             ]);

@@ -101,7 +101,7 @@ namespace ActivationClient
                 await this.SetButtonEnabledAsync(this.IntelligenceActionButton, true);
                 return;
             }
-            if (!this.nd(EncryptedStrings.Lookup(3818)))
+            if (!this.TryPickScanFile(EncryptedStrings.Lookup(3818)))
             {
                 return;
             }
@@ -171,7 +171,7 @@ namespace ActivationClient
                             throw new InvalidDataException(EncryptedStrings.Lookup(10040));
                     }
 
-                    ThreatAssessment assessment = await this.licenseStore.LookupIndicatorAsync(indicatorType,
+                    ThreatAssessment assessment = await this.lookupClient.LookupIndicatorAsync(indicatorType,
                         this.NameTextBox?.Text ?? string.Empty,
                         this.cancelSource.Token);
                     // The form may have closed during the await, so nothing more touches the UI
@@ -181,15 +181,15 @@ namespace ActivationClient
                         return;
                     }
 
-                    ReportSaveResult saveResult = await this.licenseStore.SubmitVerdictAsync(EncryptedStrings.Lookup(40), assessment, this.cancelSource.Token);
+                    ReportSaveResult saveResult = await this.lookupClient.SubmitVerdictAsync(EncryptedStrings.Lookup(40), assessment, this.cancelSource.Token);
                     this.detailLabel.Text = $"{assessment.OperationStatus}{EncryptedStrings.Lookup(310)}{assessment.Coverage}{EncryptedStrings.Lookup(310)}{assessment.Verdict}{EncryptedStrings.Lookup(10041)}{saveResult.Diagnostic}";
-                    await this.ShowReportAsync(this.licenseStore.LastResult, assessment);
+                    await this.ShowReportAsync(this.lookupClient.LastResult, assessment);
 
                     // The second lookup runs only when the last result reports Succeeded after rendering.
-                    if (this.licenseStore.LastResult?.OperationStatus == LookupOutcome.Succeeded)
+                    if (this.lookupClient.LastResult?.OperationStatus == LookupOutcome.Succeeded)
                     {
                         this.detailsBox.Text = EncryptedStrings.Lookup(10042);
-                        (_, string observation, string diagnostic) = await this.licenseStore.GetCommentsAsync(indicatorType,
+                        (_, string observation, string diagnostic) = await this.lookupClient.GetCommentsAsync(indicatorType,
                             this.NameTextBox?.Text ?? string.Empty,
                             this.cancelSource.Token);
                         if (this.IsHandleReady())
@@ -285,7 +285,7 @@ namespace ActivationClient
                 await this.SetButtonEnabledAsync(this.FirstActionButton, false);
                 return;
             }
-            if (!this.nd(EncryptedStrings.Lookup(3815)))
+            if (!this.TryPickScanFile(EncryptedStrings.Lookup(3815)))
             {
                 return;
             }

@@ -34,7 +34,7 @@ public partial class MainForm : Form
     /// </summary>
     private async Task ReportScanResultsAsync(TimeSpan elapsed, bool useYara, int hexCount, int yaraCount)
     {
-        ScanStatistics stats = await licenseStore.GetStatsAsync(cancelSource.Token);
+        ScanStatistics stats = await lookupClient.GetStatsAsync(cancelSource.Token);
         string format = EncryptedStrings.Lookup(802);
         // Under one second shows fixed text. Otherwise seconds are rounded up, so 1.2 s shows as
         // 2.

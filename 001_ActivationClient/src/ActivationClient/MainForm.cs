@@ -33,7 +33,7 @@ public partial class MainForm : Form
 
 	private readonly TrustedUriPolicy host;
 
-	private readonly LookupClient licenseStore;
+	private readonly LookupClient lookupClient;
 
 	private readonly Func<IWin32Window, string> folderPicker;
 
@@ -79,7 +79,7 @@ public partial class MainForm : Form
 
 	private TabPage guardPage;
 
-	private TabPage page03;
+	private TabPage scansPage;
 
 	private TabPage HomeTab;
 
@@ -101,7 +101,7 @@ public partial class MainForm : Form
 
 	private TabPage memoryForensicsPage;
 
-	private TabPage page14;
+	private TabPage automatedUnpackerPage;
 
 	private TabPage cisoReportPage;
 
@@ -109,27 +109,27 @@ public partial class MainForm : Form
 
 	private TabPage intelligencePage;
 
-	private TabPage page18;
+	private TabPage threatNewsPage;
 
 	private TabPage cveAlertsPage;
 
 	private TabPage darkWebPage;
 
-	private TabPage page21;
+	private TabPage reportsPage;
 
 	private TabPage ToolsTab;
 
 	private TabPage databaseManagerPage;
 
-	private TabPage page24;
+	private TabPage ransomwareGuardPage;
 
 	private TabPage enterprisePage;
 
-	private TabPage page26;
+	private TabPage securityIntegrationsPage;
 
 	private TabPage managementPage;
 
-	private TabPage page28;
+	private TabPage updatePage;
 
 	private TabPage helpPage;
 
@@ -197,7 +197,7 @@ public partial class MainForm : Form
 
 	private Button IntelligenceActionButton;
 
-	private Button actionButton6;
+	private Button savePdfButton;
 
 	private Label homeCaption;
 
@@ -205,13 +205,13 @@ public partial class MainForm : Form
 
 	private Label homeWebViewNotice;
 
-	private DataGridView reportGrid1;
+	private DataGridView scanResultsGrid;
 
-	private DataGridView reportGrid2;
+	private DataGridView scanDetailsGrid;
 
-	private DataGridView exportGridOne;
+	private DataGridView signatureResultsGrid;
 
-	private DataGridView exportGridTwo;
+	private DataGridView signatureDetailsGrid;
 
 	private ThemedTabControl reportStrip;
 
@@ -301,9 +301,9 @@ public partial class MainForm : Form
 
 	private ListView customYaraView;
 
-	private ListView itemList4;
+	private ListView plainHashesView;
 
-	private ListView itemList5;
+	private ListView removedFilesView;
 
 	private ListView itemList6;
 
@@ -470,8 +470,8 @@ public partial class MainForm : Form
 		hideTaskbar = monitor;
 		folderPicker = pickFolder ?? throw new ArgumentNullException(EncryptedStrings.Lookup(8579));
 		pathValidator = validatePath ?? throw new ArgumentNullException(EncryptedStrings.Lookup(8580));
-		licenseStore = LookupClient.Create(monitor, environmentOptions, initialUpdatePrompt);
-		scanner = licenseStore.Throttle;
+		lookupClient = LookupClient.Create(monitor, environmentOptions, initialUpdatePrompt);
+		scanner = lookupClient.Throttle;
 		// The fallback hands ThemeNotifier a WindowsFormsSynchronizationContext whenever
 		// SynchronizationContext.Current is null, so it never gets a null context.
 		paletteHost = new ThemeNotifier(new PreferenceFile(PreferenceFile.DefaultPath), SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext());
@@ -524,7 +524,7 @@ public partial class MainForm : Form
 		// Managed resources are released only on an explicit Dispose, not from the finalizer path.
 		if (disposing)
 		{
-			ApplyTheme2();
+			ReleaseResources();
 			components?.Dispose();
 		}
 		base.Dispose(disposing);
@@ -665,7 +665,7 @@ public partial class MainForm : Form
 			layout.BrandSpacer.Controls.Add(headerButton);
 			layout.BrandSpacer.Width = 108;
 			BuildNavigation();
-			BuildNavigation2();
+			BuildMenuNavigation();
 		}
 	}
 
@@ -678,28 +678,28 @@ public partial class MainForm : Form
 		// Only the panel is cleared. The order of the AddNavItem calls below is the order of the
 		// buttons in NavFlow.
 		layout.NavFlow.Controls.Clear();
-		AddNavItem(layout.NavButton1, ButtonAction.Home, EncryptedStrings.Lookup(24), IconStyle.Home);
-		AddNavItem(layout.NavButton2, ButtonAction.Guard, EncryptedStrings.Lookup(38), IconStyle.Shield);
+		AddNavItem(layout.HomeNavButton, ButtonAction.Home, EncryptedStrings.Lookup(24), IconStyle.Home);
+		AddNavItem(layout.GuardNavButton, ButtonAction.Guard, EncryptedStrings.Lookup(38), IconStyle.Shield);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8589)), ButtonAction.RansomwareGuard, EncryptedStrings.Lookup(7204), IconStyle.Shield);
-		AddNavItem(layout.NavButton3, ButtonAction.Reports, EncryptedStrings.Lookup(39), IconStyle.Report);
-		AddNavItem(layout.NavButton4, ButtonAction.Quarantine, EncryptedStrings.Lookup(40), IconStyle.Report);
+		AddNavItem(layout.ReportsNavButton, ButtonAction.Reports, EncryptedStrings.Lookup(39), IconStyle.Report);
+		AddNavItem(layout.QuarantineNavButton, ButtonAction.Quarantine, EncryptedStrings.Lookup(40), IconStyle.Report);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8590)), ButtonAction.Scans, EncryptedStrings.Lookup(7228), IconStyle.Search);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8591)), ButtonAction.Update, EncryptedStrings.Lookup(4011), IconStyle.Management);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8592)), ButtonAction.SecurityIntegrations, EncryptedStrings.Lookup(8593), IconStyle.Search);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8594)), ButtonAction.AutomatedUnpacker, EncryptedStrings.Lookup(3748), IconStyle.Package);
-		AddNavItem(layout.NavButton5, ButtonAction.ThreatNews, EncryptedStrings.Lookup(41), IconStyle.Search);
+		AddNavItem(layout.ThreatNewsNavButton, ButtonAction.ThreatNews, EncryptedStrings.Lookup(41), IconStyle.Search);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8595)), ButtonAction.Lookup, EncryptedStrings.Lookup(7220), IconStyle.Search);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8596)), ButtonAction.MemoryForensics, EncryptedStrings.Lookup(7222), IconStyle.Advanced);
 		// The last argument overrides the accessible name, which otherwise defaults to the label
 		// text.
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8597)), ButtonAction.FinalCisoReport, EncryptedStrings.Lookup(8598), IconStyle.Search, EncryptedStrings.Lookup(7224));
-		AddNavItem(layout.NavButton6, ButtonAction.Intelligence, EncryptedStrings.Lookup(42), IconStyle.Management);
-		AddNavItem(layout.NavButton7, ButtonAction.CveAlerts, EncryptedStrings.Lookup(43), IconStyle.ZeroDay);
+		AddNavItem(layout.IntelligenceNavButton, ButtonAction.Intelligence, EncryptedStrings.Lookup(42), IconStyle.Management);
+		AddNavItem(layout.CveAlertsNavButton, ButtonAction.CveAlerts, EncryptedStrings.Lookup(43), IconStyle.ZeroDay);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8599)), ButtonAction.Management, EncryptedStrings.Lookup(3841), IconStyle.Management);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8600)), ButtonAction.DarkWebIntel, EncryptedStrings.Lookup(7202), IconStyle.Advanced);
 		AddNavItem(CreateNavButton(EncryptedStrings.Lookup(8601)), ButtonAction.DatabaseManager, EncryptedStrings.Lookup(7196), IconStyle.Search);
-		AddNavItem(layout.NavButton8, ButtonAction.EnterpriseTools, EncryptedStrings.Lookup(44), IconStyle.Advanced);
-		AddNavItem(layout.NavButton9, ButtonAction.Help, EncryptedStrings.Lookup(45), IconStyle.Help);
+		AddNavItem(layout.EnterpriseToolsNavButton, ButtonAction.EnterpriseTools, EncryptedStrings.Lookup(44), IconStyle.Advanced);
+		AddNavItem(layout.HelpNavButton, ButtonAction.Help, EncryptedStrings.Lookup(45), IconStyle.Help);
 	}
 
 	private Button CreateNavButton(string name)

@@ -60,23 +60,23 @@ internal sealed class ShellView : Panel
 
     internal Label SidebarFooter { get; } = new() { Dock = DockStyle.Bottom, TextAlign = ContentAlignment.MiddleLeft };
 
-    internal Button NavButton1 { get; } = new();
+    internal Button HomeNavButton { get; } = new();
 
-    internal Button NavButton2 { get; } = new();
+    internal Button GuardNavButton { get; } = new();
 
-    internal Button NavButton3 { get; } = new();
+    internal Button ReportsNavButton { get; } = new();
 
-    internal Button NavButton4 { get; } = new();
+    internal Button QuarantineNavButton { get; } = new();
 
-    internal Button NavButton5 { get; } = new();
+    internal Button ThreatNewsNavButton { get; } = new();
 
-    internal Button NavButton6 { get; } = new();
+    internal Button IntelligenceNavButton { get; } = new();
 
-    internal Button NavButton7 { get; } = new();
+    internal Button CveAlertsNavButton { get; } = new();
 
-    internal Button NavButton8 { get; } = new();
+    internal Button EnterpriseToolsNavButton { get; } = new();
 
-    internal Button NavButton9 { get; } = new();
+    internal Button HelpNavButton { get; } = new();
 
     internal Panel BodyPanel { get; } = new() { Dock = DockStyle.Fill };
 

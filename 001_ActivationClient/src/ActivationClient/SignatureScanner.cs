@@ -39,10 +39,10 @@ internal static class SignatureScanner
         int directories = magic == 0x20B ? optional + 112 : optional + 96;
         uint DirectorySize(int index) => directories + index * 8 + 8 <= Math.Min(headers.Length, optional + optionalSize) ? BitConverter.ToUInt32(headers, directories + index * 8 + 4) : 0u;
 
-        var matches = new List<Match2>();
+        var matches = new List<ContainerMatch>();
         if (DirectorySize(ClrDirectory) > 0)
         {
-            matches.Add(new Match2(".NET", "CLR header", ContainerKind.DotNet, 90));
+            matches.Add(new ContainerMatch(".NET", "CLR header", ContainerKind.DotNet, 90));
         }
 
         for (int index = 0, header = optional + optionalSize; index < sectionCount && header + 40 <= headers.Length; index++, header += 40)
@@ -50,14 +50,14 @@ internal static class SignatureScanner
             string name = System.Text.Encoding.ASCII.GetString(headers, header, 8).TrimEnd('\0');
             if (KnownNames.IsKnown(name))
             {
-                matches.Add(new Match2(name, "Section name", ContainerKind.Packer, 80));
+                matches.Add(new ContainerMatch(name, "Section name", ContainerKind.Packer, 80));
             }
         }
 
         bool hasOverlay = CertificateLocator.TryGetCertificateRange(path, out FileSegment overlay);
         if (hasOverlay)
         {
-            matches.Add(new Match2("Overlay", "Trailing data", ContainerKind.Overlay, 50));
+            matches.Add(new ContainerMatch("Overlay", "Trailing data", ContainerKind.Overlay, 50));
         }
 
         var metadata = new Metadata(magic == 0x20B ? "PE32+" : "PE32", DirectorySize(SecurityDirectory) > 0, hasOverlay);

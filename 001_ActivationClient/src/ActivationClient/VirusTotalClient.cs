@@ -9,7 +9,7 @@ namespace ActivationClient;
 /// The built-in API key of the online look-up provider. It is not part of this source, so the
 /// client starts without a key until the user sets one.
 /// </summary>
-internal static class XorText
+internal static class BuiltInApiKey
 {
     internal static string Text => string.Empty;
 }
@@ -41,7 +41,7 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
         client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("LOOKUP_BASE_URI") ?? "http://127.0.0.1:8781/", UriKind.Absolute);
     }
 
-    public async Task<ProviderResponse> LookupAsync(Indicator2 indicator, TimeSpan timeout, CancellationToken cancellation)
+    public async Task<ProviderResponse> LookupAsync(LookupIndicator indicator, TimeSpan timeout, CancellationToken cancellation)
     {
         ArgumentNullException.ThrowIfNull(indicator);
         TimeoutValidator.EnsureValidTimeout(timeout);
@@ -79,7 +79,7 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
     /// <summary>
     /// The comments on an indicator as text, one per paragraph, with the raw document.
     /// </summary>
-    internal async Task<(LookupOutcome, string, string)> GetCommentsAsync(Indicator2 indicator, TimeSpan timeout, CancellationToken cancellation)
+    internal async Task<(LookupOutcome, string, string)> GetCommentsAsync(LookupIndicator indicator, TimeSpan timeout, CancellationToken cancellation)
     {
         ArgumentNullException.ThrowIfNull(indicator);
         TimeoutValidator.EnsureValidTimeout(timeout);
@@ -104,7 +104,7 @@ internal sealed class VirusTotalClient : IIndicatorLookup, IDisposable
 
     public void Dispose() => client.Dispose();
 
-    private static string ReportPath(Indicator2 indicator) => indicator.Kind switch
+    private static string ReportPath(LookupIndicator indicator) => indicator.Kind switch
     {
         IndicatorType.FileHash => "api/v3/files/" + indicator.CanonicalIndicator,
         IndicatorType.Url => "api/v3/urls/" + Convert.ToBase64String(Encoding.UTF8.GetBytes(indicator.CanonicalIndicator)).TrimEnd('=').Replace('+', '-').Replace('/', '_'),

@@ -123,12 +123,12 @@ internal sealed class CachedRowSelectors
 
     internal bool IsVerdictMatch(WorkflowMessage message) => message.Verdict == MatchVerdict.IndicatorMatch;
 
-    internal LaunchTarget CreateFileEntry2(string path) => new("File", Path.GetFileName(path), null, path);
+    internal LaunchTarget CreateFileTarget(string path) => new("File", Path.GetFileName(path), null, path);
 
     /// <summary>
     /// The executable of every running process whose path can be read.
     /// </summary>
-    internal IReadOnlyList<LaunchTarget> GetFileEntries2()
+    internal IReadOnlyList<LaunchTarget> GetProcessTargets()
     {
         var targets = new List<LaunchTarget>();
         foreach (Process process in Process.GetProcesses())
@@ -164,7 +164,7 @@ internal static class PreferenceHelper
 /// <summary>
 /// Small HTML views of a CVE alert and a threat-news item.
 /// </summary>
-internal static class ReportBuilder2
+internal static class FeedItemView
 {
     internal static string RenderSummary(QueryOptions alert, bool pinned, ColorTheme theme) =>
         Page(theme, alert.Keyword, new[] { alert.Label, alert.Region, alert.Severity, alert.Scope, pinned ? "Pinned" : string.Empty });

@@ -15,7 +15,7 @@ internal static class SafeFileAccess
     {
         // The size limit applies to the encoded UTF-8 byte count, not the character count; for
         // example, 100 characters outside ASCII can take 200 or 300 bytes.
-        byte[] bytes = StrictUtf8.GetBytes(DocumentSerializer.e<T>(value));
+        byte[] bytes = StrictUtf8.GetBytes(DocumentSerializer.Serialize<T>(value));
         if (bytes.Length > maxLength)
         {
             throw new global::System.IO.InvalidDataException("Anonymous analytics report exceeds the size limit.");
@@ -82,7 +82,7 @@ internal static class SafeFileAccess
             byte[] buffer = new byte[checked((int)length)];
             // ReadExactlyAsync throws if the file ends before the buffer is full, so a file
             // truncated after the size check fails rather than returning trailing zeros.
-            await stream.ReadExactlyAsync((global::System.Memory<byte>)buffer, token).ConfigureAwait(false);
+            await stream.ReadExactlyAsync(buffer, token).ConfigureAwait(false);
             // The file is checked again after the read so that a change in size or write time
             // while it was being read rejects the buffer instead of returning a mix of old and new
             // bytes; the stream length is compared as well, because the metadata alone can lag
@@ -105,7 +105,7 @@ internal static class SafeFileAccess
         // change it mid-write.
         using (global::System.IO.FileStream stream = new global::System.IO.FileStream(tempPath, global::System.IO.FileMode.Create, global::System.IO.FileAccess.Write, global::System.IO.FileShare.None, 65536, global::System.IO.FileOptions.Asynchronous | global::System.IO.FileOptions.SequentialScan))
         {
-            await stream.WriteAsync((global::System.ReadOnlyMemory<byte>)content, token).ConfigureAwait(false);
+            await stream.WriteAsync(content, token).ConfigureAwait(false);
             await stream.FlushAsync(token).ConfigureAwait(false);
             stream.Dispose();
             // The content is written to a sibling temporary file, then moved over the target with
@@ -120,13 +120,13 @@ internal static class SafeFileAccess
     }
 }
 
-public sealed class PathChange2 : global::System.IEquatable<PathChange2>
+public sealed class PathChange : global::System.IEquatable<PathChange>
 {
     private readonly bool added;
 
     private readonly string absolutePath;
 
-    private global::System.Type EqualityContract => typeof(PathChange2);
+    private global::System.Type EqualityContract => typeof(PathChange);
 
     public bool Added
     {
@@ -173,16 +173,16 @@ public sealed class PathChange2 : global::System.IEquatable<PathChange2>
         builder.Append(Added.ToString());
         builder.Append(", ");
         builder.Append("AbsolutePath = ");
-        builder.Append((object?)AbsolutePath);
+        builder.Append(AbsolutePath);
         return true;
     }
 
-    public static bool operator !=(PathChange2? left, PathChange2? right)
+    public static bool operator !=(PathChange? left, PathChange? right)
     {
         return !(left == right);
     }
 
-    public static bool operator ==(PathChange2? left, PathChange2? right)
+    public static bool operator ==(PathChange? left, PathChange? right)
     {
         if ((object?)left == (object?)right)
         {
@@ -204,10 +204,10 @@ public sealed class PathChange2 : global::System.IEquatable<PathChange2>
 
     public override bool Equals(object? obj)
     {
-        return Equals(obj as PathChange2);
+        return Equals(obj as PathChange);
     }
 
-    public bool Equals(PathChange2? other)
+    public bool Equals(PathChange? other)
     {
         if ((object)this == (object?)other)
         {
@@ -222,12 +222,12 @@ public sealed class PathChange2 : global::System.IEquatable<PathChange2>
         return false;
     }
 
-    public PathChange2 Clone()
+    public PathChange Clone()
     {
-        return new PathChange2(this);
+        return new PathChange(this);
     }
 
-    private PathChange2(PathChange2 original)
+    private PathChange(PathChange original)
     {
         added = original.added;
         absolutePath = original.absolutePath;
@@ -243,7 +243,7 @@ public sealed class PathChange2 : global::System.IEquatable<PathChange2>
     /// The path may be null; equality and hashing both handle null through the default string
     /// comparer.
     /// </summary>
-    public PathChange2(bool added, string? absolutePath)
+    public PathChange(bool added, string? absolutePath)
     {
         this.added = added;
         this.absolutePath = absolutePath;
@@ -349,16 +349,16 @@ public sealed class ReportRecord : global::System.IEquatable<ReportRecord>
         builder.Append(SchemaVersion.ToString());
         builder.Append(", ");
         builder.Append("ReportId = ");
-        builder.Append((object?)ReportId);
+        builder.Append(ReportId);
         builder.Append(", ");
         builder.Append("Source = ");
-        builder.Append((object?)Source);
+        builder.Append(Source);
         builder.Append(", ");
         builder.Append("PersistedAtUtc = ");
         builder.Append(PersistedAtUtc.ToString());
         builder.Append(", ");
         builder.Append("Result = ");
-        builder.Append((object?)Result);
+        builder.Append(Result);
         return true;
     }
 

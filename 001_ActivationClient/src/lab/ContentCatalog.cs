@@ -120,11 +120,11 @@ namespace VulnerabilityFeeds
             Slug = slug,
             Title = title,
             Summary = summary,
-            Category = GetTitle1(category),
+            Category = NormalizeNewlines(category),
             Keywords = keywords,
             Section = section,
             Heading = heading,
-            Aliases = GetLabels2(aliases)
+            Aliases = SplitCommaList(aliases)
         };
 
         /// <summary>
@@ -136,11 +136,11 @@ namespace VulnerabilityFeeds
             Slug = slug,
             Title = EncryptedStrings.Lookup(797),
             Summary = summary,
-            Category = GetTitle2(category),
+            Category = NormalizeNewlines(category),
             Keywords = EncryptedStrings.Lookup(4033),
             Section = section,
             Heading = heading,
-            Aliases = GetLabels3(aliases)
+            Aliases = SplitCommaList(aliases)
         };
 
         /// <summary>
@@ -152,9 +152,9 @@ namespace VulnerabilityFeeds
             Title = title,
             Summary = summary,
             Url = url,
-            Category = GetTitle3(category),
+            Category = NormalizeNewlines(category),
             Keywords = keywords,
-            Aliases = GetLabels4(aliases)
+            Aliases = SplitCommaList(aliases)
         };
 
         /// <summary>
@@ -166,11 +166,10 @@ namespace VulnerabilityFeeds
         private static string NormalizeNewlines(string text) => text.Replace("\r\n", "\n").Replace('\r', '\n');
 
         /// <summary>
-        /// Despite the name, this splits on commas, not on line breaks. Each piece is trimmed and
-        /// empty pieces are dropped, so " a, ,b ," gives ["a", "b"]. An empty or all-comma string
-        /// gives an empty list, and a null text throws.
+        /// Splits on commas. Each piece is trimmed and empty pieces are dropped, so " a, ,b ," gives
+        /// ["a", "b"]. An empty or all-comma string gives an empty list, and a null text throws.
         /// </summary>
-        private static IReadOnlyList<string> SplitLines(string text) => text.Split(',').Select(part => part.Trim()).Where(part => part.Length > 0).ToArray();
+        private static IReadOnlyList<string> SplitCommaList(string text) => text.Split(',').Select(part => part.Trim()).Where(part => part.Length > 0).ToArray();
 
         /// <summary>
         /// This entry depends on two other section lists, so those lists must be available before
@@ -183,7 +182,7 @@ namespace VulnerabilityFeeds
             // section terms come before the fixed ones. Two terms that differ only in case
             // collapse to whichever appeared first. For example, "Hash" from a section followed by
             // a fixed "hash" leaves only "Hash".
-            string[] tags = GetSectionList1()
+            string[] tags = FunctionRegistry.Functions
                 .SelectMany(ProjectionCache.Instance.SearchTerms)
                 .Append(EncryptedStrings.Lookup(6847))
                 .Append(EncryptedStrings.Lookup(6848))
@@ -200,9 +199,9 @@ namespace VulnerabilityFeeds
                 Slug = EncryptedStrings.Lookup(6853),
                 Title = EncryptedStrings.Lookup(4001),
                 Summary = EncryptedStrings.Lookup(4002),
-                Category = EncryptedStrings.Lookup(6854) + GetSectionList2().Count.ToString(EncryptedStrings.Lookup(802)) + EncryptedStrings.Lookup(6855),
+                Category = EncryptedStrings.Lookup(6854) + SignatureCatalog.ResolveSignatures().Count.ToString(EncryptedStrings.Lookup(802)) + EncryptedStrings.Lookup(6855),
                 Keywords = EncryptedStrings.Lookup(6856),
-                Aliases = GetLabels1(EncryptedStrings.Lookup(6857)),
+                Aliases = SplitCommaList(EncryptedStrings.Lookup(6857)),
                 Tags = tags
             };
         }
@@ -222,8 +221,8 @@ namespace VulnerabilityFeeds
             Keywords = keywords,
             Section = section,
             Heading = heading,
-            Aliases = GetLabels5(labels),
-            Tags = GetLabels6(labels + EncryptedStrings.Lookup(7179))
+            Aliases = SplitCommaList(labels),
+            Tags = SplitCommaList(labels + EncryptedStrings.Lookup(7179))
         };
 
         private static IReadOnlyList<ProgressInfo> BuildCaseItems()
@@ -232,16 +231,16 @@ namespace VulnerabilityFeeds
             // category in the middle means choosing a value that keeps this ordering.
             var items = new[]
             {
-                CreateCategory1(EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6859), EncryptedStrings.Lookup(6860), 0),
-                CreateCategory2(EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6862), EncryptedStrings.Lookup(6863), 10),
-                CreateCategory3(EncryptedStrings.Lookup(6864), EncryptedStrings.Lookup(6865), EncryptedStrings.Lookup(6866), 20),
-                CreateCategory4(EncryptedStrings.Lookup(6867), EncryptedStrings.Lookup(6868), EncryptedStrings.Lookup(6869), 30),
-                CreateCategory5(EncryptedStrings.Lookup(6870), EncryptedStrings.Lookup(6871), EncryptedStrings.Lookup(6872), 40),
-                CreateCategory6(EncryptedStrings.Lookup(6873), EncryptedStrings.Lookup(6874), EncryptedStrings.Lookup(6875), 50),
-                CreateCategory7(EncryptedStrings.Lookup(6876), EncryptedStrings.Lookup(6877), EncryptedStrings.Lookup(6878), 60),
-                CreateCategory8(EncryptedStrings.Lookup(6879), EncryptedStrings.Lookup(6880), EncryptedStrings.Lookup(6881), 70),
-                CreateCategory9(EncryptedStrings.Lookup(6882), EncryptedStrings.Lookup(6883), EncryptedStrings.Lookup(6884), 80),
-                CreateCategory10(EncryptedStrings.Lookup(6885), EncryptedStrings.Lookup(3880), EncryptedStrings.Lookup(6886), 90)
+                CreateItem(EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6859), EncryptedStrings.Lookup(6860), 0),
+                CreateItem(EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6862), EncryptedStrings.Lookup(6863), 10),
+                CreateItem(EncryptedStrings.Lookup(6864), EncryptedStrings.Lookup(6865), EncryptedStrings.Lookup(6866), 20),
+                CreateItem(EncryptedStrings.Lookup(6867), EncryptedStrings.Lookup(6868), EncryptedStrings.Lookup(6869), 30),
+                CreateItem(EncryptedStrings.Lookup(6870), EncryptedStrings.Lookup(6871), EncryptedStrings.Lookup(6872), 40),
+                CreateItem(EncryptedStrings.Lookup(6873), EncryptedStrings.Lookup(6874), EncryptedStrings.Lookup(6875), 50),
+                CreateItem(EncryptedStrings.Lookup(6876), EncryptedStrings.Lookup(6877), EncryptedStrings.Lookup(6878), 60),
+                CreateItem(EncryptedStrings.Lookup(6879), EncryptedStrings.Lookup(6880), EncryptedStrings.Lookup(6881), 70),
+                CreateItem(EncryptedStrings.Lookup(6882), EncryptedStrings.Lookup(6883), EncryptedStrings.Lookup(6884), 80),
+                CreateItem(EncryptedStrings.Lookup(6885), EncryptedStrings.Lookup(3880), EncryptedStrings.Lookup(6886), 90)
             };
             // The array is local and wrapped before it is returned, so callers only get the
             // read-only view. A fresh array is built on every call, so repeated calls do not share
@@ -261,12 +260,12 @@ namespace VulnerabilityFeeds
             // for the section, and only a few carry one.
             var controls = new[]
             {
-                BuildItemExtended1(EncryptedStrings.Lookup(6887), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6888), EncryptedStrings.Lookup(6889), EncryptedStrings.Lookup(6890), EncryptedStrings.Lookup(6891), null, EncryptedStrings.Lookup(6892)),
-                BuildItemExtended2(EncryptedStrings.Lookup(6893), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6894), EncryptedStrings.Lookup(6895), EncryptedStrings.Lookup(6896), EncryptedStrings.Lookup(6897), null, EncryptedStrings.Lookup(6898)),
-                BuildItemExtended3(EncryptedStrings.Lookup(6899), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6900), EncryptedStrings.Lookup(6901), EncryptedStrings.Lookup(6902), EncryptedStrings.Lookup(6903), null, EncryptedStrings.Lookup(6904)),
-                BuildItemExtended4(EncryptedStrings.Lookup(6905), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6906), EncryptedStrings.Lookup(6907), EncryptedStrings.Lookup(6908), EncryptedStrings.Lookup(6909), EncryptedStrings.Lookup(6910), EncryptedStrings.Lookup(6911)),
-                BuildItemExtended5(EncryptedStrings.Lookup(6912), EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6913), EncryptedStrings.Lookup(6914), EncryptedStrings.Lookup(6915), EncryptedStrings.Lookup(6916), null, EncryptedStrings.Lookup(6917)),
-                BuildItemExtended6(EncryptedStrings.Lookup(6918), EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6919), EncryptedStrings.Lookup(6920), EncryptedStrings.Lookup(6921), EncryptedStrings.Lookup(6922), null, EncryptedStrings.Lookup(6923)),
+                CreateSectionControl(EncryptedStrings.Lookup(6887), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6888), EncryptedStrings.Lookup(6889), EncryptedStrings.Lookup(6890), EncryptedStrings.Lookup(6891), null, EncryptedStrings.Lookup(6892)),
+                CreateSectionControl(EncryptedStrings.Lookup(6893), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6894), EncryptedStrings.Lookup(6895), EncryptedStrings.Lookup(6896), EncryptedStrings.Lookup(6897), null, EncryptedStrings.Lookup(6898)),
+                CreateSectionControl(EncryptedStrings.Lookup(6899), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6900), EncryptedStrings.Lookup(6901), EncryptedStrings.Lookup(6902), EncryptedStrings.Lookup(6903), null, EncryptedStrings.Lookup(6904)),
+                CreateSectionControl(EncryptedStrings.Lookup(6905), EncryptedStrings.Lookup(6858), EncryptedStrings.Lookup(6906), EncryptedStrings.Lookup(6907), EncryptedStrings.Lookup(6908), EncryptedStrings.Lookup(6909), EncryptedStrings.Lookup(6910), EncryptedStrings.Lookup(6911)),
+                CreateSectionControl(EncryptedStrings.Lookup(6912), EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6913), EncryptedStrings.Lookup(6914), EncryptedStrings.Lookup(6915), EncryptedStrings.Lookup(6916), null, EncryptedStrings.Lookup(6917)),
+                CreateSectionControl(EncryptedStrings.Lookup(6918), EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6919), EncryptedStrings.Lookup(6920), EncryptedStrings.Lookup(6921), EncryptedStrings.Lookup(6922), null, EncryptedStrings.Lookup(6923)),
                 CreateSectionControl(EncryptedStrings.Lookup(6924), EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6925), EncryptedStrings.Lookup(6926), EncryptedStrings.Lookup(6927), EncryptedStrings.Lookup(6928), null, EncryptedStrings.Lookup(6929)),
                 CreateSectionControl(EncryptedStrings.Lookup(6930), EncryptedStrings.Lookup(6861), EncryptedStrings.Lookup(6931), EncryptedStrings.Lookup(6932), EncryptedStrings.Lookup(6933), EncryptedStrings.Lookup(6934), null, EncryptedStrings.Lookup(6935)),
                 CreateSectionControl(EncryptedStrings.Lookup(6936), EncryptedStrings.Lookup(6864), EncryptedStrings.Lookup(6937), EncryptedStrings.Lookup(6938), EncryptedStrings.Lookup(6939), EncryptedStrings.Lookup(6940), null, EncryptedStrings.Lookup(6941)),

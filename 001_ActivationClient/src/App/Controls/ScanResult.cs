@@ -9,36 +9,36 @@ internal readonly record struct ScanResult(
   ImageMatchStatus Kind,
   string SignatureName,
   string Source,
-  IReadOnlyList<Match2> Matches,
+  IReadOnlyList<ContainerMatch> Matches,
   Metadata Metadata
 ) {
-  public static ScanResult Unknown { get; } = new(ImageMatchStatus.Unknown, EncryptedStrings.Lookup(322), "", Array.Empty<Match2>(), Metadata.Empty);
-  public static ScanResult NonPe { get; } = new(ImageMatchStatus.NonPe, EncryptedStrings.Lookup(331), "", Array.Empty<Match2>(), Metadata.Empty);
-  public static ScanResult Unavailable { get; } = new(ImageMatchStatus.Unavailable, EncryptedStrings.Lookup(332), "", Array.Empty<Match2>(), Metadata.Empty);
+  public static ScanResult Unknown { get; } = new(ImageMatchStatus.Unknown, EncryptedStrings.Lookup(322), "", Array.Empty<ContainerMatch>(), Metadata.Empty);
+  public static ScanResult NonPe { get; } = new(ImageMatchStatus.NonPe, EncryptedStrings.Lookup(331), "", Array.Empty<ContainerMatch>(), Metadata.Empty);
+  public static ScanResult Unavailable { get; } = new(ImageMatchStatus.Unavailable, EncryptedStrings.Lookup(332), "", Array.Empty<ContainerMatch>(), Metadata.Empty);
 
   public ScanResult(ImageMatchStatus kind, string signatureName, string source)
-    : this(kind, signatureName, source, Array.Empty<Match2>(), Metadata.Empty) {
+    : this(kind, signatureName, source, Array.Empty<ContainerMatch>(), Metadata.Empty) {
   }
 
-  public static ScanResult Unknown2(Metadata metadata) => new(ImageMatchStatus.Unknown, EncryptedStrings.Lookup(322), "", Array.Empty<Match2>(), metadata);
+  public static ScanResult UnknownWithMetadata(Metadata metadata) => new(ImageMatchStatus.Unknown, EncryptedStrings.Lookup(322), "", Array.Empty<ContainerMatch>(), metadata);
 
   /// <summary>
   /// An empty list yields Unknown but keeps the metadata, so its display text still shows.
   /// Otherwise the primary is chosen from the ordered list, and Matches keeps that order.
   /// </summary>
-  public static ScanResult Build(IReadOnlyList<Match2> matches, Metadata metadata) {
+  public static ScanResult Build(IReadOnlyList<ContainerMatch> matches, Metadata metadata) {
     if (matches.Count == 0) {
-      return Unknown2(metadata);
+      return UnknownWithMetadata(metadata);
     }
     // Ties on score fall back to higher confidence, then a source with the chosen prefix, then the
     // longer name.
-    Match2[] ordered = matches
+    ContainerMatch[] ordered = matches
       .OrderByDescending(Score)
-      .ThenByDescending((Match2 m) => m.Confidence)
-      .ThenByDescending((Match2 m) => m.Source.StartsWith(EncryptedStrings.Lookup(222), StringComparison.OrdinalIgnoreCase))
-      .ThenByDescending((Match2 m) => m.Name.Length)
+      .ThenByDescending((ContainerMatch m) => m.Confidence)
+      .ThenByDescending((ContainerMatch m) => m.Source.StartsWith(EncryptedStrings.Lookup(222), StringComparison.OrdinalIgnoreCase))
+      .ThenByDescending((ContainerMatch m) => m.Name.Length)
       .ToArray();
-    Match2 primary = PickPrimary(ordered, metadata);
+    ContainerMatch primary = PickPrimary(ordered, metadata);
     return new ScanResult(ImageMatchStatus.Signature, primary.Name, primary.Source, ordered, metadata);
   }
 
@@ -58,7 +58,7 @@ internal readonly record struct ScanResult(
       if (Kind != ImageMatchStatus.Signature || Matches.Count <= 0) {
         return WithMetadata(SignatureName);
       }
-      return WithMetadata(string.Join(EncryptedStrings.Lookup(310), Matches.Select((Match2 x) => $"{EncryptedStrings.Lookup(72)}{x.Name}{EncryptedStrings.Lookup(9930)}{x.Category}{EncryptedStrings.Lookup(7765)}{x.Confidence}{EncryptedStrings.Lookup(7765)}{x.Source}{EncryptedStrings.Lookup(82)}")));
+      return WithMetadata(string.Join(EncryptedStrings.Lookup(310), Matches.Select((ContainerMatch x) => $"{EncryptedStrings.Lookup(72)}{x.Name}{EncryptedStrings.Lookup(9930)}{x.Category}{EncryptedStrings.Lookup(7765)}{x.Confidence}{EncryptedStrings.Lookup(7765)}{x.Source}{EncryptedStrings.Lookup(82)}")));
     }
   }
 
@@ -76,8 +76,8 @@ internal readonly record struct ScanResult(
   /// For signed files, low-confidence (under 60) Unknown, Runtime and Overlay matches are passed
   /// over. If every match is filtered out, the top-ranked one is used anyway.
   /// </summary>
-  private static Match2 PickPrimary(IReadOnlyList<Match2> matches, Metadata metadata) {
-    List<Match2> list = matches.Where((Match2 x) => !metadata.IsSigned
+  private static ContainerMatch PickPrimary(IReadOnlyList<ContainerMatch> matches, Metadata metadata) {
+    List<ContainerMatch> list = matches.Where((ContainerMatch x) => !metadata.IsSigned
       || (x.Category != ContainerKind.Unknown && x.Category != ContainerKind.Runtime && x.Category != ContainerKind.Overlay)
       || x.Confidence >= 60).ToList();
     if (list.Count <= 0) {
@@ -106,7 +106,7 @@ internal readonly record struct ScanResult(
   /// Example: a Packer at confidence 65 drops to 500 + 65 = 565, below a Compiler at 80, which
   /// scores 680 + 50 + 80 = 810.
   /// </summary>
-  private static int Score(Match2 x) {
+  private static int Score(ContainerMatch x) {
     int num = BaseScore(x.Category);
     if (x.Category == ContainerKind.Installer && x.Source.Equals(EncryptedStrings.Lookup(152), StringComparison.OrdinalIgnoreCase)) {
       num += 120;

@@ -15,7 +15,7 @@ internal static class DocumentSerializer
         Converters = { new JsonStringEnumConverter() },
     };
 
-    internal static string e<T>(T value) => JsonSerializer.Serialize(value, Options);
+    internal static string Serialize<T>(T value) => JsonSerializer.Serialize(value, Options);
 
     internal static T Deserialize<T>(string json)
     {

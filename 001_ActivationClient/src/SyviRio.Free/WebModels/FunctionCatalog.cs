@@ -3,7 +3,7 @@ namespace VulnerabilityFeeds;
 /// <summary>
 /// A key and its number, as the report numbers its built-in topics.
 /// </summary>
-public sealed record KeyValueCount<TKey, TValue>(TKey q, TValue l);
+public sealed record KeyValueCount<TKey, TValue>(TKey Key, TValue Value);
 
 /// <summary>
 /// Three values written together into the page's data.

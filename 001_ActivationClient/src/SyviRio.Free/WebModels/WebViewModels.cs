@@ -43,7 +43,7 @@ public sealed class ReportBuilder
         var builtIn = entries.Where(entry => entry.Title.Equals(EncryptedStrings.Lookup(797), StringComparison.OrdinalIgnoreCase)).ToArray();
         // When the caller gives no numbering, entries in builtIn are numbered from 1 in list
         // order. ToDictionary throws if two of them share a slug, ignoring case.
-        entryNumbers ??= builtIn.Select((entry, index) => new KeyValueCount<string, int>(entry.Slug, index + 1)).ToDictionary(pair => pair.q, pair => pair.l, StringComparer.OrdinalIgnoreCase);
+        entryNumbers ??= builtIn.Select((entry, index) => new KeyValueCount<string, int>(entry.Slug, index + 1)).ToDictionary(pair => pair.Key, pair => pair.Value, StringComparer.OrdinalIgnoreCase);
         // With the default numbering, the count is the number of builtIn entries. When it is 0,
         // AppendEntry shows no badges.
         numberedCount ??= builtIn.Length;

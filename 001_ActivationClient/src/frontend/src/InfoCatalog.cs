@@ -17,40 +17,40 @@ public sealed partial class ContentCatalog
 
     private sealed partial class HelpPage
     {
-        private readonly IReadOnlyList<ProgressInfo> bgv;
-        private readonly IReadOnlyList<SearchEntry> bgw;
-        private readonly string bgx;
-        private readonly string bgy;
-        private readonly string bgz;
-        private readonly string bha;
+        private readonly IReadOnlyList<ProgressInfo> _categories;
+        private readonly IReadOnlyList<SearchEntry> _items;
+        private readonly string _title;
+        private readonly string _subtitle;
+        private readonly string _eyebrow;
+        private readonly string _itemLabel;
 
         public HelpPage(IReadOnlyList<ProgressInfo> categories, IReadOnlyList<SearchEntry> items, string title, string subtitle, string eyebrow, string itemLabel)
         {
-            bgv = categories;
-            bgw = items;
-            bgx = title;
-            bgy = subtitle;
-            bgz = eyebrow;
-            bha = itemLabel;
+            _categories = categories;
+            _items = items;
+            _title = title;
+            _subtitle = subtitle;
+            _eyebrow = eyebrow;
+            _itemLabel = itemLabel;
         }
 
         private Type EqualityContract => typeof(HelpPage);
 
-        public IReadOnlyList<ProgressInfo> Categories => bgv;
+        public IReadOnlyList<ProgressInfo> Categories => _categories;
 
-        public IReadOnlyList<SearchEntry> Items => bgw;
+        public IReadOnlyList<SearchEntry> Items => _items;
 
-        public string Title => bgx;
+        public string Title => _title;
 
-        public string Subtitle => bgy;
+        public string Subtitle => _subtitle;
 
-        public string Eyebrow => bgz;
+        public string Eyebrow => _eyebrow;
 
-        public string ItemLabel => bha;
+        public string ItemLabel => _itemLabel;
 
         public override bool Equals(object obj) => Equals(obj as HelpPage);
 
-        public override int GetHashCode() => (bgv, bgw, bgx, bgy, bgz, bha).GetHashCode();
+        public override int GetHashCode() => (_categories, _items, _title, _subtitle, _eyebrow, _itemLabel).GetHashCode();
     }
 
     /// <summary>
@@ -165,10 +165,6 @@ public sealed partial class ContentCatalog
     private static IReadOnlyList<SearchEntry> MergeJsonEntries(IReadOnlyList<SearchEntry> entries) =>
         entries.GroupBy(entry => entry.Slug, StringComparer.OrdinalIgnoreCase).Select(group => group.First()).ToArray();
 
-    private static IEnumerable<ModuleExport> GetSectionList1() => FunctionRegistry.Functions;
-
-    private static IReadOnlyList<ApiSignature> GetSectionList2() => SignatureCatalog.ResolveSignatures();
-
     // Section builders whose topics are not part of this source: they give no topics.
     private static IReadOnlyList<ProgressInfo> BuildCategories() => Array.Empty<ProgressInfo>();
 
@@ -191,69 +187,6 @@ public sealed partial class ContentCatalog
     private static IReadOnlyList<SearchEntry> GetNewsRecords() => Array.Empty<SearchEntry>();
 
     private static IReadOnlyList<SearchEntry> BuildItems() => Array.Empty<SearchEntry>();
-
-    // The numbered factories forward to the topic, section-control and group factories.
-    private static SearchEntry BuildItemDetailed8(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed9(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed10(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed11(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed12(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed13(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed14(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed15(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed16(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed17(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed18(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed19(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed20(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed21(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed22(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed23(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed24(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed25(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed47(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed48(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed49(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed50(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed51(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed52(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed53(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed54(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed55(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed56(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed57(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed58(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed59(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed60(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed61(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed62(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed63(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemDetailed64(string slug, string title, string summary, string category, string keywords, string aliases, string section = null, string heading = null) => CreateControl(slug, title, summary, category, keywords, aliases, section, heading);
-    private static SearchEntry BuildItemExtended1(string slug, string title, string summary, string category, string keywords, string section, string heading, string labels) => CreateSectionControl(slug, title, summary, category, keywords, section, heading, labels);
-    private static SearchEntry BuildItemExtended2(string slug, string title, string summary, string category, string keywords, string section, string heading, string labels) => CreateSectionControl(slug, title, summary, category, keywords, section, heading, labels);
-    private static SearchEntry BuildItemExtended3(string slug, string title, string summary, string category, string keywords, string section, string heading, string labels) => CreateSectionControl(slug, title, summary, category, keywords, section, heading, labels);
-    private static SearchEntry BuildItemExtended4(string slug, string title, string summary, string category, string keywords, string section, string heading, string labels) => CreateSectionControl(slug, title, summary, category, keywords, section, heading, labels);
-    private static SearchEntry BuildItemExtended5(string slug, string title, string summary, string category, string keywords, string section, string heading, string labels) => CreateSectionControl(slug, title, summary, category, keywords, section, heading, labels);
-    private static SearchEntry BuildItemExtended6(string slug, string title, string summary, string category, string keywords, string section, string heading, string labels) => CreateSectionControl(slug, title, summary, category, keywords, section, heading, labels);
-    private static ProgressInfo CreateCategory1(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory2(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory3(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory4(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory5(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory6(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory7(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory8(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory9(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static ProgressInfo CreateCategory10(string label, string summary, string details, int count) => CreateItem(label, summary, details, count);
-    private static string GetTitle1(string text) => NormalizeNewlines(text);
-    private static string GetTitle2(string text) => NormalizeNewlines(text);
-    private static string GetTitle3(string text) => NormalizeNewlines(text);
-    private static IReadOnlyList<string> GetLabels1(string text) => SplitLines(text);
-    private static IReadOnlyList<string> GetLabels2(string text) => SplitLines(text);
-    private static IReadOnlyList<string> GetLabels3(string text) => SplitLines(text);
-    private static IReadOnlyList<string> GetLabels4(string text) => SplitLines(text);
-    private static IReadOnlyList<string> GetLabels5(string text) => SplitLines(text);
-    private static IReadOnlyList<string> GetLabels6(string text) => SplitLines(text);
 }
 
 /// <summary>

@@ -28,7 +28,7 @@ public sealed partial class ContentCatalog
 			{
 				return true;
 			}
-			return (object)other != null && EqualityContract == other.EqualityContract && EqualityComparer<IReadOnlyList<ProgressInfo>>.Default.Equals(bgv, other.bgv) && EqualityComparer<IReadOnlyList<SearchEntry>>.Default.Equals(bgw, other.bgw) && EqualityComparer<string>.Default.Equals(bgx, other.bgx) && EqualityComparer<string>.Default.Equals(bgy, other.bgy) && EqualityComparer<string>.Default.Equals(bgz, other.bgz) && EqualityComparer<string>.Default.Equals(bha, other.bha);
+			return (object)other != null && EqualityContract == other.EqualityContract && EqualityComparer<IReadOnlyList<ProgressInfo>>.Default.Equals(_categories, other._categories) && EqualityComparer<IReadOnlyList<SearchEntry>>.Default.Equals(_items, other._items) && EqualityComparer<string>.Default.Equals(_title, other._title) && EqualityComparer<string>.Default.Equals(_subtitle, other._subtitle) && EqualityComparer<string>.Default.Equals(_eyebrow, other._eyebrow) && EqualityComparer<string>.Default.Equals(_itemLabel, other._itemLabel);
 		}
 
 		/// <summary>
@@ -41,12 +41,12 @@ public sealed partial class ContentCatalog
 
 		private HelpPage(HelpPage original)
 		{
-			bgv = original.bgv;
-			bgw = original.bgw;
-			bgx = original.bgx;
-			bgy = original.bgy;
-			bgz = original.bgz;
-			bha = original.bha;
+			_categories = original._categories;
+			_items = original._items;
+			_title = original._title;
+			_subtitle = original._subtitle;
+			_eyebrow = original._eyebrow;
+			_itemLabel = original._itemLabel;
 		}
 
 		public void Deconstruct(out IReadOnlyList<ProgressInfo> categories, out IReadOnlyList<SearchEntry> items, out string title, out string subtitle, out string eyebrow, out string itemLabel)

@@ -15,12 +15,12 @@ namespace VulnerabilityFeeds {
             // through this reference. The array is created here and never stored anywhere else, so
             // the view is the only path to it.
             return new ArrayReadOnlyView<SearchEntry>(new SearchEntry[] {
-                BuildItemDetailed8(EncryptedStrings.Lookup(4348), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4280), EncryptedStrings.Lookup(4349), EncryptedStrings.Lookup(4350), EncryptedStrings.Lookup(4283), null, null),
-                BuildItemDetailed9(EncryptedStrings.Lookup(4351), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4352), EncryptedStrings.Lookup(4353), EncryptedStrings.Lookup(4354), EncryptedStrings.Lookup(4355), null, null),
-                BuildItemDetailed10(EncryptedStrings.Lookup(4356), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4357), EncryptedStrings.Lookup(4358), EncryptedStrings.Lookup(4359), EncryptedStrings.Lookup(4360), null, null),
-                BuildItemDetailed11(EncryptedStrings.Lookup(4361), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4362), EncryptedStrings.Lookup(4363), EncryptedStrings.Lookup(4364), EncryptedStrings.Lookup(4365), null, null),
-                BuildItemDetailed12(EncryptedStrings.Lookup(4366), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4367), EncryptedStrings.Lookup(4368), EncryptedStrings.Lookup(4369), EncryptedStrings.Lookup(4370), null, null),
-                BuildItemDetailed13(EncryptedStrings.Lookup(4371), EncryptedStrings.Lookup(3793), EncryptedStrings.Lookup(4372), EncryptedStrings.Lookup(4373), EncryptedStrings.Lookup(4374), EncryptedStrings.Lookup(4375), null, null),
+                CreateControl(EncryptedStrings.Lookup(4348), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4280), EncryptedStrings.Lookup(4349), EncryptedStrings.Lookup(4350), EncryptedStrings.Lookup(4283), null, null),
+                CreateControl(EncryptedStrings.Lookup(4351), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4352), EncryptedStrings.Lookup(4353), EncryptedStrings.Lookup(4354), EncryptedStrings.Lookup(4355), null, null),
+                CreateControl(EncryptedStrings.Lookup(4356), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4357), EncryptedStrings.Lookup(4358), EncryptedStrings.Lookup(4359), EncryptedStrings.Lookup(4360), null, null),
+                CreateControl(EncryptedStrings.Lookup(4361), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4362), EncryptedStrings.Lookup(4363), EncryptedStrings.Lookup(4364), EncryptedStrings.Lookup(4365), null, null),
+                CreateControl(EncryptedStrings.Lookup(4366), EncryptedStrings.Lookup(3790), EncryptedStrings.Lookup(4367), EncryptedStrings.Lookup(4368), EncryptedStrings.Lookup(4369), EncryptedStrings.Lookup(4370), null, null),
+                CreateControl(EncryptedStrings.Lookup(4371), EncryptedStrings.Lookup(3793), EncryptedStrings.Lookup(4372), EncryptedStrings.Lookup(4373), EncryptedStrings.Lookup(4374), EncryptedStrings.Lookup(4375), null, null),
                 CreateControl(EncryptedStrings.Lookup(4376), EncryptedStrings.Lookup(3793), EncryptedStrings.Lookup(4377), EncryptedStrings.Lookup(4378), EncryptedStrings.Lookup(4379), EncryptedStrings.Lookup(4380), null, null),
                 CreateControl(EncryptedStrings.Lookup(4381), EncryptedStrings.Lookup(3793), EncryptedStrings.Lookup(4382), EncryptedStrings.Lookup(4383), EncryptedStrings.Lookup(4384), EncryptedStrings.Lookup(4385), null, null),
                 CreateControl(EncryptedStrings.Lookup(4386), EncryptedStrings.Lookup(3796), EncryptedStrings.Lookup(4387), EncryptedStrings.Lookup(4388), EncryptedStrings.Lookup(4389), EncryptedStrings.Lookup(4390), null, null),
@@ -38,12 +38,12 @@ namespace VulnerabilityFeeds {
         /// </summary>
         private static IReadOnlyList<SearchEntry> CreateSecondaryEntries() {
             return new ArrayReadOnlyView<SearchEntry>(new SearchEntry[] {
-                BuildItemDetailed14(EncryptedStrings.Lookup(4405), EncryptedStrings.Lookup(3799), EncryptedStrings.Lookup(4406), EncryptedStrings.Lookup(4407), EncryptedStrings.Lookup(4408), EncryptedStrings.Lookup(4409), null, null),
-                BuildItemDetailed15(EncryptedStrings.Lookup(4410), EncryptedStrings.Lookup(3799), EncryptedStrings.Lookup(4411), EncryptedStrings.Lookup(4412), EncryptedStrings.Lookup(4413), EncryptedStrings.Lookup(4414), null, null),
-                BuildItemDetailed16(EncryptedStrings.Lookup(4415), EncryptedStrings.Lookup(3799), EncryptedStrings.Lookup(4416), EncryptedStrings.Lookup(4417), EncryptedStrings.Lookup(4418), EncryptedStrings.Lookup(4419), null, null),
-                BuildItemDetailed17(EncryptedStrings.Lookup(4420), EncryptedStrings.Lookup(3802), EncryptedStrings.Lookup(4421), EncryptedStrings.Lookup(4422), EncryptedStrings.Lookup(4423), EncryptedStrings.Lookup(4424), null, null),
-                BuildItemDetailed18(EncryptedStrings.Lookup(4425), EncryptedStrings.Lookup(3802), EncryptedStrings.Lookup(4426), EncryptedStrings.Lookup(4427), EncryptedStrings.Lookup(4428), EncryptedStrings.Lookup(4429), null, null),
-                BuildItemDetailed19(EncryptedStrings.Lookup(4430), EncryptedStrings.Lookup(3805), EncryptedStrings.Lookup(4392), EncryptedStrings.Lookup(4431), EncryptedStrings.Lookup(4432), EncryptedStrings.Lookup(4433), null, null),
+                CreateControl(EncryptedStrings.Lookup(4405), EncryptedStrings.Lookup(3799), EncryptedStrings.Lookup(4406), EncryptedStrings.Lookup(4407), EncryptedStrings.Lookup(4408), EncryptedStrings.Lookup(4409), null, null),
+                CreateControl(EncryptedStrings.Lookup(4410), EncryptedStrings.Lookup(3799), EncryptedStrings.Lookup(4411), EncryptedStrings.Lookup(4412), EncryptedStrings.Lookup(4413), EncryptedStrings.Lookup(4414), null, null),
+                CreateControl(EncryptedStrings.Lookup(4415), EncryptedStrings.Lookup(3799), EncryptedStrings.Lookup(4416), EncryptedStrings.Lookup(4417), EncryptedStrings.Lookup(4418), EncryptedStrings.Lookup(4419), null, null),
+                CreateControl(EncryptedStrings.Lookup(4420), EncryptedStrings.Lookup(3802), EncryptedStrings.Lookup(4421), EncryptedStrings.Lookup(4422), EncryptedStrings.Lookup(4423), EncryptedStrings.Lookup(4424), null, null),
+                CreateControl(EncryptedStrings.Lookup(4425), EncryptedStrings.Lookup(3802), EncryptedStrings.Lookup(4426), EncryptedStrings.Lookup(4427), EncryptedStrings.Lookup(4428), EncryptedStrings.Lookup(4429), null, null),
+                CreateControl(EncryptedStrings.Lookup(4430), EncryptedStrings.Lookup(3805), EncryptedStrings.Lookup(4392), EncryptedStrings.Lookup(4431), EncryptedStrings.Lookup(4432), EncryptedStrings.Lookup(4433), null, null),
                 CreateControl(EncryptedStrings.Lookup(4434), EncryptedStrings.Lookup(3805), EncryptedStrings.Lookup(4435), EncryptedStrings.Lookup(4436), EncryptedStrings.Lookup(4437), EncryptedStrings.Lookup(4438), null, null),
                 CreateControl(EncryptedStrings.Lookup(4439), EncryptedStrings.Lookup(3808), EncryptedStrings.Lookup(4440), EncryptedStrings.Lookup(4441), EncryptedStrings.Lookup(4442), EncryptedStrings.Lookup(4443), null, null),
                 CreateControl(EncryptedStrings.Lookup(4444), EncryptedStrings.Lookup(3808), EncryptedStrings.Lookup(4445), EncryptedStrings.Lookup(4446), EncryptedStrings.Lookup(4447), EncryptedStrings.Lookup(4448), null, null)
@@ -83,12 +83,12 @@ namespace VulnerabilityFeeds {
             // items pass a literal string in place of a lookup, and each literal sits in the same
             // argument position that a lookup takes in its neighbours.
             SearchEntry[] guideEntries = {
-                BuildItemDetailed20(EncryptedStrings.Lookup(4449), EncryptedStrings.Lookup(4013), EncryptedStrings.Lookup(4450), EncryptedStrings.Lookup(4451), EncryptedStrings.Lookup(4452), EncryptedStrings.Lookup(4453), null, null),
-                BuildItemDetailed21(EncryptedStrings.Lookup(4454), EncryptedStrings.Lookup(4013), EncryptedStrings.Lookup(4455), EncryptedStrings.Lookup(4456), EncryptedStrings.Lookup(4457), EncryptedStrings.Lookup(4458), null, null),
-                BuildItemDetailed22(EncryptedStrings.Lookup(4459), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4460), EncryptedStrings.Lookup(4461), EncryptedStrings.Lookup(4462), EncryptedStrings.Lookup(4463), null, null),
-                BuildItemDetailed23(EncryptedStrings.Lookup(4464), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4465), EncryptedStrings.Lookup(4466), EncryptedStrings.Lookup(4467), EncryptedStrings.Lookup(4468), null, null),
-                BuildItemDetailed24(EncryptedStrings.Lookup(4469), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4470), EncryptedStrings.Lookup(4471), EncryptedStrings.Lookup(4472), EncryptedStrings.Lookup(4473), null, null),
-                BuildItemDetailed25(EncryptedStrings.Lookup(4474), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4475), EncryptedStrings.Lookup(4476), EncryptedStrings.Lookup(4477), EncryptedStrings.Lookup(4478), null, null),
+                CreateControl(EncryptedStrings.Lookup(4449), EncryptedStrings.Lookup(4013), EncryptedStrings.Lookup(4450), EncryptedStrings.Lookup(4451), EncryptedStrings.Lookup(4452), EncryptedStrings.Lookup(4453), null, null),
+                CreateControl(EncryptedStrings.Lookup(4454), EncryptedStrings.Lookup(4013), EncryptedStrings.Lookup(4455), EncryptedStrings.Lookup(4456), EncryptedStrings.Lookup(4457), EncryptedStrings.Lookup(4458), null, null),
+                CreateControl(EncryptedStrings.Lookup(4459), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4460), EncryptedStrings.Lookup(4461), EncryptedStrings.Lookup(4462), EncryptedStrings.Lookup(4463), null, null),
+                CreateControl(EncryptedStrings.Lookup(4464), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4465), EncryptedStrings.Lookup(4466), EncryptedStrings.Lookup(4467), EncryptedStrings.Lookup(4468), null, null),
+                CreateControl(EncryptedStrings.Lookup(4469), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4470), EncryptedStrings.Lookup(4471), EncryptedStrings.Lookup(4472), EncryptedStrings.Lookup(4473), null, null),
+                CreateControl(EncryptedStrings.Lookup(4474), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4475), EncryptedStrings.Lookup(4476), EncryptedStrings.Lookup(4477), EncryptedStrings.Lookup(4478), null, null),
                 CreateControl(EncryptedStrings.Lookup(4479), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4480), EncryptedStrings.Lookup(4481), EncryptedStrings.Lookup(4482), EncryptedStrings.Lookup(4483), null, null),
                 CreateControl(EncryptedStrings.Lookup(4484), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4485), EncryptedStrings.Lookup(4486), EncryptedStrings.Lookup(4487), EncryptedStrings.Lookup(4488), null, null),
                 CreateControl(EncryptedStrings.Lookup(4489), EncryptedStrings.Lookup(4016), EncryptedStrings.Lookup(4490), EncryptedStrings.Lookup(4491), EncryptedStrings.Lookup(4492), EncryptedStrings.Lookup(4493), null, null),
