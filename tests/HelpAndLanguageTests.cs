@@ -33,7 +33,7 @@ public class HelpAndLanguageTests
         string language = EncryptedStrings.Lookup(773);
         string folder = Path.Combine(AppContext.BaseDirectory, EncryptedStrings.Lookup(7305), language);
         Directory.CreateDirectory(folder);
-        string shipped = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "001_ActivationClient", "src", "ActivationClient", "Explanations", "result-prevention.json");
+        string shipped = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "ActivationClient", "Explanations", "result-prevention.json");
         File.Copy(shipped, Path.Combine(folder, "result-prevention.json"), overwrite: true);
 
         ExplanationGroup overview = Assert.Single(CatalogReader.ParseGroups(language));

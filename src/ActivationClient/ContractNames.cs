@@ -1,5 +1,5 @@
 // The client's names for types that stand elsewhere under fuller names: the broker contracts of
-// 004_Inventory, its storage layout, and the signature records.
+// Inventory, its storage layout, and the signature records.
 global using AuthContext = Inventory.ClientIdentity;
 global using ClientEnvelope = Inventory.SessionTicket;
 global using ClientRequest = Inventory.VaultRequest;
