@@ -31,8 +31,9 @@ public sealed partial class BatchValidator
             return Task.FromResult(ValidationResult.UnsupportedSchemaVersion);
         }
 
-        // Stage values 1 to 3 and 5 to 7 are rejected; 0, 4 and anything above 7 pass.
-        if (events.Any(static value => (int)value.Stage is (>= 1 and <= 3) or (>= 5 and <= 7)))
+        // The stages from PayloadStaged to SourceDeleted and from RestorePrepared to
+        // RestoreDecrypted are rejected; every other value passes.
+        if (events.Any(static value => value.Stage is (>= QuarantineStage.PayloadStaged and <= QuarantineStage.SourceDeleted) or (>= QuarantineStage.RestorePrepared and <= QuarantineStage.RestoreDecrypted)))
         {
             return Task.FromResult(ValidationResult.UnsupportedStage);
         }

@@ -180,7 +180,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
     public async Task QuarantineAsync(QuarantinedFile file, CancellationToken cancellationToken)
     {
         string staged = QuarantinePath(file.VaultEntryId);
-        string committed = EntriesRelativeFormat(file.VaultEntryId);
+        string committed = EntryPath(file.VaultEntryId);
         // With overwrite set to false, an existing committed entry with the same id is never
         // replaced; the move throws instead.
         File.Move(staged, committed, overwrite: false);
@@ -261,7 +261,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
         EntryDocument metadata = ParseEntryDocument(bytes);
 
         byte[] payload = await ReadVerifiedAsync(
-            EntriesRelativeFormat(id),
+            EntryPath(id),
             MaxPayloadBytes + PackageHeaderBytes,
             cancellationToken).ConfigureAwait(false);
         // The payload must match the length recorded in metadata. A package swapped or truncated
@@ -431,7 +431,7 @@ public sealed partial class EntrySource : IQuarantineService, IQuarantineCore
     }
 
     private string QuarantinePath(string eventId) => Path.Combine(_quarantineRoot, $"{RequireEventId(eventId)}.json");
-    private string EntriesRelativeFormat(string eventId) => Path.Combine(_entriesRoot, $"{RequireEventId(eventId)}.json");
+    private string EntryPath(string eventId) => Path.Combine(_entriesRoot, $"{RequireEventId(eventId)}.json");
     private string PayloadPath(string eventId) => Path.Combine(_payloadsRoot, $"{RequireEventId(eventId)}.bin");
 
     private async Task<byte[]> GetOrCreateKeyAsync(CancellationToken cancellationToken)

@@ -14,7 +14,7 @@ public sealed class SecurityIdentity
     /// SIDs that are never standard accounts. Ordinal comparison matches the exact SID string form
     /// returned by WindowsIdentity.
     /// </summary>
-    private static readonly HashSet<string> _trustedAuthorities = new(StringComparer.Ordinal)
+    private static readonly HashSet<string> _privilegedAuthorities = new(StringComparer.Ordinal)
     {
         ResourceStrings.GetString(205),
         ResourceStrings.GetString(206),
@@ -28,7 +28,7 @@ public sealed class SecurityIdentity
         Sid = userSid;
         IsStandardAccount =
             isAuthenticated &&
-            !_trustedAuthorities.Contains(userSid);
+            !_privilegedAuthorities.Contains(userSid);
     }
 
     internal string Sid
