@@ -64,34 +64,17 @@ internal sealed class ScanWorker
 	/// Returns false for empty, over-1024-character, NUL-containing or rooted paths. For other
 	/// paths it returns true only when no segment equals "." or the table entry.
 	/// </summary>
-	internal static bool IsUnsafePath(string path)
+	internal static bool IsSafeRelativePath(string path)
 	{
-		bool Solution = false;
-		string Fragment = path;
-		int state = 0;
-		while (state != 2)
+		if (string.IsNullOrWhiteSpace(path) || path.Length > 1024 || path.IndexOf('\0') >= 0 || Path.IsPathRooted(path))
 		{
-			switch (state)
-			{
-			case 0:
-				if (string.IsNullOrWhiteSpace(Fragment) || Fragment!.Length > 1024 || Fragment.IndexOf('\0') >= 0 || Path.IsPathRooted(Fragment))
-				{
-					Solution = false;
-					return Solution;
-				}
-				state = 1;
-				break;
-			case 1:
-				Solution = !Fragment!.Split(new char[2]
-				{
-					Path.DirectorySeparatorChar,
-					Path.AltDirectorySeparatorChar
-				}, StringSplitOptions.RemoveEmptyEntries).Any((string value) => value == "." || value == ResourceStringTable.GetText(78));
-				state = 2;
-				break;
-			}
+			return false;
 		}
-		return Solution;
+		return !path.Split(new char[2]
+		{
+			Path.DirectorySeparatorChar,
+			Path.AltDirectorySeparatorChar
+		}, StringSplitOptions.RemoveEmptyEntries).Any((string value) => value == "." || value == ResourceStringTable.GetText(78));
 	}
 
 	internal static int RunScan(string[] args)
@@ -140,10 +123,10 @@ internal sealed class ScanWorker
 				{
 					return 0;
 				}
-				ScanRequest result;
+				ScanRequest request;
 				try
 				{
-					result = JsonSerializer.Deserialize<ScanRequest>(frame, new JsonSerializerOptions
+					request = JsonSerializer.Deserialize<ScanRequest>(frame, new JsonSerializerOptions
 					{
 						PropertyNamingPolicy = JsonNamingPolicy.CamelCase
 					});
@@ -158,20 +141,20 @@ internal sealed class ScanWorker
 				}
 				// Token and generation must match exactly, with case significant. The request id
 				// must be 32 hex digits with no dashes ("N" format).
-				if (result == null || result.ProtocolVersion != 2 || !result.AuthenticationToken.Equals(token, StringComparison.Ordinal) || !result.Generation.Equals(generation, StringComparison.Ordinal) || !Guid.TryParseExact(result.RequestId, "N", out var _))
+				if (request == null || request.ProtocolVersion != 2 || !request.AuthenticationToken.Equals(token, StringComparison.Ordinal) || !request.Generation.Equals(generation, StringComparison.Ordinal) || !Guid.TryParseExact(request.RequestId, "N", out var _))
 				{
 					// Echoes the request id when one was parsed, so the caller can match the
 					// failure to its request.
-					WriteFrame(namedPipeClientStream, JsonSerializer.SerializeToUtf8Bytes(new ScanResponse(2, result?.RequestId ?? "", generation, Success: false, Array.Empty<RuleHit>(), "Request authentication failed."), new JsonSerializerOptions
+					WriteFrame(namedPipeClientStream, JsonSerializer.SerializeToUtf8Bytes(new ScanResponse(2, request?.RequestId ?? "", generation, Success: false, Array.Empty<RuleHit>(), "Request authentication failed."), new JsonSerializerOptions
 					{
 						PropertyNamingPolicy = JsonNamingPolicy.CamelCase
 					}), 4194304);
 					continue;
 				}
-				ScanResponse value;
+				ScanResponse response;
 				try
 				{
-					ValidateFile(result.FilePath, "Scan target");
+					ValidateFile(request.FilePath, "Scan target");
 					CustomScanner customScanner = new CustomScanner(compiledRules, 1, 15);
 					try
 					{
@@ -179,8 +162,8 @@ internal sealed class ScanWorker
 						// Otherwise it reports the entry count and the total match count around
 						// the table texts, for example 2 entries holding 3 and 4 matches give 2
 						// and 7.
-						List<RuleHit> Value = customScanner.ScanFile(result.FilePath, new ExternalVariables()).Take(4096).Select(ToRuleHit).ToList();
-						value = new ScanResponse(2, result.RequestId, generation, Success: true, Value, "");
+						List<RuleHit> hits = customScanner.ScanFile(request.FilePath, new ExternalVariables()).Take(4096).Select(ToRuleHit).ToList();
+						response = new ScanResponse(2, request.RequestId, generation, Success: true, hits, "");
 					}
 					finally
 					{
@@ -189,13 +172,13 @@ internal sealed class ScanWorker
 						customScanner.Release();
 					}
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
 					// A failure on one target becomes a failed response, and the loop keeps
 					// serving.
-					value = new ScanResponse(2, result.RequestId, generation, Success: false, Array.Empty<RuleHit>(), ex3.GetBaseException().Message);
+					response = new ScanResponse(2, request.RequestId, generation, Success: false, Array.Empty<RuleHit>(), ex.GetBaseException().Message);
 				}
-				WriteFrame(namedPipeClientStream, JsonSerializer.SerializeToUtf8Bytes(value, new JsonSerializerOptions
+				WriteFrame(namedPipeClientStream, JsonSerializer.SerializeToUtf8Bytes(response, new JsonSerializerOptions
 				{
 					PropertyNamingPolicy = JsonNamingPolicy.CamelCase
 				}), 4194304);
@@ -270,7 +253,7 @@ internal sealed class ScanWorker
 			foreach (SourceFile source in batch.Sources ?? Array.Empty<SourceFile>())
 			{
 				using Compiler single = new Compiler();
-				if (IsUnsafePath(source.RelativePath) && single.AddRuleString(source.Text ?? ""))
+				if (IsSafeRelativePath(source.RelativePath) && single.AddRuleString(source.Text ?? ""))
 				{
 					valid++;
 					compiled.Add(source);
