@@ -1,5 +1,5 @@
 // Stand-in for the dnYara library (not served by the package registry): only the members the YARA
-// workers (003_Scanner ScanWorker) call, handing the work on to the system's libyara
+// workers (Scanner.Protocol.ScanWorker) call, handing the work on to the system's libyara
 // (Debian package libyara9). Structure offsets are those of libyara 4.2 on 64-bit Linux.
 using System.Runtime.InteropServices;
 using dnYara.Interop;
