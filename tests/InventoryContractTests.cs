@@ -12,7 +12,7 @@ public class InventoryContractTests
 
     private static SessionTicket Ticket(VaultRequest request, int protocolVersion = 1, string? targetPath = null) =>
         new(1, ReleaseInfo.Default.Product, ReleaseInfo.Default.Version, ReleaseInfo.Default.ReleaseChannel, protocolVersion,
-            p.c.s(71), "corr-1", "nonce-1", DateTimeOffset.UtcNow, "S-1-5-21-1000", 1, true, "session-token", targetPath, request);
+            Messages.Get(71), "corr-1", "nonce-1", DateTimeOffset.UtcNow, "S-1-5-21-1000", 1, true, "session-token", targetPath, request);
 
     [Fact]
     public async Task TicketIsFramedAndReadBack()
@@ -102,10 +102,10 @@ public class InventoryContractTests
     {
         string root = Path.Combine(Path.GetTempPath(), "layout");
         var relative = Assert.Throws<ArgumentException>(() => StorageLayout.Create("vault", Path.Combine(root, "app"), Path.Combine(root, "staging"), "m"));
-        Assert.Equal(p.c.s(166), relative.ParamName);
+        Assert.Equal(Messages.Get(166), relative.ParamName);
 
         var manifest = Assert.Throws<ArgumentException>(() => StorageLayout.Create(Path.Combine(root, "vault"), Path.Combine(root, "app"), Path.Combine(root, "staging"), "manifest-1-2-3"));
-        Assert.Equal(p.c.s(165), manifest.ParamName);
+        Assert.Equal(Messages.Get(165), manifest.ParamName);
 
         // Past the hidden prefix, through the layout's own constructor: the indicator areas lie
         // below the application root, and a vault entry below the vault root.
@@ -115,6 +115,6 @@ public class InventoryContractTests
         Assert.All(layout.Entries, entry => Assert.StartsWith(Path.Combine(root, "app") + Path.DirectorySeparatorChar, entry.AbsolutePath));
         var vaultEntry = new FileEntry(ManifestArea.FileIndicators, CategoryKind.UserIndicators, "objects", true, false, AccessExpectation.CurrentUser, AuthorityLevel.User);
         var resolved = (ManifestEntry)typeof(StorageLayout).GetMethod("Record", flags)!.Invoke(layout, new object[] { vaultEntry })!;
-        Assert.Equal((Path.Combine(root, "vault", "objects"), p.c.s(168) + "/objects"), (resolved.AbsolutePath, resolved.ManifestPrefix));
+        Assert.Equal((Path.Combine(root, "vault", "objects"), Messages.Get(168) + "/objects"), (resolved.AbsolutePath, resolved.ManifestPrefix));
     }
 }

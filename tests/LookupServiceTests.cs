@@ -137,8 +137,8 @@ public class LookupServiceTests
     /// <summary>
     /// The broker exchange, with the broker's side played by a transport that hands out a
     /// challenge. The envelope's capability is a hidden string in LicenseService (9658) that
-    /// SessionTicket compares with another (p.c.s(71)), so the envelope is refused before it is
-    /// framed, and the refusal comes back as this request's own receipt.
+    /// SessionTicket compares with another (Inventory.Messages.Get(71)), so the envelope is
+    /// refused before it is framed, and the refusal comes back as this request's own receipt.
     /// </summary>
     [Fact]
     public async Task RefusedEnvelopeBecomesAnInvalidRequestReceipt()

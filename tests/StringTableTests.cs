@@ -14,8 +14,6 @@ public class StringTableTests
         Assert.Equal("#0", App.Resources.EncryptedStrings.Lookup(0));
         Assert.Equal("#7306", App.SecureResources.ResourceStrings.GetString(7306));
         Assert.Equal("#61", Resources.Text.ResourceStringTable.GetText(61));
-        Assert.Equal("#83", p.c.s(83));
-        Assert.Equal("#12", Inventory.Messages.s(12));
         Assert.Equal("#85", Inventory.Messages.Get(85));
     }
 }

@@ -1,5 +1,3 @@
-using p;
-
 namespace Inventory;
 
 public sealed class CommandReceipt : System.IEquatable<CommandReceipt> {
@@ -19,15 +17,15 @@ public sealed class CommandReceipt : System.IEquatable<CommandReceipt> {
     public CommandReceipt(int schemaVersion, string requestId, string idempotencyKey, OperationOutcome outcome, System.DateTimeOffset completedAtUtc, string message, VaultPage vaultInventory = null)
   {
     Guard.RequireOne(schemaVersion);
-    Guard.RequireSimpleText(requestId, global::p.c.s(37));
-    Guard.RequireSimpleText(idempotencyKey, global::p.c.s(38));
-    Guard.RequireDefined<OperationOutcome>(outcome, global::p.c.s(61));
-    Guard.RequireUtc(completedAtUtc, global::p.c.s(62));
-    Guard.RequireNonBlank(message, global::p.c.s(63));
+    Guard.RequireSimpleText(requestId, Messages.Get(37));
+    Guard.RequireSimpleText(idempotencyKey, Messages.Get(38));
+    Guard.RequireDefined<OperationOutcome>(outcome, Messages.Get(61));
+    Guard.RequireUtc(completedAtUtc, Messages.Get(62));
+    Guard.RequireNonBlank(message, Messages.Get(63));
     // An inventory page may be attached only to a Succeeded outcome. Any other outcome with a page
     // is refused, while a success without a page is allowed.
     if ((object) vaultInventory != null && outcome != OperationOutcome.Succeeded)
-      throw new System.ArgumentException(global::p.c.s(64), global::p.c.s(65));
+      throw new System.ArgumentException(Messages.Get(64), Messages.Get(65));
     this._schemaVersion = schemaVersion;
     this._requestId = requestId;
     this._idempotencyKey = idempotencyKey;
@@ -54,8 +52,8 @@ public sealed class CommandReceipt : System.IEquatable<CommandReceipt> {
   public override string ToString()
   {
     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-    stringBuilder.Append(global::p.c.s(66));
-    stringBuilder.Append(global::p.c.s(6));
+    stringBuilder.Append(Messages.Get(66));
+    stringBuilder.Append(Messages.Get(6));
     if (this.PrintMembers(stringBuilder))
       stringBuilder.Append(' ');
     stringBuilder.Append('}');
@@ -65,19 +63,19 @@ public sealed class CommandReceipt : System.IEquatable<CommandReceipt> {
   private bool PrintMembers(System.Text.StringBuilder builder)
   {
     System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-    builder.Append(global::p.c.s(30));
+    builder.Append(Messages.Get(30));
     builder.Append(this.SchemaVersion.ToString());
-    builder.Append(global::p.c.s(48));
+    builder.Append(Messages.Get(48));
     builder.Append(this.RequestId);
-    builder.Append(global::p.c.s(49));
+    builder.Append(Messages.Get(49));
     builder.Append(this.IdempotencyKey);
-    builder.Append(global::p.c.s(67));
+    builder.Append(Messages.Get(67));
     builder.Append(this.Outcome.ToString());
-    builder.Append(global::p.c.s(68));
+    builder.Append(Messages.Get(68));
     builder.Append(this.CompletedAtUtc.ToString());
-    builder.Append(global::p.c.s(69));
+    builder.Append(Messages.Get(69));
     builder.Append(this.Message);
-    builder.Append(global::p.c.s(70));
+    builder.Append(Messages.Get(70));
     // A null VaultInventory appends nothing, so the label is followed directly by the closing
     // text.
     builder.Append(this.VaultInventory);

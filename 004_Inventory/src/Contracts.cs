@@ -61,7 +61,7 @@ public sealed class InventoryEntry : IEquatable<InventoryEntry>
     public AccessExpectation AclExpectation { get; }
     public AclState AclStatus { get; }
     public AuthorityLevel AuthorityCeiling { get; }
-    private Type Type_ => typeof(InventoryEntry);
+    private Type EqualityContract => typeof(InventoryEntry);
 
     public override string ToString()
     {
@@ -109,11 +109,11 @@ public sealed class InventoryEntry : IEquatable<InventoryEntry>
     /// The runtime type is mixed in first, followed by each property in declaration order. Keep
     /// this in step with Equals.
     /// </summary>
-    public override int GetHashCode() => ((((((((((EqualityComparer<Type>.Default.GetHashCode(this.Type_) * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.SchemaVersion)) * -1521134295 + EqualityComparer<CategoryKind>.Default.GetHashCode(this.Category)) * -1521134295 + EqualityComparer<ManifestArea>.Default.GetHashCode(this.Area)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.RelativePath)) * -1521134295 + EqualityComparer<FileIdentity>.Default.GetHashCode(this.Identity)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.ContentSha256)) * -1521134295 + EqualityComparer<long>.Default.GetHashCode(this.TotalBytes)) * -1521134295 + EqualityComparer<AccessExpectation>.Default.GetHashCode(this.AclExpectation)) * -1521134295 + EqualityComparer<AclState>.Default.GetHashCode(this.AclStatus)) * -1521134295 + EqualityComparer<AuthorityLevel>.Default.GetHashCode(this.AuthorityCeiling);
+    public override int GetHashCode() => ((((((((((EqualityComparer<Type>.Default.GetHashCode(this.EqualityContract) * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.SchemaVersion)) * -1521134295 + EqualityComparer<CategoryKind>.Default.GetHashCode(this.Category)) * -1521134295 + EqualityComparer<ManifestArea>.Default.GetHashCode(this.Area)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.RelativePath)) * -1521134295 + EqualityComparer<FileIdentity>.Default.GetHashCode(this.Identity)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.ContentSha256)) * -1521134295 + EqualityComparer<long>.Default.GetHashCode(this.TotalBytes)) * -1521134295 + EqualityComparer<AccessExpectation>.Default.GetHashCode(this.AclExpectation)) * -1521134295 + EqualityComparer<AclState>.Default.GetHashCode(this.AclStatus)) * -1521134295 + EqualityComparer<AuthorityLevel>.Default.GetHashCode(this.AuthorityCeiling);
     public override bool Equals(object? obj) => this.Equals(obj as InventoryEntry);
     public bool Equals(InventoryEntry? other)
     {
-        return (ReferenceEquals(this, other) || (other is not null && this.Type_ == other.Type_
+        return (ReferenceEquals(this, other) || (other is not null && this.EqualityContract == other.EqualityContract
             && EqualityComparer<int>.Default.Equals(this.SchemaVersion, other.SchemaVersion)
             && EqualityComparer<CategoryKind>.Default.Equals(this.Category, other.Category)
             && EqualityComparer<ManifestArea>.Default.Equals(this.Area, other.Area)
@@ -270,7 +270,7 @@ public sealed class InventoryManifest : IEquatable<InventoryManifest>
 {
     public InventoryManifest(
         int schemaVersion, string inventoryId, string userOwnerSid,
-        InventoryManifest2 summary, IReadOnlyList<InventoryEntry> entries)
+        InventorySummary summary, IReadOnlyList<InventoryEntry> entries)
     {
         Guard.RequireOne(schemaVersion);
         Guard.RequireSimpleText(inventoryId, nameof(inventoryId));
@@ -316,9 +316,9 @@ public sealed class InventoryManifest : IEquatable<InventoryManifest>
     public int SchemaVersion { get; }
     public string InventoryId { get; }
     public string UserOwnerSid { get; }
-    public InventoryManifest2 Summary { get; }
+    public InventorySummary Summary { get; }
     public IReadOnlyList<InventoryEntry> Entries { get; }
-    private Type Type_ => typeof(InventoryManifest);
+    private Type EqualityContract => typeof(InventoryManifest);
 
     public override string ToString()
     {
@@ -350,15 +350,15 @@ public sealed class InventoryManifest : IEquatable<InventoryManifest>
     public static bool operator !=(InventoryManifest left, InventoryManifest right) => !(left == right);
     public static bool operator ==(InventoryManifest left, InventoryManifest right)
         => left is null ? right is null : left.Equals(right);
-    public override int GetHashCode() => (((((EqualityComparer<Type>.Default.GetHashCode(this.Type_) * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.SchemaVersion)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.InventoryId)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.UserOwnerSid)) * -1521134295 + EqualityComparer<InventoryManifest2>.Default.GetHashCode(this.Summary)) * -1521134295 + EqualityComparer<IReadOnlyList<InventoryEntry>>.Default.GetHashCode(this.Entries);
+    public override int GetHashCode() => (((((EqualityComparer<Type>.Default.GetHashCode(this.EqualityContract) * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.SchemaVersion)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.InventoryId)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.UserOwnerSid)) * -1521134295 + EqualityComparer<InventorySummary>.Default.GetHashCode(this.Summary)) * -1521134295 + EqualityComparer<IReadOnlyList<InventoryEntry>>.Default.GetHashCode(this.Entries);
     public override bool Equals(object? obj) => this.Equals(obj as InventoryManifest);
     public bool Equals(InventoryManifest? other)
     {
-        return (ReferenceEquals(this, other) || (other is not null && this.Type_ == other.Type_
+        return (ReferenceEquals(this, other) || (other is not null && this.EqualityContract == other.EqualityContract
             && EqualityComparer<int>.Default.Equals(this.SchemaVersion, other.SchemaVersion)
             && EqualityComparer<string>.Default.Equals(this.InventoryId, other.InventoryId)
             && EqualityComparer<string>.Default.Equals(this.UserOwnerSid, other.UserOwnerSid)
-            && EqualityComparer<InventoryManifest2>.Default.Equals(this.Summary, other.Summary)
+            && EqualityComparer<InventorySummary>.Default.Equals(this.Summary, other.Summary)
             && EqualityComparer<IReadOnlyList<InventoryEntry>>.Default.Equals(this.Entries, other.Entries)));
     }
     public InventoryManifest Clone() => new(this);

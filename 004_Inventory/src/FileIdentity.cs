@@ -34,15 +34,15 @@ public sealed class FileIdentity : IEquatable<FileIdentity> {
     Guard.RequireOne(schemaVersion);
     // A zero volume serial number is rejected.
     if (volumeSerialNumber == 0)
-      throw new ArgumentOutOfRangeException(global::p.c.s(25));
+      throw new ArgumentOutOfRangeException(Messages.Get(25));
     // Length is limited to 0 through 2^40 bytes, which is 1,099,511,627,776, about one tebibyte;
     // larger or negative sizes throw.
     if (length < 0 || length > (1L << 40))
-      throw new ArgumentOutOfRangeException(global::p.c.s(25));
-    Guard.RequireSimpleText(fileId, global::p.c.s(24));
+      throw new ArgumentOutOfRangeException(Messages.Get(25));
+    Guard.RequireSimpleText(fileId, Messages.Get(24));
     // Last write time must pass the UTC check, so identities taken in different offsets still
     // compare reliably.
-    Guard.RequireUtc(lastWriteTimeUtc, global::p.c.s(26));
+    Guard.RequireUtc(lastWriteTimeUtc, Messages.Get(26));
     this.schemaVersion = schemaVersion;
     this.volumeSerialNumber = volumeSerialNumber;
     this.fileId = fileId;
@@ -62,8 +62,8 @@ public sealed class FileIdentity : IEquatable<FileIdentity> {
 
   public override string ToString() {
     StringBuilder stringBuilder = new StringBuilder();
-    stringBuilder.Append(global::p.c.s(174));
-    stringBuilder.Append(global::p.c.s(6));
+    stringBuilder.Append(Messages.Get(174));
+    stringBuilder.Append(Messages.Get(6));
     if (PrintMembers(stringBuilder))
       stringBuilder.Append(' ');
     stringBuilder.Append('}');
@@ -72,15 +72,15 @@ public sealed class FileIdentity : IEquatable<FileIdentity> {
 
   private bool PrintMembers(StringBuilder builder) {
     RuntimeHelpers.EnsureSufficientExecutionStack();
-    builder.Append(global::p.c.s(30));
+    builder.Append(Messages.Get(30));
     builder.Append(SchemaVersion.ToString());
-    builder.Append(global::p.c.s(31));
+    builder.Append(Messages.Get(31));
     builder.Append(VolumeSerialNumber.ToString());
-    builder.Append(global::p.c.s(32));
+    builder.Append(Messages.Get(32));
     builder.Append(FileId);
-    builder.Append(global::p.c.s(33));
+    builder.Append(Messages.Get(33));
     builder.Append(Length.ToString());
-    builder.Append(global::p.c.s(34));
+    builder.Append(Messages.Get(34));
     builder.Append(LastWriteTimeUtc.ToString());
     return true;
   }

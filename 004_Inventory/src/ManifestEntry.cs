@@ -69,8 +69,8 @@ public sealed class ManifestEntry : IEquatable<ManifestEntry> {
 
   public override string ToString() {
     StringBuilder stringBuilder = new StringBuilder();
-    stringBuilder.Append(global::p.c.s(150));
-    stringBuilder.Append(global::p.c.s(6));
+    stringBuilder.Append(Messages.Get(150));
+    stringBuilder.Append(Messages.Get(6));
     if (PrintMembers(stringBuilder))
       stringBuilder.Append(' ');
     stringBuilder.Append('}');
@@ -80,19 +80,19 @@ public sealed class ManifestEntry : IEquatable<ManifestEntry> {
   private bool PrintMembers(StringBuilder builder) {
     // Same stack guard as the other printable records, kept so nested printing fails cleanly.
     RuntimeHelpers.EnsureSufficientExecutionStack();
-    builder.Append(global::p.c.s(151));
+    builder.Append(Messages.Get(151));
     builder.Append(Area.ToString());
-    builder.Append(global::p.c.s(152));
+    builder.Append(Messages.Get(152));
     builder.Append(Category.ToString());
-    builder.Append(global::p.c.s(153));
+    builder.Append(Messages.Get(153));
     builder.Append(AbsolutePath);
-    builder.Append(global::p.c.s(154));
+    builder.Append(Messages.Get(154));
     builder.Append(ManifestPrefix);
-    builder.Append(global::p.c.s(155));
+    builder.Append(Messages.Get(155));
     builder.Append(IsSingleFile.ToString());
-    builder.Append(global::p.c.s(156));
+    builder.Append(Messages.Get(156));
     builder.Append(AclExpectation.ToString());
-    builder.Append(global::p.c.s(157));
+    builder.Append(Messages.Get(157));
     builder.Append(AuthorityCeiling.ToString());
     return true;
   }

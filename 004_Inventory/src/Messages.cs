@@ -1,12 +1,10 @@
 namespace Inventory;
 
 /// <summary>
-/// The inventory contracts' names for the program's built-in string table; both forward to
+/// The inventory contracts' name for the program's built-in string table, forwarding to
 /// Resources.ResourceStrings.
 /// </summary>
 internal static class Messages
 {
-    internal static string s(int id) => global::Resources.ResourceStrings.GetString(id);
-
     internal static string Get(int id) => global::Resources.ResourceStrings.GetString(id);
 }

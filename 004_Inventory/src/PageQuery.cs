@@ -1,5 +1,3 @@
-using p;
-
 namespace Inventory;
 
 public sealed class PageQuery : System.IEquatable<PageQuery> {
@@ -17,13 +15,13 @@ public sealed class PageQuery : System.IEquatable<PageQuery> {
     {
       // The cursor is optional, so null starts from the first page. A value that is present still
       // has to pass the guard.
-      Guard.RequireIfPresent(afterEntryId, global::p.c.s(57));
+      Guard.RequireIfPresent(afterEntryId, Messages.Get(57));
       this._schemaVersion = schemaVersion;
       this._maximumItems = maximumItems;
       this._afterEntryId = afterEntryId;
     }
     else
-      throw new System.ArgumentOutOfRangeException(global::p.c.s(56));
+      throw new System.ArgumentOutOfRangeException(Messages.Get(56));
   }
 
   public int SchemaVersion => this._schemaVersion;
@@ -35,8 +33,8 @@ public sealed class PageQuery : System.IEquatable<PageQuery> {
   public override string ToString()
   {
     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-    stringBuilder.Append(global::p.c.s(58));
-    stringBuilder.Append(global::p.c.s(6));
+    stringBuilder.Append(Messages.Get(58));
+    stringBuilder.Append(Messages.Get(6));
     // PrintMembers always returns true, so a space is always written before the closing brace.
     if (this.PrintMembers(stringBuilder))
       stringBuilder.Append(' ');
@@ -47,11 +45,11 @@ public sealed class PageQuery : System.IEquatable<PageQuery> {
   private bool PrintMembers(System.Text.StringBuilder builder)
   {
     System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-    builder.Append(global::p.c.s(30));
+    builder.Append(Messages.Get(30));
     builder.Append(this.SchemaVersion.ToString());
-    builder.Append(global::p.c.s(59));
+    builder.Append(Messages.Get(59));
     builder.Append(this.MaximumItems.ToString());
-    builder.Append(global::p.c.s(60));
+    builder.Append(Messages.Get(60));
     builder.Append(this.AfterEntryId);
     return true;
   }

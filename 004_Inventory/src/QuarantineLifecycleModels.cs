@@ -1,5 +1,3 @@
-using static Inventory.Messages;
-
 namespace Inventory;
 
 using System;
@@ -25,12 +23,12 @@ public sealed class FeatureDescriptor : IEquatable<FeatureDescriptor>
     {
         // Id uses the stricter simple-text check, while the other three strings only need to be
         // non-blank.
-        Guard.RequireSimpleText(id, s(12));
-        Guard.RequireNonBlank(displayName, s(13));
-        Guard.RequireNonBlank(summary, s(14));
-        Guard.RequireNonBlank(requiredEdition, s(15));
+        Guard.RequireSimpleText(id, Messages.Get(12));
+        Guard.RequireNonBlank(displayName, Messages.Get(13));
+        Guard.RequireNonBlank(summary, Messages.Get(14));
+        Guard.RequireNonBlank(requiredEdition, Messages.Get(15));
         // This rejects enum values outside the declared members, such as a cast integer.
-        Guard.RequireDefined(status, s(16));
+        Guard.RequireDefined(status, Messages.Get(16));
         this.id = id;
         this.displayName = displayName;
         this.summary = summary;
@@ -81,8 +79,8 @@ public sealed class FeatureDescriptor : IEquatable<FeatureDescriptor>
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();
-        builder.Append(s(17));
-        builder.Append(s(6));
+        builder.Append(Messages.Get(17));
+        builder.Append(Messages.Get(6));
         if (PrintMembers(builder))
         {
             builder.Append(' ');
@@ -96,15 +94,15 @@ public sealed class FeatureDescriptor : IEquatable<FeatureDescriptor>
     {
         RuntimeHelpers.EnsureSufficientExecutionStack();
 
-        builder.Append(s(18));
-        builder.Append((object?)Id);
-        builder.Append(s(19));
-        builder.Append((object?)DisplayName);
-        builder.Append(s(20));
-        builder.Append((object?)Summary);
-        builder.Append(s(21));
-        builder.Append((object?)RequiredEdition);
-        builder.Append(s(22));
+        builder.Append(Messages.Get(18));
+        builder.Append(Id);
+        builder.Append(Messages.Get(19));
+        builder.Append(DisplayName);
+        builder.Append(Messages.Get(20));
+        builder.Append(Summary);
+        builder.Append(Messages.Get(21));
+        builder.Append(RequiredEdition);
+        builder.Append(Messages.Get(22));
         builder.Append(Status.ToString());
         return true;
     }
@@ -205,23 +203,23 @@ public sealed class FileFingerprint : IEquatable<FileFingerprint>
         // A volume serial of 0 is rejected, so every fingerprint carries a nonzero volume.
         if (volumeSerialNumber == 0)
         {
-            throw new ArgumentOutOfRangeException(s(23));
+            throw new ArgumentOutOfRangeException(Messages.Get(23));
         }
 
-        Guard.RequireSimpleText(fileId, s(24));
+        Guard.RequireSimpleText(fileId, Messages.Get(24));
         // The length must fall between 0 and 1099511627776 bytes, which is 2^40 or 1 TiB. For
         // example, 1099511627776 is accepted and 1099511627777 throws.
         if (length < 0 || length > 1099511627776L)
         {
-            throw new ArgumentOutOfRangeException(s(25));
+            throw new ArgumentOutOfRangeException(Messages.Get(25));
         }
 
         // Both timestamps must pass the UTC check. This matters because Equals compares
         // DateTimeOffset values by instant, while the offset still appears in ToString.
-        Guard.RequireUtc(lastWriteTimeUtc, s(26));
+        Guard.RequireUtc(lastWriteTimeUtc, Messages.Get(26));
         // The hash text must pass the hex-digit check before it is stored.
-        Guard.RequireHexDigits(sha256, s(27));
-        Guard.RequireUtc(observedAtUtc, s(28));
+        Guard.RequireHexDigits(sha256, Messages.Get(27));
+        Guard.RequireUtc(observedAtUtc, Messages.Get(28));
         this.schemaVersion = schemaVersion;
         this.volumeSerialNumber = volumeSerialNumber;
         this.fileId = fileId;
@@ -290,8 +288,8 @@ public sealed class FileFingerprint : IEquatable<FileFingerprint>
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();
-        builder.Append(s(29));
-        builder.Append(s(6));
+        builder.Append(Messages.Get(29));
+        builder.Append(Messages.Get(6));
         if (PrintMembers(builder))
         {
             builder.Append(' ');
@@ -305,19 +303,19 @@ public sealed class FileFingerprint : IEquatable<FileFingerprint>
     {
         RuntimeHelpers.EnsureSufficientExecutionStack();
 
-        builder.Append(s(30));
+        builder.Append(Messages.Get(30));
         builder.Append(SchemaVersion.ToString());
-        builder.Append(s(31));
+        builder.Append(Messages.Get(31));
         builder.Append(VolumeSerialNumber.ToString());
-        builder.Append(s(32));
-        builder.Append((object?)FileId);
-        builder.Append(s(33));
+        builder.Append(Messages.Get(32));
+        builder.Append(FileId);
+        builder.Append(Messages.Get(33));
         builder.Append(Length.ToString());
-        builder.Append(s(34));
+        builder.Append(Messages.Get(34));
         builder.Append(LastWriteTimeUtc.ToString());
-        builder.Append(s(35));
-        builder.Append((object?)Sha256);
-        builder.Append(s(36));
+        builder.Append(Messages.Get(35));
+        builder.Append(Sha256);
+        builder.Append(Messages.Get(36));
         builder.Append(ObservedAtUtc.ToString());
         return true;
     }
@@ -418,13 +416,13 @@ public sealed class VaultRequest : IEquatable<VaultRequest>
     public VaultRequest(int schemaVersion, string? requestId, string? idempotencyKey, VaultOperation operation, DateTimeOffset requestedAtUtc, bool analystInitiated, FileFingerprint? fileIdentity, string? vaultEntryId, PageQuery? vaultPage = null)
     {
         Guard.RequireOne(schemaVersion);
-        Guard.RequireSimpleText(requestId, s(37));
-        Guard.RequireSimpleText(idempotencyKey, s(38));
-        Guard.RequireDefined(operation, s(39));
-        Guard.RequireUtc(requestedAtUtc, s(40));
+        Guard.RequireSimpleText(requestId, Messages.Get(37));
+        Guard.RequireSimpleText(idempotencyKey, Messages.Get(38));
+        Guard.RequireDefined(operation, Messages.Get(39));
+        Guard.RequireUtc(requestedAtUtc, Messages.Get(40));
         // The entry id is checked only when one is given. Whether it is required depends on the
         // operation, which the switch below decides.
-        Guard.RequireIfPresent(vaultEntryId, s(41));
+        Guard.RequireIfPresent(vaultEntryId, Messages.Get(41));
         // These are the payload rules for each operation. Status and list requests carry no file
         // and no entry id. Quarantine needs the analyst flag and a file fingerprint but no entry
         // id. Restore needs the analyst flag and a non-blank entry id but no fingerprint.
@@ -433,26 +431,26 @@ public sealed class VaultRequest : IEquatable<VaultRequest>
             case VaultOperation.GetStatus:
             case VaultOperation.ListVault:
                 if (fileIdentity is not null || vaultEntryId != null)
-                    throw new ArgumentException(s(42));
+                    throw new ArgumentException(Messages.Get(42));
                 break;
             case VaultOperation.Quarantine:
                 // Even with a fingerprint present, a quarantine request without the analyst flag
                 // is rejected.
                 if (!analystInitiated || fileIdentity is null || vaultEntryId != null)
-                    throw new ArgumentException(s(43));
+                    throw new ArgumentException(Messages.Get(43));
                 break;
             case VaultOperation.Restore:
                 // Restore applies IsNullOrWhiteSpace itself, so an entry id that is missing or
                 // blank is refused here regardless of the earlier guard.
                 if (!analystInitiated || string.IsNullOrWhiteSpace(vaultEntryId) || fileIdentity is not null)
-                    throw new ArgumentException(s(44));
+                    throw new ArgumentException(Messages.Get(44));
                 break;
         }
 
         // Paging belongs only to ListVault, and any other operation that carries a page query
         // throws. A ListVault request may still omit paging, because vaultPage defaults to null.
         if (operation != VaultOperation.ListVault && vaultPage is not null)
-            throw new ArgumentException(s(45), s(46));
+            throw new ArgumentException(Messages.Get(45), Messages.Get(46));
 
         this.schemaVersion = schemaVersion;
         this.requestId = requestId;
@@ -540,8 +538,8 @@ public sealed class VaultRequest : IEquatable<VaultRequest>
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();
-        builder.Append(s(47));
-        builder.Append(s(6));
+        builder.Append(Messages.Get(47));
+        builder.Append(Messages.Get(6));
         if (PrintMembers(builder))
         {
             builder.Append(' ');
@@ -557,24 +555,24 @@ public sealed class VaultRequest : IEquatable<VaultRequest>
         // stack check covers that nested formatting.
         RuntimeHelpers.EnsureSufficientExecutionStack();
 
-        builder.Append(s(30));
+        builder.Append(Messages.Get(30));
         builder.Append(SchemaVersion.ToString());
-        builder.Append(s(48));
-        builder.Append((object?)RequestId);
-        builder.Append(s(49));
-        builder.Append((object?)IdempotencyKey);
-        builder.Append(s(50));
+        builder.Append(Messages.Get(48));
+        builder.Append(RequestId);
+        builder.Append(Messages.Get(49));
+        builder.Append(IdempotencyKey);
+        builder.Append(Messages.Get(50));
         builder.Append(Operation.ToString());
-        builder.Append(s(51));
+        builder.Append(Messages.Get(51));
         builder.Append(RequestedAtUtc.ToString());
-        builder.Append(s(52));
+        builder.Append(Messages.Get(52));
         builder.Append(AnalystInitiated.ToString());
-        builder.Append(s(53));
-        builder.Append((object?)FileIdentity);
-        builder.Append(s(54));
-        builder.Append((object?)VaultEntryId);
-        builder.Append(s(55));
-        builder.Append((object?)VaultPage);
+        builder.Append(Messages.Get(53));
+        builder.Append(FileIdentity);
+        builder.Append(Messages.Get(54));
+        builder.Append(VaultEntryId);
+        builder.Append(Messages.Get(55));
+        builder.Append(VaultPage);
         return true;
     }
 

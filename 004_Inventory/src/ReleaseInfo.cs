@@ -1,5 +1,3 @@
-using static Inventory.Messages;
-
 namespace Inventory;
 
 using System;
@@ -40,8 +38,8 @@ public sealed partial class ReleaseInfo : IEquatable<ReleaseInfo>
     public override string ToString()
     {
         StringBuilder builder = new StringBuilder();
-        builder.Append(s(5));
-        builder.Append(s(6));
+        builder.Append(Messages.Get(5));
+        builder.Append(Messages.Get(6));
         if (PrintMembers(builder))
         {
             builder.Append(' ');
@@ -56,15 +54,15 @@ public sealed partial class ReleaseInfo : IEquatable<ReleaseInfo>
         // formatting ever recurses through nested members.
         RuntimeHelpers.EnsureSufficientExecutionStack();
 
-        builder.Append(s(7));
-        builder.Append((object?)Product);
-        builder.Append(s(8));
-        builder.Append((object?)Version);
-        builder.Append(s(9));
-        builder.Append((object?)Rid);
-        builder.Append(s(10));
-        builder.Append((object?)ReleaseChannel);
-        builder.Append(s(11));
+        builder.Append(Messages.Get(7));
+        builder.Append(Product);
+        builder.Append(Messages.Get(8));
+        builder.Append(Version);
+        builder.Append(Messages.Get(9));
+        builder.Append(Rid);
+        builder.Append(Messages.Get(10));
+        builder.Append(ReleaseChannel);
+        builder.Append(Messages.Get(11));
         builder.Append(IsSigned.ToString());
         return true;
     }
@@ -154,6 +152,6 @@ public sealed partial class ReleaseInfo : IEquatable<ReleaseInfo>
     static ReleaseInfo()
     {
         // The Default instance is created here, with isSigned false.
-        defaultInfo = new ReleaseInfo(s(0), s(1), s(2), s(3), false);
+        defaultInfo = new ReleaseInfo(Messages.Get(0), Messages.Get(1), Messages.Get(2), Messages.Get(3), false);
     }
 }

@@ -1,5 +1,3 @@
-using p;
-
 namespace Inventory;
 
 public sealed class SessionTicket : System.IEquatable<SessionTicket> {
@@ -46,36 +44,36 @@ public sealed class SessionTicket : System.IEquatable<SessionTicket> {
     // protocol must be 1. A ticket from any other build or protocol fails here with the same
     // message for each mismatch.
     if (product != ReleaseInfo.Default.Product)
-      throw new System.ArgumentException(global::p.c.s(72));
+      throw new System.ArgumentException(Messages.Get(72));
     if (productVersion != ReleaseInfo.Default.Version)
-      throw new System.ArgumentException(global::p.c.s(72));
+      throw new System.ArgumentException(Messages.Get(72));
     if (releaseChannel != ReleaseInfo.Default.ReleaseChannel)
-      throw new System.ArgumentException(global::p.c.s(72));
+      throw new System.ArgumentException(Messages.Get(72));
     if (protocolVersion != 1)
-      throw new System.ArgumentException(global::p.c.s(72));
-    if (capability != global::p.c.s(71))
-      throw new System.ArgumentException(global::p.c.s(72));
-    Guard.RequireSimpleText(correlationId, global::p.c.s(73));
-    Guard.RequireSimpleText(clientNonce, global::p.c.s(74));
-    Guard.RequireUtc(issuedAtUtc, global::p.c.s(75));
-    Guard.RequireSimpleText(actorSid, global::p.c.s(76));
-    Guard.RequireSimpleText(serverSessionToken, global::p.c.s(77));
+      throw new System.ArgumentException(Messages.Get(72));
+    if (capability != Messages.Get(71))
+      throw new System.ArgumentException(Messages.Get(72));
+    Guard.RequireSimpleText(correlationId, Messages.Get(73));
+    Guard.RequireSimpleText(clientNonce, Messages.Get(74));
+    Guard.RequireUtc(issuedAtUtc, Messages.Get(75));
+    Guard.RequireSimpleText(actorSid, Messages.Get(76));
+    Guard.RequireSimpleText(serverSessionToken, Messages.Get(77));
     // Zero is allowed as a session id; only negative values are refused.
     if (sessionId < 0)
-      throw new System.ArgumentOutOfRangeException(global::p.c.s(78));
+      throw new System.ArgumentOutOfRangeException(Messages.Get(78));
     // The request is checked for null before its Operation is read, so a null request throws
     // ArgumentNullException rather than NullReferenceException.
-    System.ArgumentNullException.ThrowIfNull(request, global::p.c.s(79));
+    System.ArgumentNullException.ThrowIfNull(request, Messages.Get(79));
     if (request.Operation == VaultOperation.Restore)
     {
       // Rejects a restore target that is blank, longer than 32767 characters, not fully qualified,
       // has a colon at index 3 or later, or has a reserved segment. The colon search starts at
       // index 3 so a drive prefix such as C:\ passes, while a colon later in the path is refused.
       if (string.IsNullOrWhiteSpace(targetPath) || targetPath.Length > 32767 || !System.IO.Path.IsPathFullyQualified(targetPath) || targetPath.IndexOf(':', 3) >= 0 || SessionTicket.ContainsReservedSegment(targetPath))
-        throw new System.ArgumentException(global::p.c.s(80), global::p.c.s(81));
+        throw new System.ArgumentException(Messages.Get(80), Messages.Get(81));
     }
     else if (targetPath != null)
-      throw new System.ArgumentException(global::p.c.s(82), global::p.c.s(81));
+      throw new System.ArgumentException(Messages.Get(82), Messages.Get(81));
     this._schemaVersion = schemaVersion;
     this._product = product;
     this._productVersion = productVersion;
@@ -102,20 +100,20 @@ public sealed class SessionTicket : System.IEquatable<SessionTicket> {
         {
             // Segments equal to either of these two exact strings are refused before the base-name
             // checks run.
-            if (segment == global::p.c.s(83) || segment == global::p.c.s(84))
+            if (segment == Messages.Get(83) || segment == Messages.Get(84))
                 return true;
             // Only the part before the first dot is compared, with trailing spaces and dots
             // trimmed. For example "name.txt" and "name .x" both reduce to "name", so an extension
             // or padding cannot hide a reserved name.
             string baseName = segment.Split('.')[0].TrimEnd(' ', '.');
-            if (baseName.Equals(global::p.c.s(85), System.StringComparison.OrdinalIgnoreCase)
-                || baseName.Equals(global::p.c.s(86), System.StringComparison.OrdinalIgnoreCase)
-                || baseName.Equals(global::p.c.s(87), System.StringComparison.OrdinalIgnoreCase)
-                || baseName.Equals(global::p.c.s(88), System.StringComparison.OrdinalIgnoreCase))
+            if (baseName.Equals(Messages.Get(85), System.StringComparison.OrdinalIgnoreCase)
+                || baseName.Equals(Messages.Get(86), System.StringComparison.OrdinalIgnoreCase)
+                || baseName.Equals(Messages.Get(87), System.StringComparison.OrdinalIgnoreCase)
+                || baseName.Equals(Messages.Get(88), System.StringComparison.OrdinalIgnoreCase))
                 return true;
             // Four-character names that start with either prefix and end in a digit from 1 to 9
             // count as reserved. A final digit of 0 or a non-digit is let through.
-            if (baseName.Length == 4 && (baseName.StartsWith(global::p.c.s(89), System.StringComparison.OrdinalIgnoreCase) || baseName.StartsWith(global::p.c.s(90), System.StringComparison.OrdinalIgnoreCase)))
+            if (baseName.Length == 4 && (baseName.StartsWith(Messages.Get(89), System.StringComparison.OrdinalIgnoreCase) || baseName.StartsWith(Messages.Get(90), System.StringComparison.OrdinalIgnoreCase)))
             {
                 char digit = baseName[3];
                 if (digit >= '1' && digit <= '9')
@@ -158,8 +156,8 @@ public sealed class SessionTicket : System.IEquatable<SessionTicket> {
   public override string ToString()
   {
     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-    stringBuilder.Append(global::p.c.s(91));
-    stringBuilder.Append(global::p.c.s(6));
+    stringBuilder.Append(Messages.Get(91));
+    stringBuilder.Append(Messages.Get(6));
     if (this.PrintMembers(stringBuilder))
       stringBuilder.Append(' ');
     stringBuilder.Append('}');
@@ -173,35 +171,35 @@ public sealed class SessionTicket : System.IEquatable<SessionTicket> {
   private bool PrintMembers(System.Text.StringBuilder builder)
   {
     System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-    builder.Append(global::p.c.s(30));
+    builder.Append(Messages.Get(30));
     builder.Append(this.SchemaVersion.ToString());
-    builder.Append(global::p.c.s(92));
+    builder.Append(Messages.Get(92));
     builder.Append(this.Product);
-    builder.Append(global::p.c.s(93));
+    builder.Append(Messages.Get(93));
     builder.Append(this.ProductVersion);
-    builder.Append(global::p.c.s(10));
+    builder.Append(Messages.Get(10));
     builder.Append(this.ReleaseChannel);
-    builder.Append(global::p.c.s(94));
+    builder.Append(Messages.Get(94));
     builder.Append(this.ProtocolVersion.ToString());
-    builder.Append(global::p.c.s(95));
+    builder.Append(Messages.Get(95));
     builder.Append(this.Capability);
-    builder.Append(global::p.c.s(96));
+    builder.Append(Messages.Get(96));
     builder.Append(this.CorrelationId);
-    builder.Append(global::p.c.s(97));
+    builder.Append(Messages.Get(97));
     builder.Append(this.ClientNonce);
-    builder.Append(global::p.c.s(98));
+    builder.Append(Messages.Get(98));
     builder.Append(this.IssuedAtUtc.ToString());
-    builder.Append(global::p.c.s(99));
+    builder.Append(Messages.Get(99));
     builder.Append(this.ActorSid);
-    builder.Append(global::p.c.s(100));
+    builder.Append(Messages.Get(100));
     builder.Append(this.SessionId.ToString());
-    builder.Append(global::p.c.s(101));
+    builder.Append(Messages.Get(101));
     builder.Append(this.OsAuthenticated.ToString());
-    builder.Append(global::p.c.s(102));
+    builder.Append(Messages.Get(102));
     builder.Append(this.ServerSessionToken);
-    builder.Append(global::p.c.s(103));
+    builder.Append(Messages.Get(103));
     builder.Append(this.TargetPath);
-    builder.Append(global::p.c.s(104));
+    builder.Append(Messages.Get(104));
     builder.Append(this.Request);
     return true;
   }

@@ -40,8 +40,8 @@ public sealed class StorageLayout {
     this.applicationRoot = applicationRoot;
     this.stagingRoot = stagingRoot;
     this.manifestFile = manifestFile;
-    vaultDataPath = Path.Combine(vaultRoot, global::p.c.s(158));
-    applicationDataPath = Path.Combine(applicationRoot, global::p.c.s(159));
+    vaultDataPath = Path.Combine(vaultRoot, Messages.Get(158));
+    applicationDataPath = Path.Combine(applicationRoot, Messages.Get(159));
     // Entries are built after the roots are assigned, because Record reads VaultRoot and
     // ApplicationRoot.
     entries = new ReadOnlyCollection<ManifestEntry>([.. FileCatalog.Entries.Select<FileEntry, ManifestEntry>(Record)]);
@@ -52,33 +52,33 @@ public sealed class StorageLayout {
     string commonData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
     // Default roots must stay under the local and common application data folders; staging has no
     // parent and gets the full text check.
-    return Validated(NormalizeOnePass(Path.Combine(localData, global::p.c.s(160), global::p.c.s(3)), global::p.c.s(161), localData), NormalizeOnePass(Path.Combine(commonData, global::p.c.s(160), global::p.c.s(3), global::p.c.s(162)), global::p.c.s(163), commonData), NormalizeOnePass(stagingRoot, global::p.c.s(164), null), IdentifierValidator.ValidateIdentifier(manifestFile, global::p.c.s(165)));
+    return Validated(NormalizeOnePass(Path.Combine(localData, Messages.Get(160), Messages.Get(3)), Messages.Get(161), localData), NormalizeOnePass(Path.Combine(commonData, Messages.Get(160), Messages.Get(3), Messages.Get(162)), Messages.Get(163), commonData), NormalizeOnePass(stagingRoot, Messages.Get(164), null), IdentifierValidator.ValidateIdentifier(manifestFile, Messages.Get(165)));
   }
 
   public static StorageLayout Create(string vaultRoot, string applicationRoot, string stagingRoot, string manifestFile) {
-    string normalizedVault = NormalizeOnePass(vaultRoot, global::p.c.s(166), null);
-    string normalizedApplication = NormalizeOnePass(applicationRoot, global::p.c.s(167), null);
-    string normalizedStaging = NormalizeOnePass(stagingRoot, global::p.c.s(164), null);
-    return Validated(normalizedVault, normalizedApplication, normalizedStaging, IdentifierValidator.ValidateIdentifier(manifestFile, global::p.c.s(165)));
+    string normalizedVault = NormalizeOnePass(vaultRoot, Messages.Get(166), null);
+    string normalizedApplication = NormalizeOnePass(applicationRoot, Messages.Get(167), null);
+    string normalizedStaging = NormalizeOnePass(stagingRoot, Messages.Get(164), null);
+    return Validated(normalizedVault, normalizedApplication, normalizedStaging, IdentifierValidator.ValidateIdentifier(manifestFile, Messages.Get(165)));
   }
 
   private static StorageLayout Validated(string vaultRoot, string applicationRoot, string stagingRoot, string manifestFile) {
     // Each pair is checked in both directions, so equal paths and nesting either way are rejected.
-    EnsureCrossRootInvariants(vaultRoot, stagingRoot, global::p.c.s(168));
-    EnsureCrossRootInvariants(applicationRoot, stagingRoot, global::p.c.s(169));
-    EnsureCrossRootInvariants(vaultRoot, applicationRoot, global::p.c.s(169));
+    EnsureCrossRootInvariants(vaultRoot, stagingRoot, Messages.Get(168));
+    EnsureCrossRootInvariants(applicationRoot, stagingRoot, Messages.Get(169));
+    EnsureCrossRootInvariants(vaultRoot, applicationRoot, Messages.Get(169));
     return new StorageLayout(vaultRoot, applicationRoot, stagingRoot, manifestFile);
   }
 
   private static string NormalizeOnePass(string path, string parameterName, string? parentRoot) {
     // Rejects blank input and anything longer than 32767 characters before any path call runs.
     if (string.IsNullOrWhiteSpace(path) || path.Length > 32767)
-      throw new ArgumentException(global::p.c.s(170), parameterName);
+      throw new ArgumentException(Messages.Get(170), parameterName);
     PathValidator.ValidatePathSegments(path, parameterName);
     // A colon is allowed only at index 1 as a drive separator; one anywhere later is rejected. For
     // example, a path with a stream suffix after the drive fails.
     if (!Path.IsPathFullyQualified(path) || path.IndexOf(':', 2) >= 0)
-      throw new ArgumentException(global::p.c.s(170), parameterName);
+      throw new ArgumentException(Messages.Get(170), parameterName);
     // Trimming the trailing separator keeps the later prefix tests exact, so a root written with
     // and without a final slash compares the same.
     string fullPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
@@ -88,7 +88,7 @@ public sealed class StorageLayout {
       string fullParent = Path.TrimEndingDirectorySeparator(Path.GetFullPath(parentRoot));
       // Adding the separator stops a sibling that only shares a prefix from passing as a child.
       if (!fullPath.StartsWith(fullParent + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
-        throw new ArgumentException(global::p.c.s(171), parameterName);
+        throw new ArgumentException(Messages.Get(171), parameterName);
       // Only the part below the parent is text-checked, since the system folder itself is outside
       // the caller's control.
       PathValidator.ValidateText(fullPath.Substring(fullParent.Length + 1), parameterName);
@@ -97,27 +97,27 @@ public sealed class StorageLayout {
     // whole and by its stem before the first dot with trailing spaces and dots trimmed.
     foreach (string segment in fullPath.Replace('/', '\\').Split('\\', StringSplitOptions.RemoveEmptyEntries).Skip(1)) {
       string stem = segment.Split('.', StringSplitOptions.None)[0].TrimEnd(' ', '.');
-      if (segment == global::p.c.s(83) || segment == global::p.c.s(84) || SegmentReserved(stem))
-        throw new ArgumentException(global::p.c.s(172), parameterName);
+      if (segment == Messages.Get(83) || segment == Messages.Get(84) || SegmentReserved(stem))
+        throw new ArgumentException(Messages.Get(172), parameterName);
     }
     return fullPath;
   }
 
   private static bool SegmentReserved(string name) {
-    if (name.Equals(global::p.c.s(85), StringComparison.OrdinalIgnoreCase) || name.Equals(global::p.c.s(86), StringComparison.OrdinalIgnoreCase) || name.Equals(global::p.c.s(87), StringComparison.OrdinalIgnoreCase) || name.Equals(global::p.c.s(88), StringComparison.OrdinalIgnoreCase))
+    if (name.Equals(Messages.Get(85), StringComparison.OrdinalIgnoreCase) || name.Equals(Messages.Get(86), StringComparison.OrdinalIgnoreCase) || name.Equals(Messages.Get(87), StringComparison.OrdinalIgnoreCase) || name.Equals(Messages.Get(88), StringComparison.OrdinalIgnoreCase))
       return true;
     // Past the four fixed names, only four-character stems with a known prefix and a digit from 1
     // to 9 count as reserved.
     if (name.Length != 4)
       return false;
-    if (!name.StartsWith(global::p.c.s(89), StringComparison.OrdinalIgnoreCase) && !name.StartsWith(global::p.c.s(90), StringComparison.OrdinalIgnoreCase))
+    if (!name.StartsWith(Messages.Get(89), StringComparison.OrdinalIgnoreCase) && !name.StartsWith(Messages.Get(90), StringComparison.OrdinalIgnoreCase))
       return false;
     return name[3] is >= '1' and <= '9';
   }
 
   private static void EnsureCrossRootInvariants(string first, string second, string parameterName) {
     if (OverlapsOrNested(first, second) || OverlapsOrNested(second, first))
-      throw new ArgumentException(global::p.c.s(173), parameterName);
+      throw new ArgumentException(Messages.Get(173), parameterName);
   }
 
   private static bool OverlapsOrNested(string path, string root) {
@@ -131,6 +131,6 @@ public sealed class StorageLayout {
     // A vault entry resolves under VaultRoot and any other entry under ApplicationRoot, with a
     // matching prefix. The manifest prefix keeps forward slashes while the absolute path uses the
     // platform separator.
-    return new ManifestEntry(entry.Area, entry.Category, Path.Combine(entry.IsVault ? VaultRoot : ApplicationRoot, entry.RelativePath.Replace('/', Path.DirectorySeparatorChar)), (entry.IsVault ? global::p.c.s(168) : global::p.c.s(169)) + "/" + entry.RelativePath, entry.IsSingleFile, entry.AclExpectation, entry.AuthorityCeiling);
+    return new ManifestEntry(entry.Area, entry.Category, Path.Combine(entry.IsVault ? VaultRoot : ApplicationRoot, entry.RelativePath.Replace('/', Path.DirectorySeparatorChar)), (entry.IsVault ? Messages.Get(168) : Messages.Get(169)) + "/" + entry.RelativePath, entry.IsSingleFile, entry.AclExpectation, entry.AuthorityCeiling);
   }
 }

@@ -9,7 +9,7 @@ using System.Text;
 /// the categories list is compared by reference, so two manifests built separately from equal lists
 /// are not equal.
 /// </summary>
-public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
+public sealed class InventorySummary : IEquatable<InventorySummary> {
   private readonly int schemaVersion;
 
   private readonly string inventoryId;
@@ -18,7 +18,7 @@ public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
 
   private readonly IReadOnlyList<SnapshotDescriptor> categories;
 
-  private Type EqualityContract => typeof(InventoryManifest2);
+  private Type EqualityContract => typeof(InventorySummary);
 
   public int SchemaVersion => schemaVersion;
 
@@ -29,11 +29,11 @@ public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
   /// <summary>Exactly one entry per defined category, ordered by category.</summary>
   public IReadOnlyList<SnapshotDescriptor> Categories => categories;
 
-  public InventoryManifest2(int schemaVersion, string inventoryId, DateTimeOffset createdAtUtc, IReadOnlyList<SnapshotDescriptor> categories) {
+  public InventorySummary(int schemaVersion, string inventoryId, DateTimeOffset createdAtUtc, IReadOnlyList<SnapshotDescriptor> categories) {
     Guard.RequireOne(schemaVersion);
-    Guard.RequireSimpleText(inventoryId, global::p.c.s(142));
-    Guard.RequireUtc(createdAtUtc, global::p.c.s(143));
-    ArgumentNullException.ThrowIfNull(categories, global::p.c.s(144));
+    Guard.RequireSimpleText(inventoryId, Messages.Get(142));
+    Guard.RequireUtc(createdAtUtc, Messages.Get(143));
+    ArgumentNullException.ThrowIfNull(categories, Messages.Get(144));
     // Copying first means later changes to the caller's list cannot reach the stored categories.
     SnapshotDescriptor[] entries = [.. categories];
     CategoryKind[] kinds = Enum.GetValues<CategoryKind>();
@@ -41,7 +41,7 @@ public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
     // repeats, none missing. For example, with three kinds, two entries fail the count and a
     // repeated kind fails the distinct check.
     if (entries.Length != kinds.Length || entries.Select((SnapshotDescriptor entry) => entry.Category).Distinct().Count() != kinds.Length || kinds.Except(entries.Select((SnapshotDescriptor entry) => entry.Category)).Any())
-      throw new ArgumentException(global::p.c.s(145), global::p.c.s(144));
+      throw new ArgumentException(Messages.Get(145), Messages.Get(144));
     this.schemaVersion = schemaVersion;
     this.inventoryId = inventoryId;
     this.createdAtUtc = createdAtUtc;
@@ -53,19 +53,19 @@ public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
   /// <summary>
   /// Clone shares the same read-only list, which is fine because nothing can change it.
   /// </summary>
-  private InventoryManifest2(InventoryManifest2 source) {
+  private InventorySummary(InventorySummary source) {
     schemaVersion = source.schemaVersion;
     inventoryId = source.inventoryId;
     createdAtUtc = source.createdAtUtc;
     categories = source.categories;
   }
 
-  public InventoryManifest2 Clone() => new InventoryManifest2(this);
+  public InventorySummary Clone() => new InventorySummary(this);
 
   public override string ToString() {
     StringBuilder stringBuilder = new StringBuilder();
-    stringBuilder.Append(global::p.c.s(146));
-    stringBuilder.Append(global::p.c.s(6));
+    stringBuilder.Append(Messages.Get(146));
+    stringBuilder.Append(Messages.Get(6));
     if (PrintMembers(stringBuilder))
       stringBuilder.Append(' ');
     stringBuilder.Append('}');
@@ -75,21 +75,21 @@ public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
   private bool PrintMembers(StringBuilder builder) {
     // Guards against stack overflow if a printed member nests deeply.
     RuntimeHelpers.EnsureSufficientExecutionStack();
-    builder.Append(global::p.c.s(30));
+    builder.Append(Messages.Get(30));
     builder.Append(SchemaVersion.ToString());
-    builder.Append(global::p.c.s(147));
+    builder.Append(Messages.Get(147));
     builder.Append(InventoryId);
-    builder.Append(global::p.c.s(148));
+    builder.Append(Messages.Get(148));
     builder.Append(CreatedAtUtc.ToString());
-    builder.Append(global::p.c.s(149));
+    builder.Append(Messages.Get(149));
     // Appends the list object itself, so only its type name is printed and not its elements.
     builder.Append(Categories);
     return true;
   }
 
-  public static bool operator !=(InventoryManifest2? left, InventoryManifest2? right) => !(left == right);
+  public static bool operator !=(InventorySummary? left, InventorySummary? right) => !(left == right);
 
-  public static bool operator ==(InventoryManifest2? left, InventoryManifest2? right) {
+  public static bool operator ==(InventorySummary? left, InventorySummary? right) {
     if (ReferenceEquals(left, right))
       return true;
     if (left is null)
@@ -103,9 +103,9 @@ public sealed class InventoryManifest2 : IEquatable<InventoryManifest2> {
   /// </summary>
   public override int GetHashCode() => (((EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<int>.Default.GetHashCode(schemaVersion)) * -1521134295 + EqualityComparer<string?>.Default.GetHashCode(inventoryId)) * -1521134295 + EqualityComparer<DateTimeOffset>.Default.GetHashCode(createdAtUtc)) * -1521134295 + EqualityComparer<IReadOnlyList<SnapshotDescriptor>>.Default.GetHashCode(categories);
 
-  public override bool Equals(object? obj) => Equals(obj as InventoryManifest2);
+  public override bool Equals(object? obj) => Equals(obj as InventorySummary);
 
-  public bool Equals(InventoryManifest2? other) {
+  public bool Equals(InventorySummary? other) {
     if (ReferenceEquals(this, other))
       return true;
     if (other is null)
