@@ -13,7 +13,7 @@ public class LicensingCatalogTests
 
     /// <summary>
     /// A well-formed help map passes every check up to its learn-more link, whose approved host is
-    /// a hidden string (CatalogLoader2.ParseHttpsUri), so the parse stops there.
+    /// a hidden string (BoundedCatalogReader.ParseHttpsUri), so the parse stops there.
     /// </summary>
     [Fact]
     public void WellFormedCatalogReachesTheHiddenHostCheck()

@@ -17,6 +17,6 @@ public static partial class CatalogLoader
     public static HelpCatalog LoadCatalog()
     {
         // Content always comes from the embedded resource, never from files on disk.
-        return ParseCatalog(CatalogLoader2.ReadCatalogResource());
+        return ParseCatalog(BoundedCatalogReader.ReadCatalogResource());
     }
 }

@@ -8,7 +8,7 @@ namespace App.Licensing.Models;
 /// silently dropped.
 /// </summary>
 [JsonUnmappedMemberHandling(JsonUnmappedMemberHandling.Disallow)]
-internal sealed class CatalogDocument2
+internal sealed class HelpMapDocument
 {
     /// <summary>
     /// Every member is nullable because the JSON may omit any field; presence must be checked after

@@ -8,7 +8,7 @@ namespace App.Licensing.Models;
 /// Reads the embedded catalog and preview resources under fixed size, depth and string-length
 /// limits, and validates the names and links the catalog holds.
 /// </summary>
-internal static class CatalogLoader2
+internal static class BoundedCatalogReader
 {
     /// <summary>
     /// 262,144 bytes is 256 KiB; ReadBounded and DeserializeJson both reject input above it.

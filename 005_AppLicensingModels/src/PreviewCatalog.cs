@@ -34,23 +34,23 @@ public sealed partial class PreviewEntry : IEquatable<PreviewEntry>
     {
         RuntimeHelpers.EnsureSufficientExecutionStack();
         builder.Append(ResourceStrings.GetString(74));
-        builder.Append((object)Descriptor);
+        builder.Append(Descriptor);
         builder.Append(ResourceStrings.GetString(75));
-        builder.Append((object)AnalystValue);
+        builder.Append(AnalystValue);
         builder.Append(ResourceStrings.GetString(5));
-        builder.Append((object)Workflow);
+        builder.Append(Workflow);
         builder.Append(ResourceStrings.GetString(6));
-        builder.Append((object)Safety);
+        builder.Append(Safety);
         builder.Append(ResourceStrings.GetString(7));
-        builder.Append((object)Limitations);
+        builder.Append(Limitations);
         builder.Append(ResourceStrings.GetString(76));
         builder.Append(IsDemonstration.ToString());
         builder.Append(ResourceStrings.GetString(77));
-        builder.Append((object)DemonstrationLabel);
+        builder.Append(DemonstrationLabel);
         builder.Append(ResourceStrings.GetString(78));
-        builder.Append((object)DemonstrationResult);
+        builder.Append(DemonstrationResult);
         builder.Append(ResourceStrings.GetString(79));
-        builder.Append((object)UpgradeUrl);
+        builder.Append(UpgradeUrl);
         return true;
     }
 
@@ -114,7 +114,7 @@ public sealed class PreviewCatalog : IEquatable<PreviewCatalog>
     {
         RuntimeHelpers.EnsureSufficientExecutionStack();
         builder.Append(ResourceStrings.GetString(10));
-        builder.Append((object)Schema);
+        builder.Append(Schema);
         builder.Append(ResourceStrings.GetString(11));
         // ImmutableArray.ToString does not list the elements, so the entries are not part of this
         // text.
@@ -167,7 +167,7 @@ public static partial class CatalogDefinitions
     /// <summary>
     /// Parsing reads the preview resource, not the catalog resource.
     /// </summary>
-    public static PreviewCatalog LoadCatalog() { return Parse(CatalogLoader2.ReadPreviewResource()); }
+    public static PreviewCatalog LoadCatalog() { return Parse(BoundedCatalogReader.ReadPreviewResource()); }
     /// <summary>
     /// Each descriptor key maps to a license label and availability; the keys also serve as the
     /// allowed ids.
