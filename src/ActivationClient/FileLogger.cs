@@ -22,22 +22,22 @@ internal sealed class FileLogger : IDisposable
         {
             AutoFlush = true
         };
-        Write("SESSION ".ToString(), "STARTED".ToString());
+        Write("SESSION ", "STARTED");
     }
 
     internal void Info(string message)
     {
-        Write("SESSION ".ToString(), message ?? "");
+        Write("SESSION ", message ?? "");
     }
 
     internal void Warning(string message)
     {
-        Write("WARN".ToString(), message ?? "");
+        Write("WARN", message ?? "");
     }
 
     internal void Error(string message)
     {
-        Write("ERROR".ToString(), message ?? "");
+        Write("ERROR", message ?? "");
     }
 
     /// <summary>
@@ -49,14 +49,14 @@ internal sealed class FileLogger : IDisposable
         if (!disposed)
         {
             disposed = true;
-            Write("SESSION ".ToString(), "CLOSED".ToString());
+            Write("SESSION ", "CLOSED");
             writer.Dispose();
         }
     }
 
     private void Write(string level, string message)
     {
-        if (disposed && !message.Equals("CLOSED".ToString(), StringComparison.Ordinal))
+        if (disposed && !message.Equals("CLOSED", StringComparison.Ordinal))
         {
             return;
         }
@@ -76,16 +76,16 @@ internal sealed class FileLogger : IDisposable
     /// </summary>
     private static string CreateLogPath(string directory)
     {
-        string text = DateTime.Now.ToString("yyyyMMdd-HHmmss");
+        string timestamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
         for (int i = 0; i < 100; i++)
         {
-            string text2 = ((i != 0) ? $"SmartMalwareScanner-{text}-{i.ToString(EncryptedStrings.Lookup(9629))}.log" : ("SmartMalwareScanner-".ToString() + text + ".log".ToString()));
-            string text3 = Path.Combine(directory, text2);
-            if (!File.Exists(text3))
+            string fileName = (i != 0) ? $"SmartMalwareScanner-{timestamp}-{i.ToString(EncryptedStrings.Lookup(9629))}.log" : "SmartMalwareScanner-" + timestamp + ".log";
+            string path = Path.Combine(directory, fileName);
+            if (!File.Exists(path))
             {
-                return text3;
+                return path;
             }
         }
-        throw new IOException("Unable to allocate a unique log file name.".ToString());
+        throw new IOException("Unable to allocate a unique log file name.");
     }
 }

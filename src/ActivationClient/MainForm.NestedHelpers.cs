@@ -86,11 +86,11 @@ public partial class MainForm : Form
         catch (OperationCanceledException) when (isShuttingDown)
         {
         }
-        catch (Exception ex2) when (ex2 is IOException || ex2 is UnauthorizedAccessException || ex2 is InvalidDataException || ex2 is InvalidOperationException)
+        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidDataException || ex is InvalidOperationException)
         {
             if (IsHandleReady())
             {
-                detailLabel.Text = EncryptedStrings.Lookup(10178) + ex2.Message;
+                detailLabel.Text = EncryptedStrings.Lookup(10178) + ex.Message;
             }
         }
         finally

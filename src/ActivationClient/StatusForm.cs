@@ -27,19 +27,19 @@ internal sealed class StatusForm : Form
         base.ControlBox = false;
         base.ShowInTaskbar = false;
         base.ClientSize = new Size(720, 155);
-        Font = new Font("Segoe UI".ToString(), 10f);
+        Font = new Font("Segoe UI", 10f);
         Label label = new Label
         {
-            Text = "Scanning file".ToString(),
-            Font = new Font("Segoe UI".ToString(), 11f, FontStyle.Bold),
+            Text = "Scanning file",
+            Font = new Font("Segoe UI", 11f, FontStyle.Bold),
             AutoSize = true,
             Location = new Point(20, 18)
         };
         statusLabel.AutoEllipsis = true;
         statusLabel.Location = new Point(20, 56);
         statusLabel.Size = new Size(680, 32);
-        statusLabel.Text = "Preparing scan operation.".ToString();
-        cancelButton.Text = "Cancel".ToString();
+        statusLabel.Text = "Preparing scan operation.";
+        cancelButton.Text = "Cancel";
         cancelButton.Location = new Point(600, 104);
         cancelButton.Size = new Size(100, 34);
         ButtonStyler.ApplyStyle(cancelButton, owner, ButtonRole.Default, 100);
@@ -85,7 +85,7 @@ internal sealed class StatusForm : Form
             return;
         }
         cancelButton.Enabled = false;
-        statusLabel.Text = "Cancellation requested. Waiting for the current operation to stop.".ToString();
+        statusLabel.Text = "Cancellation requested. Waiting for the current operation to stop.";
         this.CancelRequested?.Invoke(this, EventArgs.Empty);
     }
 

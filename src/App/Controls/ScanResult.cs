@@ -107,22 +107,22 @@ internal readonly record struct ScanResult(
   /// scores 680 + 50 + 80 = 810.
   /// </summary>
   private static int Score(ContainerMatch x) {
-    int num = BaseScore(x.Category);
+    int score = BaseScore(x.Category);
     if (x.Category == ContainerKind.Installer && x.Source.Equals(EncryptedStrings.Lookup(152), StringComparison.OrdinalIgnoreCase)) {
-      num += 120;
+      score += 120;
     }
 
     ContainerKind category = x.Category;
     // This replaces the base score rather than adding to it, so it discards the installer bonus
     // path's category weight.
     if ((category == ContainerKind.Packer || category == ContainerKind.Protector) && x.Confidence < 70) {
-      num = 500;
+      score = 500;
     }
 
     if ((category == ContainerKind.Installer || category == ContainerKind.Compiler || category == ContainerKind.DotNet) && x.Confidence >= 75) {
-      num += 50;
+      score += 50;
     }
 
-    return num + x.Confidence;
+    return score + x.Confidence;
   }
 }

@@ -50,12 +50,12 @@ internal sealed class ThemedCheckBox : CheckBox
         // measured layout.
         int boxSize = Math.Max(13, (int)Math.Round(13.0 * (double)Math.Max(96, ControlStyler.DeviceDpiOf(this)) / 96.0));
         // Box is vertically centred, but never higher than the top padding.
-        System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(base.Padding.Left, Math.Max(base.Padding.Top, (base.Height - boxSize) / 2), boxSize, boxSize);
-        ControlPaint.DrawCheckBox(e.Graphics, rectangle, ButtonState.Inactive | (base.Checked ? ButtonState.Checked : ButtonState.Normal));
+        System.Drawing.Rectangle boxBounds = new System.Drawing.Rectangle(base.Padding.Left, Math.Max(base.Padding.Top, (base.Height - boxSize) / 2), boxSize, boxSize);
+        ControlPaint.DrawCheckBox(e.Graphics, boxBounds, ButtonState.Inactive | (base.Checked ? ButtonState.Checked : ButtonState.Normal));
         // Text starts 5 px right of the box, matching the gap in GetPreferredSize; width and
         // height clamp at zero for very small controls.
-        System.Drawing.Rectangle rectangle2 = new System.Drawing.Rectangle(rectangle.Right + 5, base.Padding.Top, Math.Max(0, base.Width - rectangle.Right - 5 - base.Padding.Right), Math.Max(0, base.Height - base.Padding.Vertical));
-        TextRenderer.DrawText(e.Graphics, base.Text, base.Font, rectangle2, this.DisabledColor, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis);
+        System.Drawing.Rectangle textBounds = new System.Drawing.Rectangle(boxBounds.Right + 5, base.Padding.Top, Math.Max(0, base.Width - boxBounds.Right - 5 - base.Padding.Right), Math.Max(0, base.Height - base.Padding.Vertical));
+        TextRenderer.DrawText(e.Graphics, base.Text, base.Font, textBounds, this.DisabledColor, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis);
     }
 
     private Color disabledColor = ThemePresets.DefaultTheme.DisabledAction.Foreground;
